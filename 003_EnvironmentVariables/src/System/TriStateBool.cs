@@ -1,0 +1,41 @@
+using System;
+using System.Collections.Generic;
+
+namespace System
+{
+    /// <summary>
+    /// Orders UNKNOWN first, then TRUE, then FALSE, by mapping each value to a rank.
+    /// </summary>
+    public class TriStateTrueUnknownFalseOrder : IComparer<TriStateBool>
+    {
+        private static int[] ORDER;
+        static TriStateTrueUnknownFalseOrder()
+        {
+            // The enum values must cast to distinct indices 0 to 2 for this table.
+            ORDER = new int[3];
+            ORDER[(int)TriStateBool.UNKNOWN] = 0;
+            ORDER[(int)TriStateBool.TRUE] = 1;
+            ORDER[(int)TriStateBool.FALSE] = 2;
+        }
+        public int Compare(TriStateBool x, TriStateBool y)
+        {
+            return CompareValues(x, y);
+        }
+
+        public static int CompareValues(TriStateBool x, TriStateBool y)
+        {
+            return ORDER[(int)x].CompareTo(ORDER[(int)y]);
+        }
+    }
+
+    public static class TriStateBoolMethods
+    {
+        /// <summary>
+        /// null maps to UNKNOWN.
+        /// </summary>
+        public static TriStateBool Parse(bool? value)
+        {
+            return value == null ? TriStateBool.UNKNOWN : ((bool)value ? TriStateBool.TRUE : TriStateBool.FALSE);
+        }
+    }
+}
