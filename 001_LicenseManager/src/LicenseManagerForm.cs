@@ -9,7 +9,7 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using AutoUpdater;
-using BGSRegistrationUtil;
+using TELVOTRORegistrationUtil;
 using CryptoStream_NS;
 using EncryptionFramework;
 using EnvironmentVariables;
@@ -371,7 +371,7 @@ namespace LicenseManager {
             OpenFileDialog fileDia = SmartFileDialog.getOpenFileDialog("DeactivationFile");
             fileDia.FileName = "deactivation.info";
             if (fileDia.ShowDialog() == DialogResult.OK) {
-                CryptoReader reader = new CryptoReader(getKey(License.SEED1), getVector(License.SEED2), fileDia.FileName);
+                CryptoReader reader = new CryptoReader(getKey(LicenseNS.License.SEED1), getVector(LicenseNS.License.SEED2), fileDia.FileName);
                 encryptedFileViewer.Text = reader.ReadToEnd();
                 reader.Close();
             }
@@ -599,8 +599,8 @@ namespace LicenseManager {
         private void linkExistingLicenseWithZOHO(LicenseInfo info, bool fullySyncCall) {
             ZohoFunctions.AddLicenseKey(info.Email, info.LicenseKey, false);
             if (info.Activated) {
-                DateTime release = BGSRegistrationUtil.Util.parseActivationDateString(info.ActivationDate);
-                DateTime? end = BGSRegistrationUtil.Util.parseLicenseEndDateFromKey(info.LicenseKey, release);
+                DateTime release = TELVOTRORegistrationUtil.Util.parseActivationDateString(info.ActivationDate);
+                DateTime? end = TELVOTRORegistrationUtil.Util.parseLicenseEndDateFromKey(info.LicenseKey, release);
                 if (end.HasValue) {
                     ZohoFunctions.SetActivationDate(info.LicenseKey, release, end.Value, !fullySyncCall);
                 }
@@ -642,7 +642,7 @@ namespace LicenseManager {
 
             //Restoring column selection and toggle on later changes.
             if (firstTimeSetup) {
-                List<string> columnSelection = BGSRegistrationUtil.Util.getCustomUserColumnSelection();
+                List<string> columnSelection = TELVOTRORegistrationUtil.Util.getCustomUserColumnSelection();
 
                 if (columnSelection != null && columnSelection.Count > 2) {
                     foreach (GridViewDataColumn column in dataGrid.Columns) {
@@ -700,14 +700,14 @@ namespace LicenseManager {
                         visible.Add(column.Name);
                     }
                 }
-                BGSRegistrationUtil.Util.setCustomUserColumnSelection(visible);
+                TELVOTRORegistrationUtil.Util.setCustomUserColumnSelection(visible);
             }
         }
 
         private bool performLicenseKeyGenerationChecks(bool doEmailCheck = true) {
             bool returnValue = false;
             if (softwareCombo.SelectedItem is SoftwareItem) {
-                if (!String.IsNullOrEmpty(emailBox.Text) && BGSRegistrationUtil.Util.IsValidEmail(emailBox.Text)) {
+                if (!String.IsNullOrEmpty(emailBox.Text) && TELVOTRORegistrationUtil.Util.IsValidEmail(emailBox.Text)) {
                     addEmail_Click(null, null);
                 }
                 if (emailListBox.Items.Count > 0 && softwareCombo.SelectedItem != null) {
@@ -825,7 +825,7 @@ namespace LicenseManager {
         }
 
         private void copyLatestInstallerToUSB(DriveInfo[] selectedDrives, string softwareID) {
-            string path = BGSRegistrationUtil.Util.getRegUserPath() + "/tmp";
+            string path = TELVOTRORegistrationUtil.Util.getRegUserPath() + "/tmp";
             if (!Directory.Exists(path)) {
                 Directory.CreateDirectory(path);
             }
@@ -864,7 +864,7 @@ namespace LicenseManager {
                     Encryptor encrypt = new Encryptor();
                     string encryptedSoftwareID = encrypt.encrypt(encrypt.encrypt(softwareID, null), driveID);
                     string fileName = drive.RootDirectory.FullName + FileUtil.toValidFileName(name) + ".bgl";
-                    License newLicense = new License(softwareID, fileName, "", encryptedSoftwareID);
+                    LicenseNS.License newLicense = new LicenseNS.License(softwareID, fileName, "", encryptedSoftwareID);
                     newLicense.registerFromLicenseManager(serial, softwareID, true, fileName);
                     dao.getLicenseInfo(serial, selectedSoftwareItem.id, true);
                     update(++i, drives.Length, "");
@@ -1027,13 +1027,13 @@ namespace LicenseManager {
                     List<string> retry = new List<string>();
                     if (failedToSend.Count > 0) {
                         string path = EnvironmentVariables.Util.getTimeStampString() + "_failed.txt";
-                        StreamWriter writer = new StreamWriter(BGSRegistrationUtil.Util.getRegUserPath() + "/" + path);
+                        StreamWriter writer = new StreamWriter(TELVOTRORegistrationUtil.Util.getRegUserPath() + "/" + path);
                         foreach (LicenseInfo info in failedToSend) {
                             retry.Add(info.Email);
                             writer.WriteLine(info.ToFormatedString() + Environment.NewLine);
                         }
                         writer.Close();
-                        MessageBox.Show("Some emails could not be sent!\nGo to:\n" + BGSRegistrationUtil.Util.getRegUserPath() + "/" + path + "\nto get more details.", "Email Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        MessageBox.Show("Some emails could not be sent!\nGo to:\n" + TELVOTRORegistrationUtil.Util.getRegUserPath() + "/" + path + "\nto get more details.", "Email Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     }
 
                     emailListBox.Items.Clear();
@@ -1080,13 +1080,13 @@ namespace LicenseManager {
         }
 
         private void createLicenseFile(string regFile, string dest) {
-            CryptoReader reader = new CryptoReader(getKey(License.SEED1), getVector(License.SEED2), regFile);
+            CryptoReader reader = new CryptoReader(getKey(LicenseNS.License.SEED1), getVector(LicenseNS.License.SEED2), regFile);
             try {
                 string serial = reader.ReadLine();
                 string softwareID = reader.ReadLine();
                 string encryptedSoftwareID = reader.ReadLine();
 
-                License license2 = new License(softwareID, dest, "", encryptedSoftwareID);
+                LicenseNS.License license2 = new LicenseNS.License(softwareID, dest, "", encryptedSoftwareID);
                 if (license2.registerFromLicenseManager(serial, softwareID, true, dest)) {
                     dao.getLicenseInfo(serial, softwareID, true);
                     MessageBox.Show("Registration Complete, send license file back to customer.");
@@ -1130,7 +1130,7 @@ namespace LicenseManager {
 
         private void addEmail_Click(object sender, EventArgs e) {
             if (tabControl1.SelectedPage == tabPage1) {
-                if (BGSRegistrationUtil.Util.IsValidEmail(emailBox.Text)) {
+                if (TELVOTRORegistrationUtil.Util.IsValidEmail(emailBox.Text)) {
                     allEmailAdresses.Add(emailBox.Text);
                     emailListBox.Items.Add(emailBox.Text);
                     emailBox.Text = "";
@@ -1339,7 +1339,7 @@ namespace LicenseManager {
             // emailInvalidOverlayLabel
             // 
             this.emailInvalidOverlayLabel.Font = new System.Drawing.Font(this.emailInvalidOverlayLabel.Font.FontFamily, 16, FontStyle.Bold);
-            this.emailInvalidOverlayLabel.ForeColor = GuiTemplates.TemplateColors.BGS_RED;
+            this.emailInvalidOverlayLabel.ForeColor = GuiTemplates.TemplateColors.TELVOTRO_RED;
             this.emailInvalidOverlayLabel.BackColor = Color.White;
             this.emailInvalidOverlayLabel.Visible = false;
             this.emailInvalidOverlayLabel.AutoSize = false;

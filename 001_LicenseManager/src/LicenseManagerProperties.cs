@@ -27,7 +27,7 @@ namespace LicenseManager
         public LicenseManagerProperties()
         {
             editable.set(true);
-            emailFolder.set(Util.getEmailsPath());
+            emailFolder.set(TELVOTRORegistrationUtil.Util.getEmailsPath());
         }
 
         public static LicenseManagerProperties getInstance()
@@ -114,7 +114,7 @@ namespace LicenseManager
         /// </summary>
         protected override string doGetSchemasDir()
         {
-            string res = Util.getRegUserPath();
+            string res = TELVOTRORegistrationUtil.Util.getRegUserPath();
             res += "/settings";
             if (!Directory.Exists(res))
                 Directory.CreateDirectory(res);

@@ -1,4 +1,3 @@
-using TELVOTROCrypto;
 using TELVOTRORegistrationUtil;
 using RegistrationDataLayer;
 using System;

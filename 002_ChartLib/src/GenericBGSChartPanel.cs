@@ -22,7 +22,7 @@ namespace ChartLib {
             public class ZoomSetting  {
                 public readonly double? MinX, MaxX, MinY, MaxY;
 
-                public ZoomSetting(double? xMin, double? xMax, double? yMin, double? yMax) {
+                public ZoomSetting(double? xMin, double? xMax, double? yMin = null, double? yMax = null) {
                     MinX = xMin;
                     MaxX = xMax;
                     MinY = yMin;
@@ -368,7 +368,7 @@ namespace ChartLib {
             }
 
 
-            public void setZoom(double? minX, double? maxX, double? minY, double? maxY) {
+            public void setZoom(double? minX = null, double? maxX = null, double? yMin = null, double? maxY = null) {
                 bool setSomething = false;
                 if (minX.HasValue) {
                     graphPane.XAxis.Scale.Min = minX.Value;
@@ -378,8 +378,8 @@ namespace ChartLib {
                     graphPane.XAxis.Scale.Max = maxX.Value;
                     setSomething = true;
                 }
-                if (minY.HasValue) {
-                    graphPane.YAxis.Scale.Min = minY.Value;
+                if (yMin.HasValue) {
+                    graphPane.YAxis.Scale.Min = yMin.Value;
                     setSomething = true;
                 }
                 if (maxY.HasValue) {

@@ -14,9 +14,9 @@ namespace ChartLib
         private double EPS = 1E-9;
 
         private int autoTrim = -1;
-        private VariableCutType cutType = VariableCutType.End;
+        private VariableCutType cutType = VariableCutType.CUT_END;
 
-        public StringCustomAxis(string[] labels, int autoTrim = -1, VariableCutType cutType = VariableCutType.End)
+        public StringCustomAxis(string[] labels, int autoTrim = -1, VariableCutType cutType = VariableCutType.CUT_END)
         {
             this.labels = labels;
             this.autoTrim = autoTrim;

@@ -1,4 +1,3 @@
-using Registration_Service_Util;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -9,11 +8,8 @@ using Telerik.WinControls;
 using Telerik.WinControls.UI;
 using EnvironmentVariables;
 using System.Diagnostics;
-using LicenseManagerControls.TemplateControls;
 using System.Text.RegularExpressions;
 using GuiTemplates;
-using LicenseManager.Images;
-using TELVOTRORegistrationUtil.ToolExtensions;
 
 namespace LicenseManager.Perspectives
 {

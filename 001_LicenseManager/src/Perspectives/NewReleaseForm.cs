@@ -1,14 +1,11 @@
 using System;
 using System.Windows.Forms;
 using System.Drawing;
-using LicenseManagerControls;
 using System.Collections.Generic;
 using RegistrationDataLayer;
 using Telerik.WinControls;
-using LicenseManagerControls.TemplateControls;
 using Telerik.WinControls.UI;
 using EnvironmentVariables;
-using LicenseManager.Images;
 using System.IO;
 
 namespace LicenseManager.Perspectives

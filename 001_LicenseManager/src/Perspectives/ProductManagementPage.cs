@@ -8,7 +8,6 @@ using Telerik.WinControls;
 using Telerik.WinControls.UI;
 using LicenseManager.Sys;
 using System.Drawing;
-using LicenseManager.Forms;
 
 namespace LicenseManager.Perspectives {
     public class ProductManagementPage : RadPageViewPage {

@@ -122,7 +122,7 @@ namespace LicenseManager.Perspectives
             }
             else
             {
-                RadMessageBox.Show(this, "The activation end date (terminal date) must be in the future!", "Invalid Input", System.Windows.Forms.MessageBoxButtons.OK, Telerik.WinControls.RadMessageIcon.Error);
+                Telerik.WinControls.RadMessageBox.Show(this, "The activation end date (terminal date) must be in the future!", "Invalid Input", System.Windows.Forms.MessageBoxButtons.OK, Telerik.WinControls.RadMessageIcon.Error);
             }
         }
 

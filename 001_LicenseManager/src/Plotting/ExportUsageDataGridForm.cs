@@ -1,4 +1,3 @@
-using LicenseManager.Datasources;
 using LicenseManager.Perspectives;
 using LicenseManager.Plotting;
 using System.ComponentModel;

@@ -1,5 +1,4 @@
 using GuiTemplates;
-using LicenseManager.Datasources;
 using LicenseManager.Perspectives;
 using System;
 using System.Windows.Forms;
@@ -45,6 +44,12 @@ namespace LicenseManager.Plotting
 
             panel.Controls.Add(chart);
             chart.SizeChanged += new EventHandler(chart_SizeChanged);
+        }
+
+        private void chart_LabelFormatting(object sender, ChartViewLabelFormattingEventArgs e)
+        {
+            // Labels stand on white, so the lines drawn to them do not run through the text.
+            e.LabelElement.BackColor = System.Drawing.Color.White;
         }
 
         private void toolTipController_DataPointTooltipTextNeeded(object sender, DataPointTooltipTextNeededEventArgs e)

@@ -5,7 +5,7 @@ using System.Linq;
 using Telerik.WinControls.UI;
 using System.Windows.Forms;
 using ChartLib;
-using BGSStatistics.Stats;
+using TELVOTROStatistics.Stats;
 using System.Drawing;
 using ZedGraph;
 
@@ -165,8 +165,8 @@ namespace LicenseManager.Plotting
                 var growth = ((implicitFuture - implictPrevious) / implictPrevious) * 100;
                 growth = Math.Round(growth,2);
 
-                chart.addData(new ChartLib.DataSet(values.ToArray(), dates.ToArray(), "Unique Users", true, TemplateColors.BGS_LIGHT_GREEN));
-                chart.addLineItem(time1[0], trend[0], time1[time1.Count - 1], trend[trend.Length - 1], CoordType.AxisXYScale, TemplateColors.BGS_RED, System.Drawing.Drawing2D.DashStyle.DashDot, 2);
+                chart.addData(new ChartLib.DataSet(values.ToArray(), dates.ToArray(), "Unique Users", true, TemplateColors.TELVOTRO_LIGHT_GREEN));
+                chart.addLineItem(time1[0], trend[0], time1[time1.Count - 1], trend[trend.Length - 1], CoordType.AxisXYScale, TemplateColors.TELVOTRO_RED, System.Drawing.Drawing2D.DashStyle.DashDot, 2);
                 chart.addTextItem("Growth: " + growth + "%", 0.01, 0.05, CoordType.ChartFraction, System.Drawing.Color.Black);
                 string strSum = Math.Round(sum, 2).ToString();
                 chart.addLineItem(0, sum, 1, sum, CoordType.XChartFractionYScale, Color.Green, System.Drawing.Drawing2D.DashStyle.Dot, 2);

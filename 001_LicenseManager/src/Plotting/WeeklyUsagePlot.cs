@@ -1,4 +1,4 @@
-using BGSStatistics.Stats;
+using TELVOTROStatistics.Stats;
 using GuiTemplates;
 using System;
 using System.Collections.Generic;
@@ -314,7 +314,7 @@ namespace LicenseManager.Plotting
                         chart.addData(new ChartLib.DataSet(time1.ToArray(), version.Item2.ToArray(), label, true, true, null, System.Drawing.Drawing2D.DashStyle.Solid, 2f, 7.2f, SymbolType.None));
                     }
 
-                    chart.addLineItem(time1[0], trend[0], time1[time1.Count - 1], trend[trend.Length - 1], CoordType.AxisXYScale, TemplateColors.BGS_RED, System.Drawing.Drawing2D.DashStyle.DashDot, 2);
+                    chart.addLineItem(time1[0], trend[0], time1[time1.Count - 1], trend[trend.Length - 1], CoordType.AxisXYScale, TemplateColors.TELVOTRO_RED, System.Drawing.Drawing2D.DashStyle.DashDot, 2);
                     chart.addLineItem(0, avgSum, 1, avgSum, CoordType.XChartFractionYScale, Color.Green, System.Drawing.Drawing2D.DashStyle.Dot, 2);
                     chart.addTextItem("AVG Usage: " + avgSum, 0.01, avgSum, CoordType.XChartFractionYScale, Color.DarkGreen, 12, false, AlignH.Left, AlignV.Bottom);
                     chart.setZoom(0, time1.Count - 1, 0, null);

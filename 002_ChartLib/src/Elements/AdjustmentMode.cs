@@ -1,7 +1,6 @@
 using ZedGraph;
 using ChartLib.Elements.Histograms;
 using System.Windows.Forms;
-using CustomDataStructures.Blast;
 using GuiTemplates;
 
 namespace ChartLib.Elements

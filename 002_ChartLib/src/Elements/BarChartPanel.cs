@@ -10,7 +10,6 @@ namespace ChartLib.Elements
     using System.Windows.Forms;
     using EnvironmentVariables;
     using GuiTemplates.Coloring;
-    using GuiTemplates.Themes;
     using ZedGraph;
 
     public class BarChartPanel : GenericTELVOTROChartPanel

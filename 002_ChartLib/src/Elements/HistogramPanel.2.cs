@@ -8,9 +8,7 @@ using System.Linq;
 using TELVOTROStatistics.Stats;
 using GuiTemplates;
 using GuiTemplates.Coloring;
-using GuiTemplates.Controls;
 using EnvironmentVariables;
-using GuiTemplates.Extensions;
 using ZedGraph;
 
 namespace ChartLib.Elements
@@ -46,6 +44,8 @@ namespace ChartLib.Elements
 			this.shiftedItem.Checked = shifted;
 			this.overlayItem.Checked = !shifted;
 			this.densityItem.Checked = false;
+			// The selection box stays hidden until ShowSelection turns it on.
+			this.selection.visible = false;
 
 			this.homogenize = homogenize;
 			this.setFontSize (12);
@@ -170,7 +170,7 @@ namespace ChartLib.Elements
 
 		public event ChartSelectionChangedEventHandler SelectionChanged;
 
-		private SelectionPanel selectionPanel;
+		private SelectionPanel selectionPanel = new SelectionPanel ();
 		protected bool allowManualSelection;
 
 		protected DataSet selection = new DataSet (new Double[5], new Double[5], "", true, true, TemplateColors.TELVOTRO_GREEN, DashStyle.Solid);
@@ -226,8 +226,8 @@ namespace ChartLib.Elements
 			this.graphPane.YAxis.Scale.MaxAuto = false;
 			this.graphPane.YAxis.Scale.MinAuto = false;
 
-			PointF s1 = this.graphPane.GeneralTransform (this.graphPane.XAxis.Scale.Min, this.graphPane.Y2Axis.Scale.Min, CoordType.PaneFraction);
-			PointF s2 = this.graphPane.GeneralTransform (this.graphPane.XAxis.Scale.Max, this.graphPane.Y2Axis.Scale.Max, CoordType.PaneFraction);		
+			PointF s1 = this.graphPane.GeneralTransform (this.graphPane.XAxis.Scale.Min, this.graphPane.Y2Axis.Scale.Min, CoordType.AxisXY2Scale);
+			PointF s2 = this.graphPane.GeneralTransform (this.graphPane.XAxis.Scale.Max, this.graphPane.Y2Axis.Scale.Max, CoordType.AxisXY2Scale);		
 			this.selectionPanel.setBoundries ((int)s1.X, (int)s2.Y - 1, (int)s2.X, (int)s1.Y - 1);
 		}
 
@@ -281,8 +281,8 @@ namespace ChartLib.Elements
 
 		public void LineChartPanel_Resize (object sender, EventArgs e)
 		{
-			PointF s1 = this.graphPane.GeneralTransform (this.graphPane.XAxis.Scale.Min, this.graphPane.Y2Axis.Scale.Min, CoordType.PaneFraction);
-			PointF s2 = this.graphPane.GeneralTransform (this.graphPane.XAxis.Scale.Max, this.graphPane.Y2Axis.Scale.Max, CoordType.PaneFraction);		
+			PointF s1 = this.graphPane.GeneralTransform (this.graphPane.XAxis.Scale.Min, this.graphPane.Y2Axis.Scale.Min, CoordType.AxisXY2Scale);
+			PointF s2 = this.graphPane.GeneralTransform (this.graphPane.XAxis.Scale.Max, this.graphPane.Y2Axis.Scale.Max, CoordType.AxisXY2Scale);		
 			this.selectionPanel.setBoundries ((int)s1.X, (int)s2.Y - 1, (int)s2.X, (int)s1.Y - 1);
 		}
 

@@ -1,7 +1,6 @@
 using TELVOTROStatistics.Stats;
 using CustomDataStructures;
 using EnvironmentVariables;
-using GuiTemplates.Chart;
 using GuiTemplates.Coloring;
 using System;
 using System.Collections.Generic;
@@ -566,7 +565,7 @@ namespace ChartLib.Elements {
                                                 PointPair point = curve.Points[i];
                                                 TextObj lb = new TextObj(labels[i], point.X, point.Y + (point.Y) * (.05), CoordType.AxisXYScale, AlignH.Left, AlignV.Center);
                                                 lb.FontSpec.FontColor = color;
-                                                lb.ZOrder = ZOrder.H_BehindAll;
+                                                lb.ZOrder = ZOrder.E_BehindCurves;
                                                 lb.FontSpec.Border.IsVisible = false;
                                                 lb.FontSpec.Fill.IsVisible = false;
                                                 lb.FontSpec.Size = 12;
@@ -625,9 +624,7 @@ namespace ChartLib.Elements {
                                                         SymbolType st = ds.symbolType;
                                                         CurveItem curveItem = this.processDataSet(ds, c, ds2, st, this.alphaChannel);
                                                         if (curveItem != null) {
-                                                                // Clipping is applied only after processDataSet has
-                                                                // made the curve, so it reaches every curve type.
-                                                                curveItem.ClipAndInterpolateToChartArea = UseAreaAndLineClipping;
+                                                                // ZedGraph clips every curve to the chart rectangle itself.
                                                                 curves.Add(curveItem);
                                                                 processDataPointLabels(i, c, ds.pointLabels, curveItem);
                                                         }
@@ -746,6 +743,12 @@ namespace ChartLib.Elements {
                                 // the curve. When it yields no curve, a normal line item is built
                                 // below.
                                 if (x.Length == 1) {
+                                        // AddExtremeNeutralPoints puts a neutral (y = 0) point one
+                                        // x unit either side, so the single value is drawn as a peak.
+                                        if (this.oneDataPointBehavior == OneDataPointBehavior.AddExtremeNeutralPoints) {
+                                                x = new double[] { x[0] - 1, x[0], x[0] + 1 };
+                                                y = new double[] { 0, y[0], 0 };
+                                        }
                                         cc = this.getOneDataPoinCurve(x, y, d.label, lineColor);
                                 }
 

@@ -1,17 +1,11 @@
 using System;
 using System.Windows.Forms;
 using ZedGraph;
-using Statistics;
 using CustomDataStructures;
 using System.Drawing.Drawing2D;
 
 namespace ChartLib.Elements
 {
-    /// <summary>
-    /// How a data set with only one point is drawn.
-    /// </summary>
-    public enum OneDataPointBehavior { DrawLine, ShowPoint };
-
     /// <summary>
     /// Carries two x values, x1 and x2.
     /// </summary>

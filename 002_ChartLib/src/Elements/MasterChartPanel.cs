@@ -41,6 +41,8 @@ namespace ChartLib.Elements
             graphControl.IsSynchronizeXAxes = true;
             graphControl.IsSynchronizeYAxes = true;
             mp = graphControl.MasterPane;
+            // A new control starts with one empty pane of its own; only the charts are stacked.
+            mp.PaneList.Clear();
             mp.IsCommonScaleFactor = true;
 
             Controls.Add(graphControl);

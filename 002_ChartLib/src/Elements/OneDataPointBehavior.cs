@@ -5,6 +5,6 @@ namespace ChartLib.Elements
     /// </summary>
     public enum OneDataPointBehavior
     {
-        ShowPoint, ShowBar
+        ShowPoint, ShowBar, AddExtremeNeutralPoints
     }
 }

@@ -1,5 +1,4 @@
 using GuiTemplates;
-using Statistics;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

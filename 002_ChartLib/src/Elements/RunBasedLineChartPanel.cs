@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using ZedGraph;
-using Statistics;
 using CustomDataStructures;
 using System.Drawing.Drawing2D;
 using Telerik.WinControls;
@@ -100,7 +99,7 @@ namespace ChartLib.Elements
 
                             if (dataCurve != null)
                             {
-                                dataCurve.ClipAndInterpolateToChartArea = this.UseAreaAndLineClipping;
+                                // ZedGraph clips every curve to the chart rectangle itself.
                                 newCurves.Add(dataCurve);
 
                                 //for each curve, insert the data label:

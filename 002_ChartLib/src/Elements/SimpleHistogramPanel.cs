@@ -1,7 +1,6 @@
 using ChartLib.Elements.Histograms;
 using GuiTemplates;
 using GuiTemplates.Coloring;
-using sun_guiTemplates;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -181,6 +180,8 @@ namespace ChartLib.Elements {
         public SimpleHistogramPanel(bool shifted = false, bool homogenize = true) : base(null) {
             this.shifted = shifted;
             this.homogenize = homogenize;
+            // The selection box stays hidden until ShowSelection turns it on.
+            selection.visible = false;
             setFontSize(12);
             // A zoom step fraction of 0 makes mouse-wheel zooming change nothing.
             graphControl.ZoomStepFraction = 0;

@@ -5,8 +5,8 @@ using System.Drawing.Drawing2D;
 using System.Linq;
 using System.Windows.Forms;
 using EnvironmentVariables;
-using TELVOTROStatistics;
 using TELVOTROStatistics.Stats;
+using CustomDataStructures;
 using GuiTemplates.Coloring;
 using ZedGraph;
 

@@ -1,4 +1,3 @@
-using Statistics;
 using System;
 using System.Windows.Forms;
 using ZedGraph;

@@ -59,7 +59,7 @@ namespace ChartLib.Elements
             foreach (var barData in dataToPlot)
             {
                 var myCurve = graphPane.AddBar(d.label != null ? d.label : "", null, barData, colors[i]);
-                var fill = new Fill(Color.FromArgb(Math.Max(Math.Min((int)(255 * opacity), 255), 0), myCurve.Color));
+                myCurve.Bar.Fill = new Fill(Color.FromArgb(Math.Max(Math.Min((int)(255 * opacity), 255), 0), myCurve.Color));
                 i++;
             }
             graphPane.XAxis.MajorTic.IsBetweenLabels = true;

@@ -7,8 +7,6 @@ using ZedGraph;
 using CustomDataStructures;
 using TELVOTROStatistics.Stats;
 using GuiTemplates;
-using TELVOTROStatistics;
-using CustomDataStructures.Data.Manager;
 
 namespace ChartLib.Elements {
   /// <summary>
@@ -198,12 +196,12 @@ namespace ChartLib.Elements {
       other.Symbol.Fill.Type = FillType.Solid;
 
       // Vertical lines span the full chart height, while x is given in scale units at ±threshold.
-      addLineItem(-log2RatioThreshold, 0, -log2RatioThreshold, 1, CoordType.XChartFractionY2Scale,
+      addLineItem(-log2RatioThreshold, 0, -log2RatioThreshold, 1, CoordType.XScaleYChartFraction,
         Color.LightGray, System.Drawing.Drawing2D.DashStyle.Dash, DataSet.DEFAULT_LINESTRENGHT);
-      addLineItem(log2RatioThreshold, 0, log2RatioThreshold, 1, CoordType.XChartFractionY2Scale,
+      addLineItem(log2RatioThreshold, 0, log2RatioThreshold, 1, CoordType.XScaleYChartFraction,
         Color.LightGray, System.Drawing.Drawing2D.DashStyle.Dash, DataSet.DEFAULT_LINESTRENGHT);
       // The horizontal p-value line spans the full chart width at y = -log10(threshold).
-      addLineItem(0, -Math.Log10(pValueThreshold), 1, -Math.Log10(pValueThreshold), CoordType.XChartFractionYPaneFraction,
+      addLineItem(0, -Math.Log10(pValueThreshold), 1, -Math.Log10(pValueThreshold), CoordType.XChartFractionYScale,
         Color.LightGray, System.Drawing.Drawing2D.DashStyle.Dash, DataSet.DEFAULT_LINESTRENGHT);
 
       DefaultZoomLevel = new ZoomSetting(-maxValue * 1.1, maxValue * 1.1);

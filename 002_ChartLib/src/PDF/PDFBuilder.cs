@@ -78,7 +78,11 @@ namespace ChartLib.PDF {
 			page.Height = XUnit.FromPoint(height);
 			XGraphics gfx = XGraphics.FromPdfPage(page);
 			// The image is stretched over the whole page from the top-left corner.
-			gfx.DrawImage(image, 0, 0, width, height);
+			// PDFsharp's net48 build takes no System.Drawing image, so it gets the bitmap as PNG.
+			var png = new System.IO.MemoryStream();
+			image.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+			png.Position = 0;
+			gfx.DrawImage(XImage.FromStream(png), 0, 0, width, height);
 			gfx.Dispose();
 			image.Dispose();
 			page.Close();

@@ -60,10 +60,10 @@ namespace CachingFramework
                 assName = Assembly.GetExecutingAssembly().FullName;
                 resolved = Type.GetType(String.Format("{0}, {1}", typeName, assName), false);
             }
-            if (resolved == null)
+            if (resolved == null && Assembly.GetEntryAssembly() != null)
             {
-                // GetEntryAssembly can return null when hosted without a managed entry point, in
-                // which case FullName throws here.
+                // GetEntryAssembly returns null when hosted without a managed entry point (e.g. in
+                // a test runner's AppDomain); this step is skipped then.
                 assName = Assembly.GetEntryAssembly().FullName;
                 resolved = Type.GetType(String.Format("{0}, {1}", typeName, assName), false);
             }
@@ -192,15 +192,14 @@ namespace CachingFramework
                 int index = limit - 1;
                 if (limit > 0)
                 {
-                    // Stops at index 0 without checking it, so a name with no dot starts at index
-                    // 0 after the increment below only if index was -1. Otherwise the first
-                    // character is skipped.
-                    while (index > 0 && !fullID[index].Equals('.'))
+                    // Stops at the last dot, or at -1 for a name with no dot, so the name starts
+                    // after the increment below.
+                    while (index >= 0 && !fullID[index].Equals('.'))
                     {
                         index--;
                     }
                 }
-                if (index >= 0 && limit >= 0)
+                if (index >= -1 && limit >= 0)
                 {
                     index++;
                     if (index != limit)

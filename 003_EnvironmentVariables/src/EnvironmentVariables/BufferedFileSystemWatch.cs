@@ -61,8 +61,8 @@ namespace EnvironmentVariables
         {
             
             source.EnableRaisingEvents = false;
-            // Only the Created and Error handlers are moved to the recreated watcher, so Changed,
-            // Deleted and Renamed are no longer received after a reconnect.
+            // The recreated watcher gets every handler again, so all event kinds still arrive
+            // after a reconnect.
             source.Created -= watch;
             source.Error -= Watcher_Error;
             int retrys = 2880; //Amout of try for a max period 24 hours
@@ -101,6 +101,9 @@ namespace EnvironmentVariables
                         source.IncludeSubdirectories = includeSubs;
 
                         source.Created += watch;
+                        source.Changed += watch;
+                        source.Deleted += watch;
+                        source.Renamed += watch_Renamed;
                         source.Error += Watcher_Error;
                         // Properties and Dispose act on the newest watcher from here on.
                         watcher = source;

@@ -1,13 +1,14 @@
 using System;
 using System.Drawing;
 using System.Linq;
+using EnvironmentVariables.Drawing;
 
 namespace EnvironmentVariables
 {
     /// <summary>
     /// Maps a value in [0,1] onto a gradient through the given colors, spread evenly.
     /// </summary>
-    public class ColorBlender
+    public class ColorBlender : AColorGradientGenerator
     {
         private Color[] colorLandmarks;
 
@@ -16,7 +17,7 @@ namespace EnvironmentVariables
             this.colorLandmarks = colorLandmarks;
         }
 
-        public Color getColor(double value)
+        public override Color getColor(double value)
         {
             value = Math.Min(1, Math.Max(0, value));
             // With 3 landmarks and value 0.75, mapPosition is 1.5, which blends landmarks 1 and 2

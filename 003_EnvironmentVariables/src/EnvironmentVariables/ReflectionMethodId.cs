@@ -1,4 +1,3 @@
-using TELVOTRO_Spectronaut.API;
 using System;
 using System.Reflection;
 

@@ -1,5 +1,4 @@
 using System;
-using BGSMSEnums;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using TELVOTRO_Spectronaut.API;
 using System.Management;
 using System.IO;
 using Microsoft.VisualBasic.FileIO;

@@ -19,9 +19,9 @@ namespace System
 
         public LongBitArray(int size)
         {
-            // Floor division: a size of 100 gives one word and a size of 63 gives none. The
-            // indexer adds words later when needed.
-            int avail = (int)Math.Floor(((double)size) / (double)SUBBITSIZE);
+            // Rounded up: a size of 100 gives two words and a size of 63 gives one. The indexer
+            // adds words later when needed.
+            int avail = (int)Math.Ceiling(((double)size) / (double)SUBBITSIZE);
             data = new ulong[avail];
         }
 

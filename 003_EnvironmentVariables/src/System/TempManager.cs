@@ -59,7 +59,7 @@ namespace System
             // covers only the current main directory.
             if (appDataVersionDirPath != null)
             {
-                this.tempHistoryPath = appDataVersionDirPath + @"\tempfolders.hist";
+                this.tempHistoryPath = Path.Combine(appDataVersionDirPath, "tempfolders.hist");
             }
 
             this.processID = Process.GetCurrentProcess().Id;
@@ -204,13 +204,13 @@ namespace System
             String machineTempPath = getMachineIDTempDirectory(mainDir);
             // Example: main C:\Temp, prefix "App", machine "PC1" and pid 42 give
             // C:\Temp\AppPC1\42.
-            return machineTempPath + @"\" + this.processID;
+            return machineTempPath + Path.DirectorySeparatorChar + this.processID;
         }
 
         private string getMachineIDTempDirectory(string mainDir = null)
         {
             mainDir = mainDir == null ? this.temporaryMainPath : mainDir;
-            return mainDir + @"\" + this.softwarePrefix + this.machineID;
+            return mainDir + Path.DirectorySeparatorChar + this.softwarePrefix + this.machineID;
         }
 
         /// <summary>

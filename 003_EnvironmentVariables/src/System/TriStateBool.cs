@@ -4,6 +4,16 @@ using System.Collections.Generic;
 namespace System
 {
     /// <summary>
+    /// A bool that may also be unknown; the default value is UNKNOWN.
+    /// </summary>
+    public enum TriStateBool
+    {
+        UNKNOWN = 0,
+        TRUE = 1,
+        FALSE = 2
+    }
+
+    /// <summary>
     /// Orders UNKNOWN first, then TRUE, then FALSE, by mapping each value to a rank.
     /// </summary>
     public class TriStateTrueUnknownFalseOrder : IComparer<TriStateBool>

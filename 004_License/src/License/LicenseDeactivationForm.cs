@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using LicenseNS;
 using Telerik.WinControls;
 using System.IO;
-using EnvironmentVariablesNS;
 
 namespace License
 {
@@ -51,7 +50,7 @@ namespace License
             if (RadMessageBox.Show(ownerControl, "You are about to deactive this product license from your machine.\nThis can not be reverted, are you sure you want to continue?", 
 				"License Deactivation", MessageBoxButtons.YesNo, RadMessageIcon.Question) == DialogResult.Yes)
             {
-                var saveDialog = EnvironmentVariablesNS.SmartFileDialog.getSaveFileDialog("LicenseDeactivation");
+                var saveDialog = System.Windows.Forms.SmartFileDialog.getSaveFileDialog("LicenseDeactivation");
                 saveDialog.FileName = "deactivation.info";
                 if (saveDialog.ShowDialog(ownerControl) == DialogResult.OK)
                 {

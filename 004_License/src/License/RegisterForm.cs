@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using LicenseNS;
 using System.Threading.Tasks;
-using EnvironmentVariablesNS;
 using System.IO;
 using System.Linq;
 using Telerik.WinControls;
@@ -164,7 +163,7 @@ namespace License
                     RadMessageBox.Show(this, ActivationFailedLicenseWrongMessage, Text, MessageBoxButtons.OK, RadMessageIcon.Error);
                 }
                 else
-                if (result == RegistrationResult.TIMEOUT)
+                if (result == RegistrationResult.TIMEOUT || result == RegistrationResult.FAILED)
                 {
                     // Message Box stating no internet -> ask for offline activation
                     if (RadMessageBox.Show(this, "Online activation not possible: Unable to reach activation server.\nDo you want to activate via email?", Text, MessageBoxButtons.YesNo, RadMessageIcon.Info) == System.Windows.Forms.DialogResult.Yes)
@@ -205,8 +204,8 @@ namespace License
 			{
                 var licenseHandler = new LicenseNS.License(softwareID, licensePath, productVersionNr);
                 // The chosen file is validated before anything is moved. Only VALID is accepted.
-                LicenseCheckResult LCR = licenseHandler.checkLicenseFile(softwareID, openDialog.FileName, out licenseFile);
-				if (LCR == LicenseCheckResult.VALID)
+                LicenseResult LCR = licenseHandler.checkLicenseFile(softwareID, openDialog.FileName, out licenseFile);
+				if (LCR == LicenseResult.VALID)
 				{
 					if (createLicenseFile)
 					{

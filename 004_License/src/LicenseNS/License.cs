@@ -450,7 +450,7 @@ namespace LicenseNS
 
                 var destination = (licenseFileDest != null) ? licenseFileDest : this.LICENSEFILE;
 
-                if (serverChecksum.Equals(localChecksum))
+                if (localChecksum.Equals(serverChecksum))
                 {
                     var activationDate = Util.getTimeStampString();
 

@@ -8,7 +8,6 @@ using GuiTemplates.Coloring;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using TELVOTROStatistics.Stats;
-using GuiTemplates.Templates;
 
 namespace ChartLib.Elements.BoxPlot
 {
@@ -403,7 +402,8 @@ namespace ChartLib.Elements.BoxPlot
             BoxObj box = new BoxObj(centerX, entry.Q3(UseLogScale), .8, entry.Q3(UseLogScale) - entry.Q1(UseLogScale),
                 entry.BoxBorderColor, entry.BoxFillColor);
             box.IsClippedToChartRect = true;
-            box.ZOrder = ZOrder.D_BehindAxis;
+            // Behind the curves, so the mean markers show on top of the box.
+            box.ZOrder = ZOrder.E_BehindCurves;
             graphPane.GraphObjList.Add(box);
 
             //create the dashed line from the lower whisker to the upper whisker

@@ -8,7 +8,6 @@ using ChartLib.Elements;
 using EnvironmentVariables;
 using GuiTemplates;
 using GuiTemplates.Coloring;
-using GuiTemplates.Forms.FilterForms;
 using ZedGraph;
 
 namespace ChartLib.Elements.BoxPlot

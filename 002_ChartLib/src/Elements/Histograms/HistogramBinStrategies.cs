@@ -1,4 +1,3 @@
-using TELVOTROStatistics;
 using TELVOTROStatistics.Stats;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using TELVOTROStatistics;
 using TELVOTROStatistics.Stats;
 using CustomDataStructures;
 using EnvironmentVariables;

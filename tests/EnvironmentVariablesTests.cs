@@ -1,0 +1,299 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.Threading;
+using CachingFramework;
+using EnvironmentVariables;
+using Xunit;
+
+public class BindChangerShortNameTarget { }
+
+namespace Tests.EnvTypes
+{
+    public class ShortNameOnlyTarget { }
+}
+
+namespace Tests
+{
+    public class EnvironmentVariablesTests
+    {
+        static string NewDir()
+        {
+            string d = Path.Combine(Path.GetTempPath(), "evt_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(d);
+            return d;
+        }
+
+        static void WaitFor(Func<bool> done)
+        {
+            for (int i = 0; i < 100 && !done(); i++) Thread.Sleep(100);
+        }
+
+        [Fact]
+        public void TempManager_KeepsOwnAndRunningPidFolders_RemovesEndedOnes()
+        {
+            string main = NewDir();
+            string machineDir = Path.Combine(main, "T" + Environment.MachineName);
+            foreach (string d in new[] { "99999999", "1", "notapid" }) Directory.CreateDirectory(Path.Combine(machineDir, d));
+            TempManager.InitializeTempManager(main, "T", null);
+            Assert.False(Directory.Exists(Path.Combine(machineDir, "99999999")));
+            Assert.True(Directory.Exists(Path.Combine(machineDir, "1")));
+            Assert.True(Directory.Exists(Path.Combine(machineDir, "notapid")));
+            string own = TempManager.GetTemporaryDirectory();
+            Assert.Equal(Path.Combine(machineDir, Process.GetCurrentProcess().Id.ToString()), own);
+            File.WriteAllText(Path.Combine(own, "x.tmp"), "x");
+            TempManager.ClearTemp();
+            Assert.False(Directory.Exists(own));
+            Assert.Throws<ApplicationException>(() => TempManager.InitializeTempManager(main, "T", null));
+        }
+
+        [Fact]
+        public void BufferedFileSystemWatch_PassesQueuedEventsOn_AlsoAfterReconnect()
+        {
+            string dir = NewDir();
+            var created = new List<string>();
+            var deleted = new List<string>();
+            using (var watch = new BufferedFileSystemWatch(dir))
+            {
+                watch.Created += (s, e) => { lock (created) created.Add(e.Name); };
+                watch.Deleted += (s, e) => { lock (deleted) deleted.Add(e.Name); };
+                File.WriteAllText(Path.Combine(dir, "a.txt"), "a");
+                File.WriteAllText(Path.Combine(dir, "b.txt"), "b");
+                WaitFor(() => { lock (created) return created.Count >= 2; });
+                Assert.Equal(new[] { "a.txt", "b.txt" }, created.ToArray());
+                // an error on the watcher makes it reconnect; every kind of event must still come
+                typeof(BufferedFileSystemWatch).GetMethod("Watcher_Error", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(watch, new object[] { null, new ErrorEventArgs(new IOException("gone")) });
+                File.Delete(Path.Combine(dir, "a.txt"));
+                WaitFor(() => { lock (deleted) return deleted.Count >= 1; });
+                Assert.Equal(new[] { "a.txt" }, deleted.ToArray());
+            }
+        }
+
+        [Theory]
+        [InlineData(VariableCutType.CUT_END, "fixed_abcdefghij.txt")]
+        [InlineData(VariableCutType.CUT_FRONT, "fixed_qrstuvwxyz.txt")]
+        public void FileNameEngine_CutsOnlyVariableBlocksToTheLimit_OnTheChosenSide(VariableCutType cut, string expected)
+        {
+            var engine = new FileNameEngine(20);
+            engine.AddFixedElement("fixed");
+            engine.AddVariableElement("abcdefghijklmnopqrstuvwxyz", cut);
+            Assert.Equal(expected, engine.BuildPreferedFileName(".txt"));
+            engine.Reset();
+            engine.AddFixedElement("a:b");
+            engine.AddVariableElement("c?d");
+            Assert.Equal("a_b_c_d.txt", engine.BuildPreferedFileName(".txt"));
+        }
+
+        [Fact]
+        public void BasicPatternNameGenerator_ReplacesTokens_DropsUnknownOnes()
+        {
+            DateTime now = DateTime.Now;
+            string name = BasicPatternNameGenerator.BuildNameForExperimentOutputFolder("exp", "1.2",
+                "$[YEAR]$-$[MONTH]$_$[EXPERIMENT-NAME]$_$[SOFTWARE-VERSION]$$[NOPE]$:x");
+            Assert.Equal(now.Year + "-" + now.Month.ToString("00") + "_exp_1.2_x", name);
+            Assert.Equal("a$[YEAR]$[MONTH]$[DAY]$", BasicPatternNameGenerator.ToNewNamePattern("a[DATE]"));
+        }
+
+        [Fact]
+        public void RawFileNameMetaParser_ReadsValuesBySchemaPosition()
+        {
+            var parser = new RawFileNameMetaParser("Date_[CONDITION]_R[REPLICATENR]_F[FRACTION]");
+            Assert.True(parser.TryParseFileNamePattern("0101_Ctrl_R12b3_F7", out string cond, out int rep, out string frac));
+            Assert.Equal(("Ctrl", 12, "7"), (cond, rep, frac));
+            Assert.False(parser.TryParseFileNamePattern("0101_Ctrl_Rx", out cond, out rep, out frac));
+            Assert.Equal(("Ctrl", 0, "NA"), (cond, rep, frac));
+        }
+
+        [Fact]
+        public void Counters_CountSparseFullAndAllProfiles()
+        {
+            IProfileCountStrategy byParent = new ProfileIDCounter();
+            IProfileCountStrategy byPrecursor = new PrecursorBasedProfileIDCounter();
+            foreach (var c in new[] { byParent, byPrecursor })
+            {
+                c.Add("A", "p1", true); c.Add("A", "p2", true); c.Add("B", "p3", false);
+                c.finishedRun(true);
+                c.Add("A", "p1", false); c.Add("C", "p4", true);
+                c.finishedRun(false);
+            }
+            // A was seen only unidentified in run 2: no longer full by parent, still full by its precursor p2
+            Assert.Equal((2, 0, 3), (byParent.SparseCount, byParent.FullCount, byParent.AllCount));
+            Assert.Equal((2, 1, 3), (byPrecursor.SparseCount, byPrecursor.FullCount, byPrecursor.AllCount));
+        }
+
+        [Fact]
+        public void ColorBlender_BlendsBetweenNeighbouringLandmarks()
+        {
+            var blender = new ColorBlender(Color.Red, Color.Lime, Color.Blue);
+            Assert.Equal(Color.FromArgb(255, 0, 128, 128).ToArgb(), blender.getColor(0.75).ToArgb());
+            Assert.Equal(Color.Blue.ToArgb(), blender.getColor(7).ToArgb());
+            EnvironmentVariables.Drawing.AColorGradientGenerator gen = blender;
+            Assert.Equal(Color.Red.ToArgb(), gen.getColor(gen.Min).ToArgb());
+        }
+
+        [Fact]
+        public void DebugUtils_ReportsAStackOnlyTheFirstTime()
+        {
+            var seen = new List<bool>();
+            for (int i = 0; i < 2; i++) seen.Add(DebugUtils.monitorStack());
+            Assert.Equal(new[] { true, false }, seen);
+        }
+
+        [Fact]
+        public void BenchmarkDataCollector_DropsValuesBeforeInitialize_FillsMissingCells()
+        {
+            BenchmarkDataCollector.AddToBenchmarkReport(1, "a", 9);
+            BenchmarkDataCollector.Initialize();
+            Assert.Equal("-\t-", BenchmarkDataCollector.GetBenchmarkReportRowData(1, "\t", "-", new[] { "a", "b" }));
+            BenchmarkDataCollector.AddToBenchmarkReport(2, "b", 3);
+            Assert.Equal("-\t3", BenchmarkDataCollector.GetBenchmarkReportRowData(2, "\t", "-", new[] { "a", "b" }));
+        }
+
+        enum Unit { [EnumPropertyDisplayName("Mass", "Da")] M, Plain }
+
+        [Fact]
+        public void EnumPropertyDisplayName_GivesNameAndAnnotation_FallsBackToMemberName()
+        {
+            Assert.Equal("Mass", EnumPropertyDisplayName.GetDisplayName(Unit.M));
+            Assert.Equal("Da", EnumPropertyDisplayName.GetAnnotation(Unit.M));
+            Assert.Equal("Plain", EnumPropertyDisplayName.GetDisplayName(Unit.Plain));
+        }
+
+        public class Node
+        {
+            [ReflectionMethodId(ReflectionMethodKeys.OUTPUT)]
+            public object Output() { return "out"; }
+        }
+
+        [Fact]
+        public void ReflectionMethodId_CallsTheMethodMarkedWithTheKey()
+        {
+            Assert.Equal("out", ReflectionMethodId.getValue(new Node(), ReflectionMethodKeys.OUTPUT));
+            Assert.Null(ReflectionMethodId.getValue(new Node(), ReflectionMethodKeys.SETTINGS));
+        }
+
+        [Fact]
+        public void ExtensionMethods_CsvCellsRoundTrip_PeptideCase()
+        {
+            string line = "a," + "x,\"y".ToCSVCell(',') + ",c";
+            Assert.Equal(new[] { "a", "x,\"y", "c" }, line.ContextSplit(','));
+            Assert.Equal(new[] { "\"a", "b" }, "\"a,b".ContextSplit(','));
+            Assert.Equal("AC(ox)D", "ac(ox)d".ToUpperPeptideSequence());
+            var list = new List<int> { 1 };
+            list.SetIndex(3, 5);
+            Assert.Equal(new[] { 1, 0, 0, 5 }, list);
+        }
+
+        [Fact]
+        public void LongBitArray_SizedWithInitValue_SetsEveryBit_AndIncrementCarries()
+        {
+            var bits = new LongBitArray(100, true);
+            Assert.True(bits[99]);
+            var counter = new LongBitArray(64, true);
+            counter.Increment();
+            Assert.False(counter[63]);
+            Assert.True(counter[64]);
+        }
+
+        [Fact]
+        public void TriStateBool_ParsesNullableBool_OrdersUnknownTrueFalse_PairIsMutable()
+        {
+            Assert.Equal(TriStateBool.UNKNOWN, TriStateBoolMethods.Parse(null));
+            var sorted = new List<TriStateBool> { TriStateBool.FALSE, TriStateBool.TRUE, TriStateBool.UNKNOWN };
+            sorted.Sort(new TriStateTrueUnknownFalseOrder());
+            Assert.Equal("UNKNOWN,TRUE,FALSE", string.Join(",", sorted));
+            var pair = new Pair<int, string>(1, "a");
+            pair.Second = "b";
+            Assert.NotEqual(new Pair<int, string>(1, "b"), pair);
+        }
+
+        class Observable : AbstractObservable<string>
+        {
+            public int Subscribes;
+            protected override void onSubscribe() { Subscribes++; }
+            public override void Dispose() { }
+            public void Send(string m) { NotifyObservers(m); }
+        }
+
+        class Observer : IObserver<string>
+        {
+            public List<string> Got = new List<string>();
+            public void OnNext(string v) { Got.Add(v); }
+            public void OnError(Exception e) { }
+            public void OnCompleted() { }
+        }
+
+        [Fact]
+        public void AbstractObservable_NotifiesSubscribedObserversOnly()
+        {
+            var o = new Observable();
+            var a = new Observer();
+            Assert.Same(o, o.Subscribe(a));
+            o.Send("1");
+            o.Unsubscribe(a);
+            o.Send("2");
+            Assert.Equal(new[] { "1" }, a.Got);
+            Assert.Equal(1, o.Subscribes);
+        }
+
+        [Serializable]
+        public class Stored { public int Number; public string Text { get; set; } }
+
+        [Fact]
+        public void ObfuscationFieldSurrogateSelector_RestoresFieldsByName()
+        {
+            var ms = new MemoryStream();
+            new BinaryFormatter().Serialize(ms, new Stored { Number = 7, Text = "t" });
+            ms.Position = 0;
+            var back = (Stored)new BinaryFormatter { SurrogateSelector = new ObfuscationFieldSurrogateSelector() }.Deserialize(ms);
+            Assert.Equal((7, "t"), (back.Number, back.Text));
+        }
+
+        [Fact]
+        public void BindChanger_FallsBackToOtherAssemblies_AndToTheShortName()
+        {
+            var binder = new BindChanger(typeof(EnvironmentVariablesTests));
+            Assert.Equal(typeof(BindChangerShortNameTarget), binder.BindToType("Gone.Assembly", "BindChangerShortNameTarget"));
+            Assert.Equal(typeof(Tests.EnvTypes.ShortNameOnlyTarget), binder.BindToType("Gone.Assembly", "Old.Place.ShortNameOnlyTarget"));
+            Assert.Equal(typeof(Tests.EnvTypes.ShortNameOnlyTarget), binder.BindToType("Gone.Assembly", "ShortNameOnlyTarget"));
+        }
+
+        [Fact]
+        public void SerialController_RestrictionOff_AcceptsAnySerial()
+        {
+            Assert.Same(TELVOTROSerialController.getInstance(), TELVOTROSerialController.getInstance());
+            TELVOTROSerialController.getInstance().CheckSerial("file.raw", " unknown ");
+        }
+
+        [Fact]
+        public void Util_TimeStampRoundTrips_NumbersParseInAnyCulture()
+        {
+            DateTime t = new DateTime(2021, 3, 4, 5, 6, 7);
+            Assert.Equal(t, Util.parseDateTimeStampString(Util.getTimeStampString(t)));
+            Assert.Throws<FormatException>(() => Util.parseDateTimeStampString("04.03.2021"));
+            Assert.Equal(1234.5, Util.SafeParse("1.234,5"));
+            Assert.Equal(0.5, Util.SafeParse("0,5"));
+            Assert.True(double.IsNaN(Util.SafeParse("abc")));
+            Assert.False(Util.TrySafeParse("NaN", false, out double r));
+            Assert.Equal("my_file_.txt", "my:file?.txt".toValidFileName());
+            Assert.Equal("07", Util.fillString("7", 2, "0"));
+            Assert.Equal("abc..", Util.TrimLabel("abcdefg", false, 5));
+        }
+
+        [Fact]
+        public void Util_RegServiceAddressesComeFromSettings_RunningInstancesIncludeThisProcess()
+        {
+            Assert.NotEmpty(Util.getAvailableRegServiceIPS());
+            Assert.StartsWith("http://127.0.0.1", Util.getTELVOTROInternalRegServiceIP());
+            int me = Process.GetCurrentProcess().Id;
+            Assert.Contains(me, Util.getAllRunnintInstancesProcessIds(true));
+            Assert.DoesNotContain(me, Util.getAllRunnintInstancesProcessIds(false));
+        }
+    }
+}
