@@ -28,6 +28,7 @@ namespace LicenseManager
         {
             editable.set(true);
             emailFolder.set(TELVOTRORegistrationUtil.Util.getEmailsPath());
+            emailFolder.ValueChanging += tmpDir_ValueChanging;
         }
 
         public static LicenseManagerProperties getInstance()

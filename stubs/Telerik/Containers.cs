@@ -4,6 +4,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
@@ -48,8 +49,10 @@ namespace Telerik.WinControls.UI
         public Size SplitterCorrection { get => splitterCorrection; set { splitterCorrection = value; Changed(); } }
     }
 
-    public class SplitPanel : Panel
+    public class SplitPanel : Panel, ISupportInitialize
     {
+        void ISupportInitialize.BeginInit() => SuspendLayout();
+        void ISupportInitialize.EndInit() => ResumeLayout();
         RootRadElement root;
         public SplitPanel() { SizeInfo = new SplitPanelSizeInfo(this); }
         public SplitPanelSizeInfo SizeInfo { get; }
@@ -70,8 +73,10 @@ namespace Telerik.WinControls.UI
     /// <summary>Lays its SplitPanels side by side (Orientation.Vertical: vertical splitters) or one
     /// above the other. A Relative panel takes its RelativeRatio share; the others share the rest,
     /// weighted by 1 + AutoSizeScale. Dragging a splitter makes both neighbours Relative.</summary>
-    public class RadSplitContainer : Panel
+    public class RadSplitContainer : Panel, ISupportInitialize
     {
+        void ISupportInitialize.BeginInit() => SuspendLayout();
+        void ISupportInitialize.EndInit() => ResumeLayout();
         const int SplitterWidth = 4;
         RootRadElement root;
         Orientation orientation = Orientation.Vertical;

@@ -4,6 +4,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -61,8 +62,10 @@ namespace Telerik.WinControls.UI
     /// <summary>A tree view with Telerik's typed nodes and events. With MultiSelect, Ctrl+click adds
     /// nodes to SelectedNodes; with AutoCheckChildNodes a check mark goes down to the children and,
     /// with TriStateMode, a parent is checked when all its children are.</summary>
-    public class RadTreeView : TreeView
+    public class RadTreeView : TreeView, ISupportInitialize
     {
+        void ISupportInitialize.BeginInit() => SuspendLayout();
+        void ISupportInitialize.EndInit() => ResumeLayout();
         readonly List<RadTreeNode> selected = new List<RadTreeNode>();
         SortOrder sortOrder = SortOrder.None;
         bool checking;

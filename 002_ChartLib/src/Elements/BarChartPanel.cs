@@ -48,7 +48,7 @@ namespace ChartLib.Elements
 
             // usePercentage is created in initGraphPane, which must already have run by this point
             // or this line throws. SortedOverlay stands for relative mode.
-            usePercentage.Checked = BarSettings.Type == BarType.SortedOverlay; // using sorted overlay as temp type for relative
+            usePercentage.Checked = BarSettings.Type == BarType.SortedOverlay || BarSettings.Type == BarType.PercentStack; // using sorted overlay as temp type for relative
             setColorCoding(gradientColors, gradientBoundaries);
 
             setBarChartSettings();
@@ -199,17 +199,19 @@ namespace ChartLib.Elements
             // switching type.
             if (BarSettings.Type != BarType.Cluster)
             {
+                // Stacked bars stay stacked: relative stacks become PercentStack.
+                bool stacked = BarSettings.Type == BarType.Stack || BarSettings.Type == BarType.PercentStack;
 
 
                 if (usePercentage.Checked)
                 {
-                    BarSettings.Type = BarType.SortedOverlay;
+                    BarSettings.Type = stacked ? BarType.PercentStack : BarType.SortedOverlay;
                     graphPane.YAxis.Title.Text = "Relative " + originalYAxis;
 
                 }
                 else
                 {
-                    BarSettings.Type = BarType.Overlay;
+                    BarSettings.Type = stacked ? BarType.Stack : BarType.Overlay;
                     graphPane.YAxis.Title.Text = originalYAxis;
                 }
                 resetAxis(false);
@@ -450,9 +452,9 @@ namespace ChartLib.Elements
             {
                 // Syncs the check mark with the current bar type in case the type was changed
                 // directly.
-                if (BarSettings.Type == BarType.Overlay || BarSettings.Type == BarType.SortedOverlay)
+                if (BarSettings.Type != BarType.Cluster)
                 {
-                    usePercentage.Checked = BarSettings.Type == BarType.SortedOverlay;
+                    usePercentage.Checked = BarSettings.Type == BarType.SortedOverlay || BarSettings.Type == BarType.PercentStack;
                 }
                 itemList.Add(usePercentage);
             }

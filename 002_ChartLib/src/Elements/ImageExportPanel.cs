@@ -79,7 +79,8 @@ namespace ChartLib.Elements
 				sfd.FileName = this.exportName;
 				if (sfd.ShowDialog(this.FindForm()) == DialogResult.OK)
 				{
-					img.Save(sfd.FileName);
+					// The format follows the chosen filter: PNG, JPG or BMP.
+					img.Save(sfd.FileName, new[] { System.Drawing.Imaging.ImageFormat.Png, System.Drawing.Imaging.ImageFormat.Jpeg, System.Drawing.Imaging.ImageFormat.Bmp }[sfd.FilterIndex - 1]);
 					this.Dispose();
 				}
 				else
@@ -199,7 +200,7 @@ namespace ChartLib.Elements
 		{
 			double result = 0;
 			uint uresult = 0;
-			e.Cancel = !EnvironmentVariables.Util.TrySafeParse(e.NewValue, false, out result) && result > 0 && result < 10000;
+			e.Cancel = !(EnvironmentVariables.Util.TrySafeParse(e.NewValue, false, out result) && result > 0 && result < 10000);
 			// Only positive whole numbers pass. Zero, signs and decimals cancel the edit.
 			e.Cancel = e.Cancel || !uint.TryParse(e.NewValue, out uresult) || uresult == 0;
 		}
