@@ -202,8 +202,11 @@ namespace Tests
             chart.addData(new ChartLib.DataSet(new double[] { 3, 6 }, new[] { "a", "b" }, "two", true));
             Assert.Equal(BarType.PercentStack, chart.BarSettings.Type);
             Assert.Equal(new double[] { 100, 100 }, StackTotals(chart.GraphPane, 2), new DoubleComparer());
+            chart.setYLabel("Users");
             chart.setUsePercentage(false);
             Assert.Equal(BarType.Stack, chart.BarSettings.Type);
+            chart.setUsePercentage(true);
+            Assert.Equal("Relative Users", chart.GraphPane.YAxis.Title.Text);
         }
 
         [Fact]
@@ -370,7 +373,10 @@ namespace Tests
             Assert.Equal(new[] { a.GraphPane, b.GraphPane }, master.getGraphControl().MasterPane.PaneList);
 
             var legend = Own(a.GetCustomZedGraphLegend());
-            Assert.Equal(new[] { "a" }, legend.Controls[0].Controls.Cast<Control>().Select(c => c.Text));
+            var item = (RadLabel)legend.Controls[0].Controls[0];
+            Assert.Equal("a", item.Text);
+            // The unfilled line's box is empty inside its border.
+            Assert.Equal(0, ((Bitmap)item.Image).GetPixel(15, 4).A);
 
             var gradient = Own(new ColorGradientLegendPanel(new ColorBlender(Color.Blue, Color.Red)) { Size = new Size(120, 40) });
             using (var bmp = new Bitmap(120, 40))

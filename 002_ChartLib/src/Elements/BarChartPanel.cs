@@ -222,6 +222,15 @@ namespace ChartLib.Elements
             }
         }
 
+        /// <summary>
+        /// Keeps the plain label, so the Relative switch can put "Relative " in front of it.
+        /// </summary>
+        public override void setYLabel(string ylabel)
+        {
+            base.setYLabel(ylabel);
+            originalYAxis = ylabel;
+        }
+
         public ZedGraphControl getGraphControl() {
             return graphControl;
         }

@@ -150,7 +150,8 @@ namespace ChartLib.Elements {
 					legendItems.Add(new BoxLegendItem(barItem.Label.Text, barItem.Bar.Border.Color, barItem.Bar.Fill.Color, barItem.Bar.Border.Style, (int)barItem.Bar.Border.Width));
 				} else if (curveItem is LineItem) {
 					LineItem lineItem = (LineItem)curveItem;
-					legendItems.Add(new BoxLegendItem(lineItem.Label.Text, lineItem.Line.Color, lineItem.Line.Fill.Color, lineItem.Line.Style, (int)lineItem.Line.Width));
+					// An unfilled line keeps ZedGraph's unused default fill colour, so its box stays empty.
+					legendItems.Add(new BoxLegendItem(lineItem.Label.Text, lineItem.Line.Color, lineItem.Line.Fill.IsVisible ? lineItem.Line.Fill.Color : Color.Transparent, lineItem.Line.Style, (int)lineItem.Line.Width));
 				}
 			}
 
