@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
@@ -65,10 +66,11 @@ namespace Tests
                 File.WriteAllText(Path.Combine(dir, "a.txt"), "a");
                 File.WriteAllText(Path.Combine(dir, "b.txt"), "b");
                 WaitFor(() => { lock (created) return created.Count >= 2; });
-                Assert.Equal(new[] { "a.txt", "b.txt" }, created.ToArray());
+                Assert.Equal(new[] { "a.txt", "b.txt" }, created.OrderBy(n => n).ToArray()); // Mono polls the folder: no set order
                 // an error on the watcher makes it reconnect; every kind of event must still come
                 typeof(BufferedFileSystemWatch).GetMethod("Watcher_Error", BindingFlags.NonPublic | BindingFlags.Instance)
                     .Invoke(watch, new object[] { null, new ErrorEventArgs(new IOException("gone")) });
+                Thread.Sleep(1500); // Mono's polling watcher takes its first snapshot after starting
                 File.Delete(Path.Combine(dir, "a.txt"));
                 WaitFor(() => { lock (deleted) return deleted.Count >= 1; });
                 Assert.Equal(new[] { "a.txt" }, deleted.ToArray());

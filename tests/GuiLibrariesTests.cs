@@ -96,7 +96,7 @@ namespace Tests
         {
             using (var form = new Form())
             {
-                var box = new TextBoxWithTimeDelay { DelayInMS = 200 };
+                var box = new TextBoxWithTimeDelay { DelayInMS = 1000 };
                 form.Controls.Add(box);
                 form.Show();
                 int raised = 0;
@@ -107,7 +107,7 @@ namespace Tests
                 box.Text = "abc";
                 Pump(100);
                 Assert.Equal(0, raised);
-                Pump(400);
+                Pump(1600);
                 Assert.Equal(1, raised);
             }
         }

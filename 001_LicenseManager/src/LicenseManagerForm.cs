@@ -33,6 +33,7 @@ namespace LicenseManager {
         private static readonly string REMOVE_COLUMN_NAME = "Remove From DB";
         private static readonly string ZOHO_LINK_COLUMN_NAME = "Link with ZOHO";
         private static readonly string INVALIDATE_COLUMN_NAME = "Invalidate";
+        private static readonly string NO_KEY_ISSUED = "No key was issued for this address!";
 
         private static Regex serialRegex = new Regex(@"\[.*SERIAL.*\]", RegexOptions.Compiled);
         private static Regex downloadLinkRegex = new Regex(@"\[.*INSTALLER.*\]", RegexOptions.Compiled);
@@ -805,7 +806,7 @@ namespace LicenseManager {
             if (performLicenseKeyGenerationChecks(false)) {
 
                 USBKeySelection selectionDialog = new USBKeySelection();
-                if (selectionDialog.ShowDialog() == DialogResult.OK) {
+                if (selectionDialog.ShowDialog() == DialogResult.OK && selectionDialog.getSelected().Length > 0) {
                     bool isPerpetual = IsPerpetualAndReset();
 
                     DriveInfo[] selectedDrives = selectionDialog.getSelected();
@@ -859,7 +860,13 @@ namespace LicenseManager {
 
                     string email = getEmailAddresses()[0];
                     string name = selectedSoftwareItem.product.Replace(" ", "");
-                    string serial = generator.generate(email, softwareID).LicenseKey;
+                    LicenseInfo info = generator.generate(email, softwareID);
+                    if (info == null) {
+                        this.licenseKey = NO_KEY_ISSUED;
+                        update(++i, drives.Length, email);
+                        continue;
+                    }
+                    string serial = info.LicenseKey;
                     string driveID = EnvironmentVariables.Util.getDriveID(drivePath);
                     Encryptor encrypt = new Encryptor();
                     string encryptedSoftwareID = encrypt.encrypt(encrypt.encrypt(softwareID, null), driveID);
@@ -908,6 +915,11 @@ namespace LicenseManager {
                 for (int k = 0; k < i; ++k) {
                     string email = emailAddresses[j].Trim();
                     LicenseInfo info = generator.generate(email, selectedSoftwareItem.id);
+                    if (info == null) {
+                        this.licenseKey = NO_KEY_ISSUED;
+                        update(++current, total, email);
+                        continue;
+                    }
                     string licenseKey = info.LicenseKey;
                     this.licenseKey = licenseKey;
                     dao.getLicenseInfo(licenseKey, selectedSoftwareItem.id, true);

@@ -21,8 +21,9 @@ namespace Telerik.WinControls.UI
         protected GridViewColumn(DataGridViewColumn column) { Column = column; column.Tag = this; }
         public string Name { get => Column.Name; set => Column.Name = value; }
         public string HeaderText { get => Column.HeaderText; set => Column.HeaderText = value; }
-        public bool IsVisible { get => Column.Visible; set => Column.Visible = value; }
-        public bool ReadOnly { get => Column.ReadOnly; set => Column.ReadOnly = value; }
+        // Mono's DataGridView reports no state change for these two: the grid is told here.
+        public bool IsVisible { get => Column.Visible; set { Column.Visible = value; (Column.DataGridView as RadGridView)?.Raise(NotifyCollectionChangedAction.ItemChanged); } }
+        public bool ReadOnly { get => Column.ReadOnly; set { Column.ReadOnly = value; (Column.DataGridView as RadGridView)?.Raise(NotifyCollectionChangedAction.ItemChanged, false); } }
         public int Index => Column.DisplayIndex;
         public bool VisibleInColumnChooser { get; set; } = true;
     }
@@ -48,7 +49,12 @@ namespace Telerik.WinControls.UI
         readonly RadGridView grid;
         internal GridViewColumnCollection(RadGridView grid) { this.grid = grid; }
         public GridViewDataColumn this[string name] => GridViewDataColumn.Of(grid.BaseColumns[name]);
-        public void Add(GridViewColumn column) => grid.BaseColumns.Add(column.Column);
+        /// <summary>A column without a name gets a unique one, so it can be found and remembered by name.</summary>
+        public void Add(GridViewColumn column)
+        {
+            if (String.IsNullOrEmpty(column.Name)) column.Name = "column" + (grid.BaseColumns.Count + 1);
+            grid.BaseColumns.Add(column.Column);
+        }
         public void Move(int oldIndex, int newIndex)
         {
             List<DataGridViewColumn> order = grid.Ordered;
@@ -191,6 +197,9 @@ namespace Telerik.WinControls.UI
                 Snapshot();
                 binding = true;
                 base.DataSource = value;
+                // Mono binds a list that is no IBindingList read-only: edit what the property can set, as Telerik does.
+                foreach (DataGridViewColumn c in base.Columns)
+                    if (c.IsDataBound) c.ReadOnly = ListBindingHelper.GetListItemProperties(value)[c.DataPropertyName]?.IsReadOnly ?? true;
                 Restore();
                 binding = false;
                 Snapshot();

@@ -44,7 +44,7 @@ namespace LicenseManager.Perspectives
         private void productsTree_SelectedNodeChanged(object sender, RadTreeViewEventArgs e)
         {
             string dir = getSelectedProductEmailDir();
-            newTemplateButton.Enabled = false;
+            newTemplateButton.Enabled = dir != null;
             if (dir != null)
             {
                 string[] responseEmails = Directory.GetFiles(dir,"*.html");
