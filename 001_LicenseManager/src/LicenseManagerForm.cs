@@ -1086,7 +1086,7 @@ namespace LicenseManager {
         }
 
         private void generateLicenseFileButton_Click(object sender, EventArgs e) {
-            if (!String.IsNullOrEmpty(licenseFileTextBox.Text)) {
+            if (!String.IsNullOrEmpty(licenseFileTextBox.Text) && File.Exists(regFileDestTextBox.Text)) {
                 createLicenseFile(regFileDestTextBox.Text, licenseFileTextBox.Text);
             }
         }

@@ -186,7 +186,8 @@ namespace Telerik.WinControls.UI
             binding = true;
             for (int i = 0; i < order.Count; i++)
                 if (base.Columns[i] != order[i]) { base.Columns.Remove(order[i]); base.Columns.Insert(i, order[i]); }
-            for (int i = 0; i < order.Count; i++) order[i].DisplayIndex = i;
+            // Mono renumbers all columns on each set, ties in random order: each one in turn goes behind all others.
+            for (int i = 0; i < order.Count; i++) order[i].DisplayIndex = order.Count;
             binding = quiet;
         }
 

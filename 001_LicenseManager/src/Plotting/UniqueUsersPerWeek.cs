@@ -75,7 +75,7 @@ namespace LicenseManager.Plotting
 
         /// <summary>
         /// Returns the chart only for a UsageDatagridItem array; anything else, including null,
-        /// yields null. An empty array gives no intervals and fails when the trend is read.
+        /// yields null, as does an array with no records.
         /// </summary>
         public override RadPanel getPanel(object selectedObject)
         {
@@ -110,6 +110,7 @@ namespace LicenseManager.Plotting
                     // one interval counts once.
                     uniqueUsers[key].Add(item.getLicenseInfo().LicenseKey);
                 }
+                if (uniqueUsers.Count == 0) return null;
 
                 List<string> dates = new List<string>();
                 List<double> values = new List<double>();
@@ -157,10 +158,10 @@ namespace LicenseManager.Plotting
                 sum /= values.Count;
 
                 double implicitFuture = trend[trend.Length - 1];
-                // Needs at least two intervals or this index is out of range. The floor of 1 keeps
+                // A single interval is its own previous one. The floor of 1 keeps
                 // a near-zero or negative trend value from dividing by zero or flipping the sign;
                 // e.g. trend 0.4 then 3 gives (3-1)/1*100 = 200%.
-                double implictPrevious = Math.Max(1,trend[trend.Length - 2]);
+                double implictPrevious = Math.Max(1,trend[Math.Max(0, trend.Length - 2)]);
 
                 var growth = ((implicitFuture - implictPrevious) / implictPrevious) * 100;
                 growth = Math.Round(growth,2);

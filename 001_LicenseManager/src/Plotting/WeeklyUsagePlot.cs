@@ -282,9 +282,9 @@ namespace LicenseManager.Plotting
                     chart.CustomXAxisScale = new DateTimeXLabel(centerLabels.ToArray());
 
                     double implicitFuture = trend[trend.Length - 1];
-                    // Needs at least two intervals; the floor of 1 avoids dividing by zero or a
+                    // A single interval is its own previous one; the floor of 1 avoids dividing by zero or a
                     // negative base, as in UniqueUsersPerWeek.
-                    double implictPrevious = Math.Max(1,trend[trend.Length - 2]);
+                    double implictPrevious = Math.Max(1,trend[Math.Max(0, trend.Length - 2)]);
 
 
                     var growth = ((implicitFuture - implictPrevious) / implictPrevious) * 100;

@@ -110,13 +110,21 @@ namespace EnvironmentVariables
         }
 
         /// <summary>
-        /// Saves what url points to in the file destination. Throws when the download fails.
+        /// Saves what url points to in the file destination; after a failed download there is no file.
         /// </summary>
         public static void DownloadFile(string url, string destination)
         {
-            using (WebClient client = new WebClient())
+            try
             {
-                client.DownloadFile(url, destination);
+                using (WebClient client = new WebClient())
+                {
+                    client.DownloadFile(url, destination);
+                }
+            }
+            catch (Exception)
+            {
+                // The caller tells a failed download by the missing file.
+                if (File.Exists(destination)) File.Delete(destination);
             }
         }
 

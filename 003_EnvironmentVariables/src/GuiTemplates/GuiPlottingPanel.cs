@@ -35,7 +35,7 @@ namespace GuiTemplates
         /// </summary>
         public ContextDropDownMenu<T> addNewContextDropDownMenu<T>(string title)
         {
-            var menu = new ContextDropDownMenu<T>(title);
+            var menu = new ContextDropDownMenu<T>(title, areas.Count);
             areas.Add(menu);
             var splitPanel = new SplitPanel();
             splitPanel.Controls.Add(menu);
@@ -61,9 +61,11 @@ namespace GuiTemplates
             private Panel host = new Panel();
             private PlottingSelectionItem current;
             private object selection;
+            private int first;
 
-            internal ContextDropDownMenu(string title)
+            internal ContextDropDownMenu(string title, int first)
             {
+                this.first = first;
                 Dock = DockStyle.Fill;
                 Margin = new Padding(0);
                 host.Dock = DockStyle.Fill;
@@ -78,13 +80,14 @@ namespace GuiTemplates
             }
 
             /// <summary>
-            /// Adds item to the drop-down; the first item added is shown.
+            /// Adds item to the drop-down; area n shows its n-th item (the first while it has fewer), so
+            /// areas that share the same items start on different views.
             /// </summary>
             public void AddItem(PlottingSelectionItem item)
             {
                 dropDown.Items.Add(item);
-                if (dropDown.SelectedIndex < 0)
-                    dropDown.SelectedIndex = 0;
+                if (dropDown.SelectedIndex < 0 || dropDown.Items.Count - 1 == first)
+                    dropDown.SelectedIndex = dropDown.Items.Count - 1;
             }
 
             void IContextArea.setSelection(object selection)
