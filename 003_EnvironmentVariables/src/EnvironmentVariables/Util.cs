@@ -21,8 +21,6 @@ namespace EnvironmentVariables
         /// Format of getTimeStampString: sortable, culture-independent and usable in file names.
         /// </summary>
         public static readonly string TIMESTAMP_FORMAT = "yyyy-MM-dd_HH-mm-ss";
-        private static readonly string DEFAULT_REGSERVICE_ADDRESS = "http://127.0.0.1:8733/RegistrationService";
-
         public static string getTimeStampString()
         {
             return getTimeStampString(DateTime.Now);
@@ -178,11 +176,7 @@ namespace EnvironmentVariables
         /// </summary>
         public static string[] getAvailableRegServiceIPS()
         {
-            string value = ConfigurationManager.AppSettings["RegServiceAddresses"];
-            if (string.IsNullOrWhiteSpace(value))
-            {
-                value = DEFAULT_REGSERVICE_ADDRESS;
-            }
+            string value = ConfigurationManager.AppSettings["RegServiceAddresses"] ?? "";
             return value.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(x => x.Trim()).ToArray();
         }
 
@@ -193,7 +187,7 @@ namespace EnvironmentVariables
         public static string getTELVOTROInternalRegServiceIP()
         {
             string value = ConfigurationManager.AppSettings["InternalRegServiceAddress"];
-            return string.IsNullOrWhiteSpace(value) ? getAvailableRegServiceIPS()[0] : value.Trim();
+            return string.IsNullOrWhiteSpace(value) ? getAvailableRegServiceIPS().FirstOrDefault() : value.Trim();
         }
 
         /// <summary>
