@@ -76,7 +76,7 @@ namespace Tests
             var slim = new SlimEventHandler();
             var calls = new List<string>();
             slim += (s, e) => calls.Add("a" + s);
-            slim.Add((s, e) => calls.Add("b" + s));
+            slim += (s, e) => calls.Add("b" + s);
             slim.Call(1);
             slim.Clear();
             slim.Call(2);

@@ -19,21 +19,18 @@ namespace Telerik.Charting
 
     public class PieDataPoint : DataPoint
     {
-        public PieDataPoint(double value, string legendTitle) { Value = value; LegendTitle = legendTitle; }
+        public PieDataPoint(double value, string legendTitle) { Value = value; }
         public double Value { get; set; }
-        public string LegendTitle { get; set; }
     }
 }
 
 namespace Telerik.WinControls.UI
 {
-    public enum ChartAreaType { Cartesian, Pie, Polar }
-    public enum PieLabelModes { Horizontal, Radial }
-    public enum ChartSelectionMode { None, SingleDataPoint, MultipleDataPoints }
+    public enum ChartAreaType { Pie }
+    public enum PieLabelModes { Horizontal }
+    public enum ChartSelectionMode { SingleDataPoint }
 
-    public class ChartSeries { }
-
-    public class PieSeries : ChartSeries
+    public class PieSeries
     {
         public List<PieDataPoint> DataPoints { get; } = new List<PieDataPoint>();
         public PieLabelModes LabelMode { get; set; }
@@ -45,7 +42,7 @@ namespace Telerik.WinControls.UI
     public class ChartViewController { }
     public class SmartLabelsStrategy { public int DistanceToLabel { get; set; } }
     public class SmartLabelsController : ChartViewController { public SmartLabelsStrategy Strategy { get; } = new SmartLabelsStrategy(); }
-    public class ChartSelectionController : ChartViewController { public ChartSelectionMode SelectionMode { get; set; } = ChartSelectionMode.SingleDataPoint; }
+    public class ChartSelectionController : ChartViewController { public ChartSelectionMode SelectionMode { get; set; } }
 
     public class DataPointTooltipTextNeededEventArgs : EventArgs
     {
@@ -68,8 +65,7 @@ namespace Telerik.WinControls.UI
 
     public class ChartViewSelectedPointChangedEventArgs : EventArgs
     {
-        public ChartViewSelectedPointChangedEventArgs(DataPoint oldPoint, DataPoint newPoint) { OldSelectedPoint = oldPoint; NewSelectedPoint = newPoint; }
-        public DataPoint OldSelectedPoint { get; }
+        public ChartViewSelectedPointChangedEventArgs(DataPoint newPoint) { NewSelectedPoint = newPoint; }
         public DataPoint NewSelectedPoint { get; }
     }
     public delegate void ChartViewSelectedChangedEventHandler(object sender, ChartViewSelectedPointChangedEventArgs e);
@@ -95,8 +91,6 @@ namespace Telerik.WinControls.UI
         public void PerformRefresh(ChartView view, bool layoutInvalidated) => owner.Invalidate();
     }
 
-    public class ChartSeriesCollection : List<ChartSeries> { }
-
     /// <summary>Draws the first PieSeries as a pie (largest share first as given), each slice with
     /// its label outside and a line to it; a click selects a slice (SelectedPointChanged) and the
     /// pointer over a slice shows its tooltip.</summary>
@@ -119,14 +113,14 @@ namespace Telerik.WinControls.UI
 
         public ChartAreaType AreaType { get; set; }
         public List<ChartViewController> Controllers { get; } = new List<ChartViewController>();
-        public ChartSeriesCollection Series { get; } = new ChartSeriesCollection();
+        public List<PieSeries> Series { get; } = new List<PieSeries>();
         public ChartView View { get; }
         public bool ShowToolTip { get; set; }
         public bool ShowItemToolTips { get; set; }
         public event ChartViewLabelFormattingEventHandler LabelFormatting;
         public event ChartViewSelectedChangedEventHandler SelectedPointChanged;
 
-        PieSeries Pie => Series.OfType<PieSeries>().FirstOrDefault();
+        PieSeries Pie => Series.FirstOrDefault();
 
         protected override void OnPaint(PaintEventArgs e)
         {
@@ -198,13 +192,11 @@ namespace Telerik.WinControls.UI
             base.OnMouseClick(e);
             ChartSelectionController selection = Controllers.OfType<ChartSelectionController>().FirstOrDefault();
             PieDataPoint hit = HitTest(e.Location);
-            if (selection == null || selection.SelectionMode == ChartSelectionMode.None || hit == null) return;
-            DataPoint old = Pie.DataPoints.FirstOrDefault(p => p.IsSelected);
-            if (selection.SelectionMode == ChartSelectionMode.SingleDataPoint)
-                foreach (PieDataPoint p in Pie.DataPoints) if (p != hit) p.IsSelected = false;
+            if (selection == null || hit == null) return;
+            foreach (PieDataPoint p in Pie.DataPoints) if (p != hit) p.IsSelected = false;
             hit.IsSelected = !hit.IsSelected;
             Invalidate();
-            SelectedPointChanged?.Invoke(this, new ChartViewSelectedPointChangedEventArgs(old, hit.IsSelected ? hit : null));
+            SelectedPointChanged?.Invoke(this, new ChartViewSelectedPointChangedEventArgs(hit.IsSelected ? hit : null));
         }
 
         protected override void OnMouseMove(MouseEventArgs e)

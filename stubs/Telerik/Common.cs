@@ -9,12 +9,11 @@ namespace Telerik.WinControls
 {
     public enum RadMessageIcon { None, Info, Question, Exclamation, Error }
     public enum RadDropDownStyle { DropDown, DropDownList }
-    public enum BorderBoxStyle { SingleBorder, FourBorders, OuterInnerBorders }
+    public enum BorderBoxStyle { SingleBorder, FourBorders }
 
     public class TextChangingEventArgs : CancelEventArgs
     {
-        public TextChangingEventArgs(string oldValue, string newValue) { OldValue = oldValue; NewValue = newValue; }
-        public string OldValue { get; }
+        public TextChangingEventArgs(string newValue) { NewValue = newValue; }
         public string NewValue { get; }
     }
     public delegate void TextChangingEventHandler(object sender, TextChangingEventArgs e);
@@ -67,18 +66,13 @@ namespace Telerik.WinControls
 
 namespace Telerik.WinControls.Enumerations
 {
-    public enum ToggleState { Off, On, Indeterminate }
+    public enum ToggleState { Off, On }
     public enum SortStyle { None, Ascending, Descending }
 }
 
 namespace Telerik.WinControls.Data
 {
-    public enum NotifyCollectionChangedAction { Add, Remove, Replace, Move, Reset, ItemChanged }
-    public class NotifyCollectionChangedEventArgs : EventArgs
-    {
-        public NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction action) { Action = action; }
-        public NotifyCollectionChangedAction Action { get; }
-    }
+    public class NotifyCollectionChangedEventArgs : EventArgs { }
     public delegate void NotifyCollectionChangedEventHandler(object sender, NotifyCollectionChangedEventArgs e);
 }
 

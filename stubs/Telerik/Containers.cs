@@ -12,20 +12,18 @@ using Telerik.WinControls.UI.Docking;
 
 namespace Telerik.WinControls.UI
 {
-    [Flags]
-    public enum StripViewButtons { None = 0, LeftScroll = 1, RightScroll = 2, Scroll = 3, Close = 4, ItemList = 8, All = 15, Auto = 16 }
+    public enum StripViewButtons { None }
 
-    public class RadPageViewElement { }
-    public class RadPageViewStripElement : RadPageViewElement
+    public class RadPageViewStripElement
     {
-        public StripViewButtons StripButtons { get; set; } = StripViewButtons.Auto;
+        public StripViewButtons StripButtons { get; set; }
     }
 
     public class RadPageViewPage : TabPage { }
 
     public class RadPageView : TabControl
     {
-        public RadPageViewElement ViewElement { get; } = new RadPageViewStripElement();
+        public RadPageViewStripElement ViewElement { get; } = new RadPageViewStripElement();
         public RadPageViewPage SelectedPage { get => SelectedTab as RadPageViewPage; set => SelectedTab = value; }
         public event EventHandler SelectedPageChanged;
         protected override void OnSelectedIndexChanged(EventArgs e)
@@ -64,8 +62,6 @@ namespace Telerik.WinControls.UI
         readonly Control owner;
         public SplitPanelCollection(Control owner) { this.owner = owner; }
         public void Add(SplitPanel panel) => owner.Controls.Add(panel);
-        public int Count => this.Count();
-        public SplitPanel this[int index] => this.ElementAt(index);
         public IEnumerator<SplitPanel> GetEnumerator() => owner.Controls.OfType<SplitPanel>().GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }

@@ -13,7 +13,7 @@ using Telerik.WinControls.Data;
 namespace Telerik.WinControls.UI
 {
     public enum GridViewAutoSizeColumnsMode { None, Fill }
-    public enum SystemRowPosition { Top, Bottom }
+    public enum SystemRowPosition { Bottom }
 
     public abstract class GridViewColumn
     {
@@ -22,8 +22,8 @@ namespace Telerik.WinControls.UI
         public string Name { get => Column.Name; set => Column.Name = value; }
         public string HeaderText { get => Column.HeaderText; set => Column.HeaderText = value; }
         // Mono's DataGridView reports no state change for these two: the grid is told here.
-        public bool IsVisible { get => Column.Visible; set { Column.Visible = value; (Column.DataGridView as RadGridView)?.Raise(NotifyCollectionChangedAction.ItemChanged); } }
-        public bool ReadOnly { get => Column.ReadOnly; set { Column.ReadOnly = value; (Column.DataGridView as RadGridView)?.Raise(NotifyCollectionChangedAction.ItemChanged, false); } }
+        public bool IsVisible { get => Column.Visible; set { Column.Visible = value; (Column.DataGridView as RadGridView)?.Raise(); } }
+        public bool ReadOnly { get => Column.ReadOnly; set { Column.ReadOnly = value; (Column.DataGridView as RadGridView)?.Raise(false); } }
         public int Index => Column.DisplayIndex;
         public bool VisibleInColumnChooser { get; set; } = true;
     }
@@ -62,10 +62,10 @@ namespace Telerik.WinControls.UI
             order.RemoveAt(oldIndex);
             order.Insert(newIndex, column);
             grid.Reorder(order);
-            grid.Raise(NotifyCollectionChangedAction.Move);
+            grid.Raise();
         }
         public event NotifyCollectionChangedEventHandler CollectionChanged;
-        internal void Raise(NotifyCollectionChangedAction action) => CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(action));
+        internal void Raise() => CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs());
         public IEnumerator<GridViewDataColumn> GetEnumerator() => grid.Ordered.Select(GridViewDataColumn.Of).GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -248,18 +248,18 @@ namespace Telerik.WinControls.UI
             menu.Show(this, PointToClient(Cursor.Position));
         }
 
-        internal void Raise(NotifyCollectionChangedAction action, bool notify = true)
+        internal void Raise(bool notify = true)
         {
             if (binding || rebinding) return;
             Snapshot();
-            if (notify) Columns.Raise(action);
+            if (notify) Columns.Raise();
         }
         protected override void OnColumnRemoved(DataGridViewColumnEventArgs e) { base.OnColumnRemoved(e); rebinding |= !binding; }
-        protected override void OnColumnDisplayIndexChanged(DataGridViewColumnEventArgs e) { base.OnColumnDisplayIndexChanged(e); Raise(NotifyCollectionChangedAction.Move); }
+        protected override void OnColumnDisplayIndexChanged(DataGridViewColumnEventArgs e) { base.OnColumnDisplayIndexChanged(e); Raise(); }
         protected override void OnColumnStateChanged(DataGridViewColumnStateChangedEventArgs e)
         {
             base.OnColumnStateChanged(e);
-            Raise(NotifyCollectionChangedAction.ItemChanged, e.StateChanged == DataGridViewElementStates.Visible);
+            Raise(e.StateChanged == DataGridViewElementStates.Visible);
         }
 
         protected override void OnCellValueChanged(DataGridViewCellEventArgs e)

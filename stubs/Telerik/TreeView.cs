@@ -12,7 +12,7 @@ using System.Windows.Forms;
 
 namespace Telerik.WinControls.UI
 {
-    public enum RadTreeViewAction { Unknown, ByKeyboard, ByMouse, Expand, Collapse }
+    public enum RadTreeViewAction { Unknown, ByKeyboard, ByMouse }
 
     public class RadTreeViewEventArgs : EventArgs
     {
@@ -151,8 +151,8 @@ namespace Telerik.WinControls.UI
                     n.BackColor = n == node ? BackColor : SystemColors.Highlight;
                     n.ForeColor = n == node ? ForeColor : SystemColors.HighlightText;
                 }
-            RadTreeViewAction action = e.Action == TreeViewAction.ByMouse ? RadTreeViewAction.ByMouse : e.Action == TreeViewAction.ByKeyboard ? RadTreeViewAction.ByKeyboard
-                : e.Action == TreeViewAction.Expand ? RadTreeViewAction.Expand : e.Action == TreeViewAction.Collapse ? RadTreeViewAction.Collapse : RadTreeViewAction.Unknown;
+            RadTreeViewAction action = e.Action == TreeViewAction.ByMouse ? RadTreeViewAction.ByMouse
+                : e.Action == TreeViewAction.ByKeyboard ? RadTreeViewAction.ByKeyboard : RadTreeViewAction.Unknown;
             SelectedNodeChanged?.Invoke(this, new RadTreeViewEventArgs(node, action));
         }
 

@@ -4,38 +4,28 @@ using System.Collections.Generic;
 namespace CustomDataStructures
 {
     /// <summary>
-    /// A plain list of EventHandlers that can be kept in a public field: add with += (or Add),
+    /// A plain list of EventHandlers that can be kept in a public field: add with +=,
     /// remove with -=, Call raises them all in the order added, Clear drops them.
     /// </summary>
     public class SlimEventHandler
     {
         private readonly List<EventHandler> handlers = new List<EventHandler>();
 
-        public void Add(EventHandler handler)
-        {
-            lock (handlers)
-            {
-                handlers.Add(handler);
-            }
-        }
-
-        public void Remove(EventHandler handler)
-        {
-            lock (handlers)
-            {
-                handlers.Remove(handler);
-            }
-        }
-
         public static SlimEventHandler operator +(SlimEventHandler slim, EventHandler handler)
         {
-            slim.Add(handler);
+            lock (slim.handlers)
+            {
+                slim.handlers.Add(handler);
+            }
             return slim;
         }
 
         public static SlimEventHandler operator -(SlimEventHandler slim, EventHandler handler)
         {
-            slim.Remove(handler);
+            lock (slim.handlers)
+            {
+                slim.handlers.Remove(handler);
+            }
             return slim;
         }
 
