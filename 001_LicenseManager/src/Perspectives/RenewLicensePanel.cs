@@ -106,7 +106,11 @@ namespace LicenseManager.Perspectives
                     // selectedLicense is non-null here because the button is enabled only when a
                     // key was found. The new key reuses the old key's email and software ID.
                     LicenseInfo newLicense = buildLicenseGenerator().generate(selectedLicense.Email, selectedLicense.SoftwareID);
-                    if (newLicense == null) { Telerik.WinControls.RadMessageBox.Show(this, "The license service issued no new key!", "No Key Issued", System.Windows.Forms.MessageBoxButtons.OK, Telerik.WinControls.RadMessageIcon.Error); return; }
+                    if (newLicense == null)
+                    {
+                        Telerik.WinControls.RadMessageBox.Show(this, "The license service issued no new key!", "No Key Issued", System.Windows.Forms.MessageBoxButtons.OK, Telerik.WinControls.RadMessageIcon.Error);
+                        return;
+                    }
                     if (newLicense != null && linkWithZoho)
                     {
                         // If this call throws, the exception leaves before setLicenseInfo, so the
