@@ -3,7 +3,6 @@ using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -161,10 +160,7 @@ namespace Tests
         [Fact]
         public void LinkWithZohoStoresKeyAndActivationPeriodInTheCrm()
         {
-            var port = new TcpListener(IPAddress.Loopback, 0);
-            port.Start();
-            string crm = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/crm/";
-            port.Stop();
+            string crm = "http://127.0.0.1:" + TestSetup.FreePort() + "/crm/";
             CrmStandIn.Start(crm, Path.Combine(Path.GetTempPath(), "crm-store-" + Guid.NewGuid().ToString("N") + ".tsv"));
             ZohoFunctions.CrmAddress = crm;
             using (var form = browser(out string key))

@@ -1,8 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using CryptoStream_NS;
 using LicenseNS;
@@ -47,15 +45,6 @@ namespace Tests
             return new License(SOFTWARE, file, "1.0");
         }
 
-        static int freePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         [Fact]
         public void CreateRegistrationFileWritesKeyProductAndMachineId()
         {
@@ -84,9 +73,9 @@ namespace Tests
         public void RegisterRefusedByStandInReturnsFalseAndWritesNoFile()
         {
             var machineID = typeof(License).GetField("SYSID1", BindingFlags.NonPublic | BindingFlags.Static);
-            var url = "http://127.0.0.1:" + freePort() + "/RegistrationService";
+            var url = "http://127.0.0.1:" + TestSetup.FreePort() + "/RegistrationService";
             var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RegistrationServer.exe");
-            var server = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + url + " http://127.0.0.1:" + freePort() + "/crm/ \"" + Path.Combine(dir, "crm.tsv") + "\"")
+            var server = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + url + " http://127.0.0.1:" + TestSetup.FreePort() + "/crm/ \"" + Path.Combine(dir, "crm.tsv") + "\"")
                 { UseShellExecute = false, RedirectStandardOutput = true });
             try
             {

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using EnvironmentVariables;
 using RegistrationServer;
@@ -16,18 +15,9 @@ namespace Tests
     {
         static readonly string Crm = StartCrm();
 
-        static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         static string StartCrm()
         {
-            string prefix = "http://127.0.0.1:" + FreePort() + "/crm/";
+            string prefix = "http://127.0.0.1:" + TestSetup.FreePort() + "/crm/";
             CrmStandIn.Start(prefix, Path.Combine(Path.GetTempPath(), "crm-store-" + Guid.NewGuid().ToString("N") + ".tsv"));
             return prefix;
         }
@@ -57,7 +47,7 @@ namespace Tests
             ZohoFunctions.CrmAddress = Crm;
             await Assert.ThrowsAsync<WebException>(() => ZohoFunctions.SetActivationDate("NOT-IN-CRM", DateTime.Now, DateTime.Now, false));
 
-            ZohoFunctions.CrmAddress = "http://127.0.0.1:" + FreePort() + "/crm/";
+            ZohoFunctions.CrmAddress = "http://127.0.0.1:" + TestSetup.FreePort() + "/crm/";
             await Assert.ThrowsAsync<WebException>(() => ZohoFunctions.AddLicenseKey("eve@lab.example", "K", false));
             await Assert.ThrowsAsync<WebException>(() => ZohoFunctions.AddLicenseKey("eve@lab.example", "K", true));
             ZohoFunctions.CrmAddress = Crm;
