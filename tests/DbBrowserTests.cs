@@ -29,11 +29,6 @@ namespace Tests
             System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(LicenseManagerTests).TypeHandle);
         }
 
-        static T Find<T>(Control root, Func<T, bool> match) where T : Control
-        {
-            return root is T && match((T)root) ? (T)root : root.Controls.Cast<Control>().Select(c => Find(c, match)).FirstOrDefault(c => c != null);
-        }
-
         static RadGridView grid(Form form)
         {
             return (RadGridView)typeof(LicenseManagerForm).GetField("dataGrid", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
@@ -56,17 +51,6 @@ namespace Tests
             return form;
         }
 
-        // Runs action while a timer hands every dialog it opens to answer.
-        static void answering(Form form, Action<Form> answer, Action action)
-        {
-            using (var timer = new System.Windows.Forms.Timer { Interval = 200 })
-            {
-                timer.Tick += (s, e) => { foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != form && f.Visible).ToList()) answer(f); };
-                timer.Start();
-                action();
-            }
-        }
-
         // A click on the command button with this header in the row of key.
         static void click(Form form, string key, string header, Action<Form> answer)
         {
@@ -74,7 +58,7 @@ namespace Tests
             int column = g.Columns.Cast<DataGridViewColumn>().First(c => c.HeaderText == header).Index;
             g.ClearSelection();
             row(form, key).Selected = true;
-            answering(form, answer, () => typeof(DataGridView).GetMethod("OnCellContentClick", BindingFlags.Instance | BindingFlags.NonPublic)
+            TestSetup.Answering(answer, () => typeof(DataGridView).GetMethod("OnCellContentClick", BindingFlags.Instance | BindingFlags.NonPublic)
                 .Invoke(g, new object[] { new DataGridViewCellEventArgs(column, row(form, key).Index) }));
         }
 
@@ -85,11 +69,11 @@ namespace Tests
             Directory.CreateDirectory(dir);
             using (var form = browser(out string key))
             {
-                answering(form, f => {
-                    var box = Find<ComboBox>(f, c => c.Text.EndsWith("_DB.xls"));
+                TestSetup.Answering(f => {
+                    var box = TestSetup.Find<ComboBox>(f, c => c.Text.EndsWith("_DB.xls"));
                     name = box.Text;
                     box.Text = Path.Combine(dir, name);
-                    Find<Button>(f, b => b.Text == "Save").PerformClick();
+                    TestSetup.Find<Button>(f, b => b.Text == "Save").PerformClick();
                 }, () => typeof(LicenseManagerForm).GetMethod("exportButton_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { null, null }));
                 Assert.Matches(@"^\d{4}-\d\d-\d\d_\d\d-\d\d-\d\d_DB\.xls$", name);
                 var lines = File.ReadAllLines(Path.Combine(dir, name));
@@ -125,7 +109,7 @@ namespace Tests
                 foreach (string typed in new[] { null, "delete", "DELETE" })
                 {
                     click(form, key, "Remove From DB", f => {
-                        var box = Find<RadTextBox>(f, b => true);
+                        var box = TestSetup.Find<RadTextBox>(f);
                         if (box == null || typed == null) { f.Close(); return; }
                         box.Text = typed;
                         f.DialogResult = DialogResult.OK;

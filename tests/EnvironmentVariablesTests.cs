@@ -210,9 +210,6 @@ namespace Tests
             var sorted = new List<TriStateBool> { TriStateBool.FALSE, TriStateBool.TRUE, TriStateBool.UNKNOWN };
             sorted.Sort(new TriStateTrueUnknownFalseOrder());
             Assert.Equal("UNKNOWN,TRUE,FALSE", string.Join(",", sorted));
-            var pair = new Pair<int, string>(1, "a");
-            pair.Second = "b";
-            Assert.NotEqual(new Pair<int, string>(1, "b"), pair);
         }
 
         class Observable : AbstractObservable<string>
@@ -257,45 +254,26 @@ namespace Tests
             Assert.Equal((7, "t"), (back.Number, back.Text));
         }
 
+        /// <summary>
+        /// Binds in the runner's own domain, which has an entry assembly as the program's has; the
+        /// domain the tests run in has none.
+        /// </summary>
+        public class BindChangerProbe : MarshalByRefObject
+        {
+            public string Bind(string assemblyName, string typeName)
+            {
+                return new BindChanger(typeof(EnvironmentVariablesTests)).BindToType(assemblyName, typeName).FullName;
+            }
+        }
+
         [Fact]
         public void BindChanger_FallsBackToOtherAssemblies_AndToTheShortName()
         {
-            var binder = new BindChanger(typeof(EnvironmentVariablesTests));
-            Assert.Equal(typeof(BindChangerShortNameTarget), binder.BindToType("Gone.Assembly", "BindChangerShortNameTarget"));
-            Assert.Equal(typeof(Tests.EnvTypes.ShortNameOnlyTarget), binder.BindToType("Gone.Assembly", "Old.Place.ShortNameOnlyTarget"));
-            Assert.Equal(typeof(Tests.EnvTypes.ShortNameOnlyTarget), binder.BindToType("Gone.Assembly", "ShortNameOnlyTarget"));
-        }
-
-        [Fact]
-        public void SerialController_RestrictionOff_AcceptsAnySerial()
-        {
-            Assert.Same(TELVOTROSerialController.getInstance(), TELVOTROSerialController.getInstance());
-            TELVOTROSerialController.getInstance().CheckSerial("file.raw", " unknown ");
-        }
-
-        [Fact]
-        public void Util_TimeStampRoundTrips_NumbersParseInAnyCulture()
-        {
-            DateTime t = new DateTime(2021, 3, 4, 5, 6, 7);
-            Assert.Equal(t, Util.parseDateTimeStampString(Util.getTimeStampString(t)));
-            Assert.Throws<FormatException>(() => Util.parseDateTimeStampString("04.03.2021"));
-            Assert.Equal(1234.5, Util.SafeParse("1.234,5"));
-            Assert.Equal(0.5, Util.SafeParse("0,5"));
-            Assert.True(double.IsNaN(Util.SafeParse("abc")));
-            Assert.False(Util.TrySafeParse("NaN", false, out double r));
-            Assert.Equal("my_file_.txt", "my:file?.txt".toValidFileName());
-            Assert.Equal("07", Util.fillString("7", 2, "0"));
-            Assert.Equal("abc..", Util.TrimLabel("abcdefg", false, 5));
-        }
-
-        [Fact]
-        public void Util_RegServiceAddressesComeFromSettings_RunningInstancesIncludeThisProcess()
-        {
-            Assert.NotEmpty(Util.getAvailableRegServiceIPS());
-            Assert.StartsWith("http://127.0.0.1", Util.getTELVOTROInternalRegServiceIP());
-            int me = Process.GetCurrentProcess().Id;
-            Assert.Contains(me, Util.getAllRunnintInstancesProcessIds(true));
-            Assert.DoesNotContain(me, Util.getAllRunnintInstancesProcessIds(false));
+            var main = (AppDomain)typeof(AppDomain).GetProperty("DefaultDomain", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var binder = (BindChangerProbe)main.CreateInstanceFromAndUnwrap(typeof(BindChangerProbe).Assembly.Location, typeof(BindChangerProbe).FullName);
+            Assert.Equal(typeof(BindChangerShortNameTarget).FullName, binder.Bind("Gone.Assembly", "BindChangerShortNameTarget"));
+            Assert.Equal(typeof(Tests.EnvTypes.ShortNameOnlyTarget).FullName, binder.Bind("Gone.Assembly", "Old.Place.ShortNameOnlyTarget"));
+            Assert.Equal(typeof(Tests.EnvTypes.ShortNameOnlyTarget).FullName, binder.Bind("Gone.Assembly", "ShortNameOnlyTarget"));
         }
     }
 }

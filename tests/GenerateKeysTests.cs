@@ -39,20 +39,12 @@ namespace Tests
         static List<string> answering(Form form, Action action)
         {
             var titles = new List<string>();
-            using (var timer = new System.Windows.Forms.Timer { Interval = 200 })
-            {
-                timer.Tick += (s, e) => {
-                    foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != form && f.Visible).ToList())
-                    {
-                        titles.Add(f.Text);
-                        if (f is ZohoConnectionForm) f.DialogResult = DialogResult.No;
-                        else if (f is USBKeySelection) f.DialogResult = DialogResult.OK;
-                        else f.Close();
-                    }
-                };
-                timer.Start();
-                action();
-            }
+            TestSetup.Answering(f => {
+                titles.Add(f.Text);
+                if (f is ZohoConnectionForm) f.DialogResult = DialogResult.No;
+                else if (f is USBKeySelection) f.DialogResult = DialogResult.OK;
+                else f.Close();
+            }, action);
             return titles;
         }
 

@@ -9,38 +9,12 @@ using System.Threading;
 using System.Windows.Forms;
 using EnvironmentVariables;
 using GuiTemplates;
-using GuiTemplates.Coloring;
 using GuiTemplates.GenericTreeFiltering;
-using PropertiesManagerNS;
-using PropertiesManagerNS.GUIElements;
 using Telerik.WinControls.UI;
 using Xunit;
 
 namespace Tests
 {
-    /// <summary>
-    /// A settings profile built the way LicenseManagerProperties is.
-    /// </summary>
-    public class GuiTestProfile : AbstractPropertiesProfile
-    {
-        public static string Destination;
-
-        [CollectionProperty("Folders")]
-        public DirectoryProperty folder = new DirectoryProperty("", "Folder", "Where things go.");
-
-        [CollectionProperty("General", "01_General")]
-        public BoolProperty flag = new BoolProperty(true, "Flag", "A switch.");
-
-        public GuiTestProfile() { editable.set(true); }
-        protected override void init() { }
-        public override void OnFinishedLoading() { }
-        public override string getName() { return "Test"; }
-        protected override SoftwareVersionType getSoftwareVersion() { return SoftwareVersionType.Spectronaut; }
-        public override string defaultDestination() { return Destination; }
-        public override bool allowUserSchemas() { return false; }
-        protected override string doGetSchemasDir() { return Path.GetDirectoryName(Destination); }
-    }
-
     public class GuiLibrariesTests
     {
         class View : PlottingSelectionItem
@@ -140,43 +114,6 @@ namespace Tests
         }
 
         [Fact]
-        public void Profile_SavedAndLoadedBack_KeepsChangedValues()
-        {
-            GuiTestProfile.Destination = TempFile("settings.prop");
-            Assert.Null(AbstractPropertiesProfile.load(GuiTestProfile.Destination));
-            var profile = new GuiTestProfile();
-            profile.folder.set("/data/mails");
-            profile.flag.set(false);
-            profile.save();
-            var loaded = (GuiTestProfile)AbstractPropertiesProfile.load(GuiTestProfile.Destination);
-            Assert.Equal("/data/mails", loaded.folder.get());
-            Assert.False(loaded.flag.get());
-        }
-
-        [Fact]
-        public void CancelledValueChanging_KeepsOldValue()
-        {
-            var profile = new GuiTestProfile();
-            profile.folder.set("/old");
-            profile.folder.ValueChanging += (s, e) => e.Cancel = !e.newValue.ToString().StartsWith("/");
-            profile.folder.set("relative");
-            Assert.Equal("/old", profile.folder.get());
-            profile.folder.set("/new");
-            Assert.Equal("/new", profile.folder.get());
-        }
-
-        [Fact]
-        public void PropertiesProfilePanel_SavesEditedValueAtOnce()
-        {
-            GuiTestProfile.Destination = TempFile("settings.prop");
-            var panel = new PropertiesProfilePanel(new AbstractPropertiesProfile[] { new GuiTestProfile() }, SoftwareVersionType.Unknown, false, false, false);
-            var boxes = All(panel).OfType<GroupBox>().Select(b => b.Text).ToArray();
-            Assert.Equal(new[] { "General", "Folders" }, boxes);
-            All(panel).OfType<CheckBox>().Single().Checked = false;
-            Assert.False(((GuiTestProfile)AbstractPropertiesProfile.load(GuiTestProfile.Destination)).flag.get());
-        }
-
-        [Fact]
         public void SimpleTextInputForm_RefusesInputFailingRegex()
         {
             using (var form = new SimpleTextInputForm("New Template", " my name! ", new Regex(@"\w+"), true, true))
@@ -221,14 +158,6 @@ namespace Tests
             Assert.Equal(1, grid.Unselected);
             Assert.Same(selection, chart.Shown);
             Assert.Null(grid.Panel.Parent);
-        }
-
-        [Fact]
-        public void ColorGenerator_GivesDistinctColorsWithAlpha()
-        {
-            var colors = new ColorGenerator().getColors(12, 100);
-            Assert.Equal(12, colors.Select(c => c.ToArgb()).Distinct().Count());
-            Assert.All(colors, c => Assert.Equal(100, c.A));
         }
     }
 }

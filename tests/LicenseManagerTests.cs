@@ -25,20 +25,15 @@ namespace Tests
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", UserHome);
         }
 
-        static T Find<T>(Control root) where T : Control
-        {
-            return root is T ? (T)root : root.Controls.Cast<Control>().Select(Find<T>).FirstOrDefault(c => c != null);
-        }
-
         [Fact]
         public void MainWindowShowsAllTabsAndTheSeedProducts()
         {
             using (var form = new LicenseManagerForm())
             {
-                var tabs = Find<RadPageView>(form).TabPages.Cast<TabPage>().Select(p => p.Text).ToArray();
+                var tabs = TestSetup.Find<RadPageView>(form).TabPages.Cast<TabPage>().Select(p => p.Text).ToArray();
                 Assert.Equal(new[] { "Generate Serial Key", "Renew License", "Generate License File", "DB Browser", "Usage Statistics", "Product Management", "Email Editor", "Settings" }, tabs);
 
-                var picker = Find<GuiTemplates.TemplateDropDownTreeBox>(form);
+                var picker = TestSetup.Find<GuiTemplates.TemplateDropDownTreeBox>(form);
                 var expected = RegDbDAO_LocalCacheWrapper.Instance.getAllProducts().Where(p => p.RequiresLicense && !p.IsDeprecated).ToArray();
                 Assert.NotEmpty(expected);
                 Assert.Equal(expected.Select(p => p.ProductName).Distinct().OrderBy(n => n), picker.Nodes.Cast<RadTreeNode>().Select(n => n.Text).OrderBy(n => n));
@@ -54,19 +49,15 @@ namespace Tests
             string folder = Path.Combine(UserHome, "replies");
             using (var form = new LicenseManagerForm())
             {
-                var panel = Find<PropertiesProfilePanel>(form);
-                var folderBox = Find<TextBox>(panel);
+                var panel = TestSetup.Find<PropertiesProfilePanel>(form);
+                var folderBox = TestSetup.Find<TextBox>(panel);
                 folderBox.Text = folder;
                 typeof(Control).GetMethod("OnValidated", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(folderBox, new object[] { EventArgs.Empty });
-                Find<CheckBox>(panel).Checked = false;
+                TestSetup.Find<CheckBox>(panel).Checked = false;
 
-                // A folder below a file cannot be made: the old value stays (its message box is closed by the timer).
-                var timer = new Timer { Interval = 300 };
-                timer.Tick += (s, e) => { foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != form).ToList()) f.Close(); };
-                timer.Start();
+                // A folder below a file cannot be made: the old value stays (its message box is closed).
                 folderBox.Text = Path.Combine(typeof(LicenseManagerTests).Assembly.Location, "x");
-                typeof(Control).GetMethod("OnValidated", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(folderBox, new object[] { EventArgs.Empty });
-                timer.Dispose();
+                TestSetup.Answering(f => f.Close(), () => typeof(Control).GetMethod("OnValidated", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(folderBox, new object[] { EventArgs.Empty }));
                 Assert.Equal(folder, folderBox.Text);
             }
 

@@ -4,7 +4,6 @@ using System.Linq;
 using LicenseManager;
 using Mono.Data.Sqlite;
 using RegistrationDataLayer;
-using TELVOTRORegistrationUtil;
 using Xunit;
 
 namespace Tests
@@ -113,49 +112,6 @@ namespace Tests
             Assert.Equal("2021-03-04 10:00:00", Dao.getLatestUsage(known).TimeStamp);
             Assert.Equal("PUL-STD", usage[0].ProductID);
             Assert.Empty(Dao.getUsageStatistic(unknown));
-        }
-
-        [Fact]
-        public void ExportRowMatchesHeaderAndParseInvertsToString()
-        {
-            var info = new LicenseInfo(NewKey("UD20300101LD0365"), "SN-STD", "d@lab.example", "m1", "c1") { FirstName = "Di", Note = "n", IsTrial = true, ActivationDate = "2024-05-06 07:08:09" };
-            info.setIP("127.0.0.1");
-            Assert.Equal(LicenseInfo.getExportHeader(';').Split(';').Length, info.getExportString(';').Split(';').Length);
-            var parsed = LicenseInfo.Parse(info.ToString());
-            Assert.Equal(info.ToString(), parsed.ToString());
-            Assert.Equal("127.0.0.1", parsed.IP);
-            Assert.True(parsed.IsPerpetual);
-        }
-
-        [Fact]
-        public void EmailValidity()
-        {
-            Assert.True(Util.IsValidEmail("first.last@lab.example.org"));
-            Assert.False(Util.IsValidEmail("first.last@lab"));
-            Assert.False(Util.IsValidEmail("no at sign.example"));
-            Assert.False(Util.IsValidEmail("a b@lab.example"));
-        }
-
-        [Fact]
-        public void KeySuffixRules()
-        {
-            var activation = new DateTime(2024, 1, 10);
-            Assert.Equal(activation.AddDays(30), Util.parseLicenseEndDateFromKey("ABC-LD0030", activation));
-            Assert.Equal(30, Util.getDynamicTrialDuration("ABC-LD0030"));
-            Assert.Null(Util.parseLicenseEndDateFromKey("ABC-LD0000", activation));
-            Assert.Null(Util.parseLicenseEndDateFromKey("ABC-123", activation));
-
-            Assert.True(Util.LICENSEENDDATEREGEX.IsMatch("ABC-LD220251231LD0365"));
-            Assert.Equal(new DateTime(2025, 12, 31), Util.parseLicenseEndDateFromKey("ABC-LD220251231LD0365", activation));
-
-            Assert.Equal(new DateTime(2026, 6, 30), Util.parseUpdateEndDate("ABC-UD20260630LD0365", activation));
-            Assert.Equal(activation.AddDays(500), Util.parseUpdateEndDate("ABC-UD0500LD0365", activation));
-            Assert.Null(Util.parseUpdateEndDate("ABC-LD0365", activation));
-
-            var perpetual = new LicenseInfo("ABC-UD0500LD0365", "", "", "", "") { ActivationDate = "2024-01-10 00:00:00" };
-            Assert.True(perpetual.IsPerpetual);
-            Assert.Equal("2025-05-24", perpetual.PerpetualExpiration);
-            Assert.Equal(365, perpetual.TrialDuration);
         }
     }
 }

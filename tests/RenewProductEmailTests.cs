@@ -58,22 +58,6 @@ namespace Tests
             tree.SelectedNode = node;
         }
 
-        static T Find<T>(Control root) where T : Control
-        {
-            return root is T ? (T)root : root.Controls.Cast<Control>().Select(Find<T>).FirstOrDefault(c => c != null);
-        }
-
-        /// <summary>Runs act while a timer hands every open modal dialog to answer.</summary>
-        static void Answering(Action<Form> answer, Action act)
-        {
-            using (var timer = new System.Windows.Forms.Timer { Interval = 200 })
-            {
-                timer.Tick += (s, e) => { foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList()) answer(f); };
-                timer.Start();
-                act();
-            }
-        }
-
         static void LookUp(RenewLicensePanel panel, string key)
         {
             Get<TextBoxWithTimeDelay>(panel, "licenseTextBox").Text = key;
@@ -112,10 +96,10 @@ namespace Tests
             RegDbDAO_LocalCacheWrapper.Instance.addLicenseInfo(key, "SN-STD", "Spectronaut", "renew@test.example");
             using (var form = new LicenseManagerForm())
             {
-                var panel = Find<RenewLicensePanel>(form);
+                var panel = TestSetup.Find<RenewLicensePanel>(form);
                 LookUp(panel, key);
                 string told = null;
-                Answering(f => { if (f is RadMessageBoxForm) told = f.Text; f.DialogResult = f is ZohoConnectionForm ? DialogResult.No : DialogResult.OK; },
+                TestSetup.Answering(f => { if (f is RadMessageBoxForm) told = f.Text; f.DialogResult = f is ZohoConnectionForm ? DialogResult.No : DialogResult.OK; },
                     () => Call(panel, "GenerateButton_Click"));
                 Assert.Equal("No Key Issued", told);
                 Assert.Equal("", Get<RadTextBox>(panel, "newLicenseTextBox").Text);
@@ -152,7 +136,7 @@ namespace Tests
             var rel = new ProductRelease("PUL-STD", "", "old notes", new Random().Next(1000, 1000000) + ".0.0", DateTime.Now, true, true);
             RegDbDAO_LocalCacheWrapper.Instance.AddRelease(rel);
             Func<string> stored = () => new RegDbDAO_MKII().getAllReleases("PUL-STD").Single(r => r.ReleaseID == rel.ReleaseID).ReleaseNotes;
-            Func<string, Action<Form>> password = pw => f => { Find<RadTextBox>(f).Text = pw; f.DialogResult = DialogResult.OK; };
+            Func<string, Action<Form>> password = pw => f => { TestSetup.Find<RadTextBox>(f).Text = pw; f.DialogResult = DialogResult.OK; };
             using (var page = new ProductManagementPage())
             {
                 var tree = Get<RadTreeView>(page, "productsTree");
@@ -160,12 +144,64 @@ namespace Tests
                 Get<Control>(page, "releaseNotesTextBox").Text = "new notes";
                 Assert.True(Get<RadButton>(page, "commitChangesButton").Enabled);
 
-                Answering(password("wrong"), () => Call(page, "CommitChangesButton_Click"));
+                TestSetup.Answering(password("wrong"), () => Call(page, "CommitChangesButton_Click"));
                 Assert.Equal("old notes", stored());
-                Answering(password((string)typeof(ProductManagementPage).GetField("COMMIT_PW", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)),
+                TestSetup.Answering(password((string)typeof(ProductManagementPage).GetField("COMMIT_PW", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)),
                     () => Call(page, "CommitChangesButton_Click"));
                 Assert.Equal("new notes", stored());
             }
+        }
+
+        [Fact]
+        public void NewReleaseIsAddedOnlyWhenFilledInAndPublishedWithThePassword()
+        {
+            string version = new Random().Next(1000, 1000000) + ".0.0";
+            Func<int> stored = () => new RegDbDAO_MKII().getAllReleases("PUL-STD").Count(r => r.VersionNumber == version);
+            var passwordField = typeof(ProductManagementPage).GetField("enteredPassword", BindingFlags.Static | BindingFlags.NonPublic);
+            passwordField.SetValue(null, null);
+            using (var form = new Form())
+            {
+                var page = new ProductManagementPage();
+                form.Controls.Add(page);
+                form.Show();
+                foreach (bool filledIn in new[] { false, true })
+                {
+                    bool published = false;
+                    string missing = null;
+                    TestSetup.Answering(f =>
+                    {
+                        if (f is NewReleaseForm && !published)
+                        {
+                            published = true;
+                            if (filledIn)
+                            {
+                                var products = Get<TemplateDropDownTreeBox>(f, "productDropDown");
+                                products.SelectedItem = All(products.Nodes).OfType<LicenseManagerForm.SoftwareItem>().First(i => i.id == "PUL-STD");
+                                Get<RadRadioButton>(f, "officialReleaseRadioButton").IsChecked = true;
+                                Get<RadTextBoxControl>(f, "versionTextBox").Text = version;
+                            }
+                            // Clicked after this answer returns: a message box it opens must be answered too.
+                            f.BeginInvoke(new Action(Get<RadButton>(f, "publishButton").PerformClick));
+                        }
+                        else if (f is NewReleaseForm && missing != null)
+                            f.Close();
+                        else if (f.Text == "Missing Input")
+                        {
+                            missing = f.Text;
+                            f.Close();
+                        }
+                        else if (f.Text == "Update Product")
+                        {
+                            TestSetup.Find<RadTextBox>(f).Text = (string)typeof(ProductManagementPage).GetField("COMMIT_PW", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+                            f.DialogResult = DialogResult.OK;
+                        }
+                    }, () => Call(page, "NewReleaseButton_Click"));
+                    Assert.Equal(filledIn ? null : "Missing Input", missing);
+                    Assert.Equal(filledIn ? 1 : 0, stored());
+                }
+            }
+            // The page keeps a right password for the whole process: other tests must be asked again.
+            passwordField.SetValue(null, null);
         }
 
         [Fact]
@@ -189,7 +225,7 @@ namespace Tests
 
                 // A name the form's pattern refuses keeps the dialog open; the next answer is taken.
                 var names = new Queue<string>(new[] { "bad name!", "welcome" });
-                Answering(f => { Find<RadTextBox>(f).Text = names.Dequeue(); ((Button)f.AcceptButton).PerformClick(); }, () => Call(panel, "newTemplateButton_Click"));
+                TestSetup.Answering(f => { TestSetup.Find<RadTextBox>(f).Text = names.Dequeue(); ((Button)f.AcceptButton).PerformClick(); }, () => Call(panel, "newTemplateButton_Click"));
                 Assert.Empty(names);
                 Assert.Equal(new[] { "welcome.html" }, Directory.GetFiles(dir, "*.html").Select(Path.GetFileName));
                 Assert.StartsWith("<html>", File.ReadAllText(dir + "/welcome.html"));

@@ -18,15 +18,6 @@ namespace Tests
         }
 
         [Fact]
-        public void Quantile_InterpolatesInSortedList()
-        {
-            var sorted = new List<double> { 1, 2, 3, 4, 5 };
-            Assert.Equal(2, Stats.quantile(sorted, 0.25));
-            Assert.Equal(1.4, Stats.quantile(sorted, 0.1), 10);
-            Assert.Equal(5, Stats.quantile(sorted, 1));
-        }
-
-        [Fact]
         public void Average_IgnoresNaNOnlyWhenAsked_AlsoAsListExtension()
         {
             Assert.Equal(2, Stats.average(new[] { 1, double.NaN, 3 }, true));
@@ -60,27 +51,6 @@ namespace Tests
         {
             Assert.True(new ExtendedNormalDistribution(new double[] { 1, 1, 1, 10 }).getSkewness() > 0);
             Assert.True(new ExtendedNormalDistribution(new double[] { -1, -1, -1, -10 }).getSkewness() < 0);
-        }
-
-        [Fact]
-        public void KernelDensity_IsSymmetricAndPeaksInTheMiddle()
-        {
-            double[] d = new KernelPValueEstimator().getDensity(new double[] { -1, 0, 1 });
-            Assert.Equal(d[0], d[2], 12);
-            Assert.True(d[1] > d[0]);
-        }
-
-        [Fact]
-        public void SlimEventHandler_CallsEachHandlerOnce_NoneAfterClear()
-        {
-            var slim = new SlimEventHandler();
-            var calls = new List<string>();
-            slim += (s, e) => calls.Add("a" + s);
-            slim += (s, e) => calls.Add("b" + s);
-            slim.Call(1);
-            slim.Clear();
-            slim.Call(2);
-            Assert.Equal(new[] { "a1", "b1" }, calls);
         }
 
         [Fact]

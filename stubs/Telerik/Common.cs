@@ -44,22 +44,77 @@ namespace Telerik.WinControls
     public class BorderPrimitive
     {
         readonly Action changed;
-        float width = 1, topWidth;
-        Color foreColor = Color.FromArgb(191, 191, 191), topColor = Color.FromArgb(191, 191, 191);
+        float width = 1;
+        float topWidth;
+        Color foreColor = Color.FromArgb(191, 191, 191);
+        Color topColor = Color.FromArgb(191, 191, 191);
         BorderBoxStyle boxStyle;
         public BorderPrimitive(Action changed) { this.changed = changed; }
-        public float Width { get => width; set { width = value; changed(); } }
-        public Color ForeColor { get => foreColor; set { foreColor = value; changed(); } }
-        public BorderBoxStyle BoxStyle { get => boxStyle; set { boxStyle = value; changed(); } }
-        public float TopWidth { get => topWidth; set { topWidth = value; changed(); } }
-        public Color TopColor { get => topColor; set { topColor = value; changed(); } }
+        public float Width
+        {
+            get => width;
+            set
+            {
+                width = value;
+                changed();
+            }
+        }
+        public Color ForeColor
+        {
+            get => foreColor;
+            set
+            {
+                foreColor = value;
+                changed();
+            }
+        }
+        public BorderBoxStyle BoxStyle
+        {
+            get => boxStyle;
+            set
+            {
+                boxStyle = value;
+                changed();
+            }
+        }
+        public float TopWidth
+        {
+            get => topWidth;
+            set
+            {
+                topWidth = value;
+                changed();
+            }
+        }
+        public Color TopColor
+        {
+            get => topColor;
+            set
+            {
+                topColor = value;
+                changed();
+            }
+        }
 
         internal void Paint(Graphics g, Rectangle r)
         {
-            if (boxStyle == BorderBoxStyle.FourBorders) {
-                if (topWidth > 0) using (var p = new Pen(topColor, topWidth)) g.DrawLine(p, r.Left, r.Top + topWidth / 2, r.Right, r.Top + topWidth / 2);
-            } else if (width > 0)
-                using (var p = new Pen(foreColor, width)) g.DrawRectangle(p, r.X + width / 2, r.Y + width / 2, r.Width - width, r.Height - width);
+            if (boxStyle == BorderBoxStyle.FourBorders)
+            {
+                if (topWidth > 0)
+                {
+                    using (var p = new Pen(topColor, topWidth))
+                    {
+                        g.DrawLine(p, r.Left, r.Top + topWidth / 2, r.Right, r.Top + topWidth / 2);
+                    }
+                }
+            }
+            else if (width > 0)
+            {
+                using (var p = new Pen(foreColor, width))
+                {
+                    g.DrawRectangle(p, r.X + width / 2, r.Y + width / 2, r.Width - width, r.Height - width);
+                }
+            }
         }
     }
 }
@@ -93,9 +148,18 @@ namespace Telerik.WinControls.UI.Docking
 
 namespace Telerik.WinControls.Themes
 {
-    public class TelerikMetroTheme : RadThemeComponentBase { public TelerikMetroTheme() : base("TelerikMetro") { } }
-    public class Windows7Theme : RadThemeComponentBase { public Windows7Theme() : base("Windows7") { } }
-    public class Office2010BlackTheme : RadThemeComponentBase { public Office2010BlackTheme() : base("Office2010Black") { } }
+    public class TelerikMetroTheme : RadThemeComponentBase
+    {
+        public TelerikMetroTheme() : base("TelerikMetro") { }
+    }
+    public class Windows7Theme : RadThemeComponentBase
+    {
+        public Windows7Theme() : base("Windows7") { }
+    }
+    public class Office2010BlackTheme : RadThemeComponentBase
+    {
+        public Office2010BlackTheme() : base("Office2010Black") { }
+    }
 }
 
 namespace Telerik.WinControls.UI

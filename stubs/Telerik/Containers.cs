@@ -41,10 +41,42 @@ namespace Telerik.WinControls.UI
         Size splitterCorrection;
         public SplitPanelSizeInfo(Control owner) { this.owner = owner; }
         void Changed() => owner.Parent?.PerformLayout();
-        public SplitPanelSizeMode SizeMode { get => sizeMode; set { sizeMode = value; Changed(); } }
-        public SizeF RelativeRatio { get => relativeRatio; set { relativeRatio = value; Changed(); } }
-        public SizeF AutoSizeScale { get => autoSizeScale; set { autoSizeScale = value; Changed(); } }
-        public Size SplitterCorrection { get => splitterCorrection; set { splitterCorrection = value; Changed(); } }
+        public SplitPanelSizeMode SizeMode
+        {
+            get => sizeMode;
+            set
+            {
+                sizeMode = value;
+                Changed();
+            }
+        }
+        public SizeF RelativeRatio
+        {
+            get => relativeRatio;
+            set
+            {
+                relativeRatio = value;
+                Changed();
+            }
+        }
+        public SizeF AutoSizeScale
+        {
+            get => autoSizeScale;
+            set
+            {
+                autoSizeScale = value;
+                Changed();
+            }
+        }
+        public Size SplitterCorrection
+        {
+            get => splitterCorrection;
+            set
+            {
+                splitterCorrection = value;
+                Changed();
+            }
+        }
     }
 
     public class SplitPanel : Panel, ISupportInitialize
@@ -81,7 +113,15 @@ namespace Telerik.WinControls.UI
         public RadSplitContainer() { SplitPanels = new SplitPanelCollection(this); }
         public SplitPanelCollection SplitPanels { get; }
         public RootRadElement RootElement => root ?? (root = new RootRadElement(this));
-        public Orientation Orientation { get => orientation; set { orientation = value; PerformLayout(); } }
+        public Orientation Orientation
+        {
+            get => orientation;
+            set
+            {
+                orientation = value;
+                PerformLayout();
+            }
+        }
         bool SideBySide => orientation == Orientation.Vertical;
 
         List<SplitPanel> Visible => SplitPanels.Where(p => p.Visible).ToList();
@@ -91,7 +131,8 @@ namespace Telerik.WinControls.UI
         {
             base.OnLayout(e);
             List<SplitPanel> panels = Visible;
-            if (panels.Count == 0) return;
+            if (panels.Count == 0)
+                return;
             Rectangle area = DisplayRectangle;
             int total = (SideBySide ? area.Width : area.Height) - SplitterWidth * (panels.Count - 1);
             float fixedShare = panels.Where(p => p.SizeInfo.SizeMode == SplitPanelSizeMode.Relative).Sum(Ratio);
@@ -99,12 +140,28 @@ namespace Telerik.WinControls.UI
                 .Sum(p => 1 + (SideBySide ? p.SizeInfo.AutoSizeScale.Width : p.SizeInfo.AutoSizeScale.Height));
             float rest = Math.Max(0, 1 - fixedShare);
             int pos = SideBySide ? area.X : area.Y;
-            for (int i = 0; i < panels.Count; i++) {
+            for (int i = 0; i < panels.Count; i++)
+            {
                 SplitPanel p = panels[i];
-                float share = p.SizeInfo.SizeMode == SplitPanelSizeMode.Relative ? (autoWeight > 0 ? Ratio(p) : fixedShare > 0 ? Ratio(p) / fixedShare : 1f / panels.Count)
-                    : rest * (1 + (SideBySide ? p.SizeInfo.AutoSizeScale.Width : p.SizeInfo.AutoSizeScale.Height)) / autoWeight;
-                int len = i == panels.Count - 1 ? (SideBySide ? area.Right : area.Bottom) - pos
-                    : Math.Max(0, (int)(total * share) + (SideBySide ? p.SizeInfo.SplitterCorrection.Width : p.SizeInfo.SplitterCorrection.Height));
+                float share;
+                if (p.SizeInfo.SizeMode == SplitPanelSizeMode.Relative)
+                {
+                    if (autoWeight > 0)
+                        share = Ratio(p);
+                    else if (fixedShare > 0)
+                        share = Ratio(p) / fixedShare;
+                    else
+                        share = 1f / panels.Count;
+                }
+                else
+                {
+                    share = rest * (1 + (SideBySide ? p.SizeInfo.AutoSizeScale.Width : p.SizeInfo.AutoSizeScale.Height)) / autoWeight;
+                }
+                int len;
+                if (i == panels.Count - 1)
+                    len = (SideBySide ? area.Right : area.Bottom) - pos;
+                else
+                    len = Math.Max(0, (int)(total * share) + (SideBySide ? p.SizeInfo.SplitterCorrection.Width : p.SizeInfo.SplitterCorrection.Height));
                 p.Bounds = SideBySide ? new Rectangle(pos, area.Y, len, area.Height) : new Rectangle(area.X, pos, area.Width, len);
                 pos += len + SplitterWidth;
             }
@@ -113,31 +170,50 @@ namespace Telerik.WinControls.UI
         int SplitterAt(Point pt)
         {
             List<SplitPanel> panels = Visible;
-            for (int i = 0; i < panels.Count - 1; i++) {
-                int end = SideBySide ? panels[i].Right : panels[i].Bottom, at = SideBySide ? pt.X : pt.Y;
-                if (at >= end && at < end + SplitterWidth) return i;
+            for (int i = 0; i < panels.Count - 1; i++)
+            {
+                int end = SideBySide ? panels[i].Right : panels[i].Bottom;
+                int at = SideBySide ? pt.X : pt.Y;
+                if (at >= end && at < end + SplitterWidth)
+                    return i;
             }
             return -1;
         }
 
-        protected override void OnMouseDown(MouseEventArgs e) { base.OnMouseDown(e); dragIndex = SplitterAt(e.Location); }
-        protected override void OnMouseUp(MouseEventArgs e) { base.OnMouseUp(e); dragIndex = -1; }
+        protected override void OnMouseDown(MouseEventArgs e)
+        {
+            base.OnMouseDown(e);
+            dragIndex = SplitterAt(e.Location);
+        }
+        protected override void OnMouseUp(MouseEventArgs e)
+        {
+            base.OnMouseUp(e);
+            dragIndex = -1;
+        }
 
         protected override void OnMouseMove(MouseEventArgs e)
         {
             base.OnMouseMove(e);
             Cursor = dragIndex >= 0 || SplitterAt(e.Location) >= 0 ? (SideBySide ? Cursors.VSplit : Cursors.HSplit) : Cursors.Default;
-            if (dragIndex < 0) return;
+            if (dragIndex < 0)
+                return;
             List<SplitPanel> panels = Visible;
-            SplitPanel a = panels[dragIndex], b = panels[dragIndex + 1];
-            int start = SideBySide ? a.Left : a.Top, end = SideBySide ? b.Right : b.Bottom, at = SideBySide ? e.X : e.Y;
+            SplitPanel a = panels[dragIndex];
+            SplitPanel b = panels[dragIndex + 1];
+            int start = SideBySide ? a.Left : a.Top;
+            int end = SideBySide ? b.Right : b.Bottom;
+            int at = SideBySide ? e.X : e.Y;
             int total = (SideBySide ? DisplayRectangle.Width : DisplayRectangle.Height) - SplitterWidth * (panels.Count - 1);
-            if (total <= 0 || at <= start || at >= end - SplitterWidth) return;
+            if (total <= 0 || at <= start || at >= end - SplitterWidth)
+                return;
             SuspendLayout();
-            foreach (SplitPanel p in panels) {
+            foreach (SplitPanel p in panels)
+            {
                 float r = (float)(SideBySide ? p.Width : p.Height) / total;
-                if (p == a) r = (float)(at - start) / total;
-                else if (p == b) r = (float)(end - at - SplitterWidth) / total;
+                if (p == a)
+                    r = (float)(at - start) / total;
+                else if (p == b)
+                    r = (float)(end - at - SplitterWidth) / total;
                 p.SizeInfo.SplitterCorrection = Size.Empty;
                 p.SizeInfo.RelativeRatio = SideBySide ? new SizeF(r, p.SizeInfo.RelativeRatio.Height) : new SizeF(p.SizeInfo.RelativeRatio.Width, r);
                 p.SizeInfo.SizeMode = SplitPanelSizeMode.Relative;

@@ -18,12 +18,32 @@ namespace Telerik.WinControls.UI
     public abstract class GridViewColumn
     {
         internal readonly DataGridViewColumn Column;
-        protected GridViewColumn(DataGridViewColumn column) { Column = column; column.Tag = this; }
+        protected GridViewColumn(DataGridViewColumn column)
+        {
+            Column = column;
+            column.Tag = this;
+        }
         public string Name { get => Column.Name; set => Column.Name = value; }
         public string HeaderText { get => Column.HeaderText; set => Column.HeaderText = value; }
         // Mono's DataGridView reports no state change for these two: the grid is told here.
-        public bool IsVisible { get => Column.Visible; set { Column.Visible = value; (Column.DataGridView as RadGridView)?.Raise(); } }
-        public bool ReadOnly { get => Column.ReadOnly; set { Column.ReadOnly = value; (Column.DataGridView as RadGridView)?.Raise(false); } }
+        public bool IsVisible
+        {
+            get => Column.Visible;
+            set
+            {
+                Column.Visible = value;
+                (Column.DataGridView as RadGridView)?.Raise();
+            }
+        }
+        public bool ReadOnly
+        {
+            get => Column.ReadOnly;
+            set
+            {
+                Column.ReadOnly = value;
+                (Column.DataGridView as RadGridView)?.Raise(false);
+            }
+        }
         public int Index => Column.DisplayIndex;
         public bool VisibleInColumnChooser { get; set; } = true;
     }
@@ -52,7 +72,8 @@ namespace Telerik.WinControls.UI
         /// <summary>A column without a name gets a unique one, so it can be found and remembered by name.</summary>
         public void Add(GridViewColumn column)
         {
-            if (String.IsNullOrEmpty(column.Name)) column.Name = "column" + (grid.BaseColumns.Count + 1);
+            if (String.IsNullOrEmpty(column.Name))
+                column.Name = "column" + (grid.BaseColumns.Count + 1);
             grid.BaseColumns.Add(column.Column);
         }
         public void Move(int oldIndex, int newIndex)
@@ -98,7 +119,8 @@ namespace Telerik.WinControls.UI
         internal GridTableElement(DataGridView grid) { this.grid = grid; }
         public void ScrollTo(int rowIndex, int columnIndex)
         {
-            if (rowIndex >= 0 && rowIndex < grid.Rows.Count) grid.FirstDisplayedScrollingRowIndex = rowIndex;
+            if (rowIndex >= 0 && rowIndex < grid.Rows.Count)
+                grid.FirstDisplayedScrollingRowIndex = rowIndex;
         }
     }
 
@@ -121,12 +143,19 @@ namespace Telerik.WinControls.UI
     /// <summary>The clicked command cell: the sender of CommandCellClick.</summary>
     public class GridCommandCellElement
     {
-        internal GridCommandCellElement(GridViewColumn column, int rowIndex) { ColumnInfo = column; RowIndex = rowIndex; }
+        internal GridCommandCellElement(GridViewColumn column, int rowIndex)
+        {
+            ColumnInfo = column;
+            RowIndex = rowIndex;
+        }
         public GridViewColumn ColumnInfo { get; }
         public int RowIndex { get; }
     }
 
-    public class DataGroup { public int ItemCount { get; set; } }
+    public class DataGroup
+    {
+        public int ItemCount { get; set; }
+    }
     public class GroupSummaryEvaluationEventArgs : EventArgs
     {
         public DataGroup Group { get; set; }
@@ -150,7 +179,11 @@ namespace Telerik.WinControls.UI
             TableElement = new GridTableElement(this);
             SelectionMode = DataGridViewSelectionMode.FullRowSelect;
             MultiSelect = false;
-            ColumnHeaderMouseClick += (s, e) => { if (e.Button == MouseButtons.Right) ShowColumnChooser(e); };
+            ColumnHeaderMouseClick += (s, e) =>
+            {
+                if (e.Button == MouseButtons.Right)
+                    ShowColumnChooser(e);
+            };
         }
 
         public new GridViewColumnCollection Columns { get; }
@@ -185,22 +218,33 @@ namespace Telerik.WinControls.UI
             bool quiet = binding;
             binding = true;
             for (int i = 0; i < order.Count; i++)
-                if (base.Columns[i] != order[i]) { base.Columns.Remove(order[i]); base.Columns.Insert(i, order[i]); }
+            {
+                if (base.Columns[i] != order[i])
+                {
+                    base.Columns.Remove(order[i]);
+                    base.Columns.Insert(i, order[i]);
+                }
+            }
             // Mono renumbers all columns on each set, ties in random order: each one in turn goes behind all others.
-            for (int i = 0; i < order.Count; i++) order[i].DisplayIndex = order.Count;
+            for (int i = 0; i < order.Count; i++)
+                order[i].DisplayIndex = order.Count;
             binding = quiet;
         }
 
         public new object DataSource
         {
             get => base.DataSource;
-            set {
+            set
+            {
                 Snapshot();
                 binding = true;
                 base.DataSource = value;
                 // Mono binds a list that is no IBindingList read-only: edit what the property can set, as Telerik does.
                 foreach (DataGridViewColumn c in base.Columns)
-                    if (c.IsDataBound) c.ReadOnly = ListBindingHelper.GetListItemProperties(value)[c.DataPropertyName]?.IsReadOnly ?? true;
+                {
+                    if (c.IsDataBound)
+                        c.ReadOnly = ListBindingHelper.GetListItemProperties(value)[c.DataPropertyName]?.IsReadOnly ?? true;
+                }
                 Restore();
                 binding = false;
                 Snapshot();
@@ -213,23 +257,35 @@ namespace Telerik.WinControls.UI
         void Restore()
         {
             List<DataGridViewColumn> order = new List<DataGridViewColumn>();
-            foreach (ColumnState k in layout) {
+            foreach (ColumnState k in layout)
+            {
                 DataGridViewColumn c = k.Bound ? base.Columns[k.Name] : base.Columns.Contains(k.Column) ? k.Column : null;
-                if (c == null || order.Contains(c)) continue;
-                if (k.Bound) { c.Visible = k.Visible; c.ReadOnly = k.ReadOnly; }
+                if (c == null || order.Contains(c))
+                    continue;
+                if (k.Bound)
+                {
+                    c.Visible = k.Visible;
+                    c.ReadOnly = k.ReadOnly;
+                }
                 order.Add(c);
             }
             order.AddRange(Ordered.Except(order));
             Reorder(order);
         }
 
-        class ColumnState { public DataGridViewColumn Column; public bool Bound, Visible, ReadOnly; public string Name; }
+        class ColumnState
+        {
+            public DataGridViewColumn Column;
+            public bool Bound, Visible, ReadOnly;
+            public string Name;
+        }
 
         protected override void OnDataBindingComplete(DataGridViewBindingCompleteEventArgs e)
         {
             base.OnDataBindingComplete(e);
             rebinding = false;
-            if (binding || layout.Count == 0) return;
+            if (binding || layout.Count == 0)
+                return;
             binding = true;
             Restore();
             binding = false;
@@ -240,7 +296,8 @@ namespace Telerik.WinControls.UI
         void ShowColumnChooser(DataGridViewCellMouseEventArgs e)
         {
             var menu = new ContextMenuStrip();
-            foreach (GridViewDataColumn c in Columns.Where(c => c.VisibleInColumnChooser)) {
+            foreach (GridViewDataColumn c in Columns.Where(c => c.VisibleInColumnChooser))
+            {
                 var item = new ToolStripMenuItem(c.HeaderText) { Checked = c.IsVisible, CheckOnClick = true };
                 item.CheckedChanged += (s, a) => c.IsVisible = item.Checked;
                 menu.Items.Add(item);
@@ -250,12 +307,22 @@ namespace Telerik.WinControls.UI
 
         internal void Raise(bool notify = true)
         {
-            if (binding || rebinding) return;
+            if (binding || rebinding)
+                return;
             Snapshot();
-            if (notify) Columns.Raise();
+            if (notify)
+                Columns.Raise();
         }
-        protected override void OnColumnRemoved(DataGridViewColumnEventArgs e) { base.OnColumnRemoved(e); rebinding |= !binding; }
-        protected override void OnColumnDisplayIndexChanged(DataGridViewColumnEventArgs e) { base.OnColumnDisplayIndexChanged(e); Raise(); }
+        protected override void OnColumnRemoved(DataGridViewColumnEventArgs e)
+        {
+            base.OnColumnRemoved(e);
+            rebinding |= !binding;
+        }
+        protected override void OnColumnDisplayIndexChanged(DataGridViewColumnEventArgs e)
+        {
+            base.OnColumnDisplayIndexChanged(e);
+            Raise();
+        }
         protected override void OnColumnStateChanged(DataGridViewColumnStateChangedEventArgs e)
         {
             base.OnColumnStateChanged(e);
@@ -272,7 +339,8 @@ namespace Telerik.WinControls.UI
         protected override void OnCellContentClick(DataGridViewCellEventArgs e)
         {
             base.OnCellContentClick(e);
-            if (e.RowIndex >= 0 && e.ColumnIndex >= 0 && base.Columns[e.ColumnIndex] is DataGridViewButtonColumn) {
+            if (e.RowIndex >= 0 && e.ColumnIndex >= 0 && base.Columns[e.ColumnIndex] is DataGridViewButtonColumn)
+            {
                 var row = new GridViewRowInfo(Rows[e.RowIndex]);
                 CommandCellClick?.Invoke(new GridCommandCellElement(GridViewDataColumn.Of(base.Columns[e.ColumnIndex]), row.Index), new GridViewCellEventArgs(row));
             }

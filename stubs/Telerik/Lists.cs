@@ -47,11 +47,15 @@ namespace Telerik.WinControls.UI
         public virtual void AutoComplete(KeyPressEventArgs e)
         {
             RadDropDownList box = Owner.Owner;
-            box.BeginInvoke((Action)(() => {
+            box.BeginInvoke((Action)(() =>
+            {
                 Filter = box.Text;
                 var source = box.AutoCompleteDataSource as IEnumerable;
-                List<RadListDataItem> found = Filter.Length == 0 || source == null ? new List<RadListDataItem>()
-                    : source.Cast<object>().Select(o => new RadListDataItem(o?.ToString() ?? "")).Where(DefaultFilter).ToList();
+                List<RadListDataItem> found;
+                if (Filter.Length == 0 || source == null)
+                    found = new List<RadListDataItem>();
+                else
+                    found = source.Cast<object>().Select(o => new RadListDataItem(o?.ToString() ?? "")).Where(DefaultFilter).ToList();
                 box.ShowSuggestions(found);
             }));
         }
@@ -96,7 +100,8 @@ namespace Telerik.WinControls.UI
             int caret = SelectionStart;
             BeginUpdate();
             base.Items.Clear();
-            foreach (RadListDataItem item in found) base.Items.Add(item);
+            foreach (RadListDataItem item in found)
+                base.Items.Add(item);
             EndUpdate();
             DroppedDown = found.Count > 0;
             Text = text;
@@ -107,7 +112,11 @@ namespace Telerik.WinControls.UI
 
     public class ListViewDataItem
     {
-        public ListViewDataItem(string text) { Text = text; Value = text; }
+        public ListViewDataItem(string text)
+        {
+            Text = text;
+            Value = text;
+        }
         public string Text { get; set; }
         public object Value { get; set; }
         public override string ToString() => Text;

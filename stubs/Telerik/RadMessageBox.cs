@@ -39,13 +39,26 @@ namespace Telerik.WinControls
             Text = caption;
             message.Text = text;
             message.SendToBack();
-            Icon i = icon == RadMessageIcon.Info ? SystemIcons.Information : icon == RadMessageIcon.Question ? SystemIcons.Question
-                : icon == RadMessageIcon.Exclamation ? SystemIcons.Exclamation : icon == RadMessageIcon.Error ? SystemIcons.Error : null;
+            Icon i;
+            if (icon == RadMessageIcon.Info)
+                i = SystemIcons.Information;
+            else if (icon == RadMessageIcon.Question)
+                i = SystemIcons.Question;
+            else if (icon == RadMessageIcon.Exclamation)
+                i = SystemIcons.Exclamation;
+            else if (icon == RadMessageIcon.Error)
+                i = SystemIcons.Error;
+            else
+                i = null;
             picture.Image = i?.ToBitmap();
             picture.Visible = i != null;
-            DialogResult[] results = buttons == MessageBoxButtons.OKCancel ? new[] { DialogResult.OK, DialogResult.Cancel }
-                : buttons == MessageBoxButtons.YesNo ? new[] { DialogResult.Yes, DialogResult.No }
-                : new[] { DialogResult.OK };
+            DialogResult[] results;
+            if (buttons == MessageBoxButtons.OKCancel)
+                results = new[] { DialogResult.OK, DialogResult.Cancel };
+            else if (buttons == MessageBoxButtons.YesNo)
+                results = new[] { DialogResult.Yes, DialogResult.No };
+            else
+                results = new[] { DialogResult.OK };
             buttonPanel.Controls.Clear();
             for (int k = results.Length - 1; k >= 0; k--)
                 buttonPanel.Controls.Add(new Button { Text = results[k].ToString(), DialogResult = results[k], Width = 80 });

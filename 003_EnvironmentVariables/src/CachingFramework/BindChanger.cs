@@ -60,10 +60,10 @@ namespace CachingFramework
                 assName = Assembly.GetExecutingAssembly().FullName;
                 resolved = Type.GetType(String.Format("{0}, {1}", typeName, assName), false);
             }
-            if (resolved == null && Assembly.GetEntryAssembly() != null)
+            if (resolved == null)
             {
-                // GetEntryAssembly returns null when hosted without a managed entry point (e.g. in
-                // a test runner's AppDomain); this step is skipped then.
+                // GetEntryAssembly can return null when hosted without a managed entry point, in
+                // which case FullName throws here.
                 assName = Assembly.GetEntryAssembly().FullName;
                 resolved = Type.GetType(String.Format("{0}, {1}", typeName, assName), false);
             }

@@ -86,9 +86,21 @@ namespace AutoUpdater
 
             using (var form = new Form())
             {
-                var textBox = new TextBox { Text = text.Replace("\n", Environment.NewLine), Multiline = true, ReadOnly = true, TabStop = false, ScrollBars = ScrollBars.Vertical, Dock = DockStyle.Fill };
-                var startupCheckBox = new CheckBox { Text = "Check for Updates on Startup", Checked = doCheckForUpdatesOnStartup(), Dock = DockStyle.Bottom };
-                var okButton = new Button { Text = "OK", DialogResult = DialogResult.OK, Dock = DockStyle.Bottom };
+                var textBox = new TextBox();
+                textBox.Text = text.Replace("\n", Environment.NewLine);
+                textBox.Multiline = true;
+                textBox.ReadOnly = true;
+                textBox.TabStop = false;
+                textBox.ScrollBars = ScrollBars.Vertical;
+                textBox.Dock = DockStyle.Fill;
+                var startupCheckBox = new CheckBox();
+                startupCheckBox.Text = "Check for Updates on Startup";
+                startupCheckBox.Checked = doCheckForUpdatesOnStartup();
+                startupCheckBox.Dock = DockStyle.Bottom;
+                var okButton = new Button();
+                okButton.Text = "OK";
+                okButton.DialogResult = DialogResult.OK;
+                okButton.Dock = DockStyle.Bottom;
                 form.Controls.AddRange(new Control[] { textBox, startupCheckBox, okButton });
                 form.AcceptButton = okButton;
                 form.ClientSize = new Size(400, 220);

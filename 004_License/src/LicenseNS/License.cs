@@ -494,7 +494,7 @@ namespace LicenseNS
                 cs.WriteLine("License Deactivation");
                 cs.WriteLine("Serial Key: " + getLicenseKey());
                 cs.WriteLine("Machine ID: " + encryptedSoftwareHardwareID);
-                cs.WriteLine("Time Stamp: " + Now.ToString("yyyy-MM-dd hh:mm:ss"));
+                cs.WriteLine("Time Stamp: " + Now.ToString("yyyy-MM-dd HH:mm:ss"));
 
                 Instance.InvalidateLicense();
 
