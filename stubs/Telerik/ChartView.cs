@@ -102,9 +102,10 @@ namespace Telerik.WinControls.UI
         readonly RadChartView owner;
         internal ChartView(RadChartView owner) { this.owner = owner; }
 
-        /// <summary>Redraws the chart after its data was replaced; the old tooltip goes with the old data.</summary>
+        /// <summary>Redraws the chart after its data was replaced; the old slices and their tooltip go with the old data.</summary>
         public void PerformRefresh(ChartView view, bool layoutInvalidated)
         {
+            owner.ClearSlices();
             owner.HideToolTip();
             owner.Invalidate();
         }
@@ -269,6 +270,12 @@ namespace Telerik.WinControls.UI
         {
             base.OnMouseLeave(e);
             HideToolTip();
+        }
+
+        /// <summary>Until the next paint lays out the new data, the pointer is over no slice.</summary>
+        internal void ClearSlices()
+        {
+            slices.Clear();
         }
 
         internal void HideToolTip()
