@@ -357,6 +357,15 @@ namespace Tests
             var pLine = lines.Single(l => l.Location.CoordinateFrame == CoordType.XChartFractionYScale);
             Assert.Equal(2, pLine.Location.Y, 6);
             Assert.Equal(new[] { "  a", "  c" }, chart.GraphPane.GraphObjList.OfType<TextObj>().Select(t => t.Text));
+
+            // A fold-change drag out to 2 reaches the subscriber once and sets the threshold.
+            int calls = 0;
+            chart.FilterChanged += (s, e) => calls++;
+            var selection = (SelectionPanel)typeof(VolcanoPlotPanel).GetField("selectionPanel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(chart);
+            selection.setSelection(new Rectangle(chart.getX(-2), 0, chart.getX(2) - chart.getX(-2), 0), true, AdjustmentMode.X_Axis);
+            selection.confirm();
+            Assert.Equal(1, calls);
+            Assert.InRange(chart.FoldChangeFilter, 1.9, 2.1);
         }
 
         [Fact]
