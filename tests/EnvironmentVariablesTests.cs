@@ -59,8 +59,10 @@ namespace Tests
             string dir = NewDir();
             var created = new List<string>();
             var deleted = new List<string>();
+            bool maxRetries = false;
             using (var watch = new BufferedFileSystemWatch(dir))
             {
+                watch.MaxRetryAttemptsReached += (s, e) => maxRetries = true;
                 watch.Created += (s, e) => { lock (created) created.Add(e.Name); };
                 watch.Deleted += (s, e) => { lock (deleted) deleted.Add(e.Name); };
                 File.WriteAllText(Path.Combine(dir, "a.txt"), "a");
@@ -74,6 +76,7 @@ namespace Tests
                 File.Delete(Path.Combine(dir, "a.txt"));
                 WaitFor(() => { lock (deleted) return deleted.Count >= 1; });
                 Assert.Equal(new[] { "a.txt" }, deleted.ToArray());
+                Assert.False(maxRetries); // the restart worked at once
             }
         }
 
@@ -110,6 +113,10 @@ namespace Tests
             Assert.Equal(("Ctrl", 12, "7"), (cond, rep, frac));
             Assert.False(parser.TryParseFileNamePattern("0101_Ctrl_Rx", out cond, out rep, out frac));
             Assert.Equal(("Ctrl", 0, "NA"), (cond, rep, frac));
+            // the text around a key is cut from the ends of the token only
+            parser = new RawFileNameMetaParser("Date_S[CONDITION]_F[FRACTION]");
+            Assert.True(parser.TryParseFileNamePattern("0101_SSaltS_FF2", out cond, out rep, out frac));
+            Assert.Equal(("SaltS", "F2"), (cond, frac));
         }
 
         [Fact]
@@ -127,6 +134,15 @@ namespace Tests
             // A was seen only unidentified in run 2: no longer full by parent, still full by its precursor p2
             Assert.Equal((2, 0, 3), (byParent.SparseCount, byParent.FullCount, byParent.AllCount));
             Assert.Equal((2, 1, 3), (byPrecursor.SparseCount, byPrecursor.FullCount, byPrecursor.AllCount));
+            // sets handed in by dictionary keep their ids, in the counter and at the caller
+            var counter = new PrecursorBasedProfileIDCounter();
+            counter.Add("A", "p0", true);
+            counter.finishedRun(true);
+            var all = new Dictionary<string, HashSet<string>> { { "B", new HashSet<string> { "p1", "p2" } } };
+            counter.Add(new Dictionary<string, HashSet<string>> { { "B", new HashSet<string> { "p1" } } }, all);
+            counter.finishedRun(false);
+            Assert.Equal(new[] { "p1", "p2" }, counter.All["B"].OrderBy(p => p));
+            Assert.Equal(new[] { "p1", "p2" }, all["B"].OrderBy(p => p));
         }
 
         [Fact]
@@ -204,12 +220,12 @@ namespace Tests
         }
 
         [Fact]
-        public void TriStateBool_ParsesNullableBool_OrdersUnknownTrueFalse_PairIsMutable()
+        public void TriStateBool_ParsesNullableBool_OrdersTrueUnknownFalse()
         {
             Assert.Equal(TriStateBool.UNKNOWN, TriStateBoolMethods.Parse(null));
             var sorted = new List<TriStateBool> { TriStateBool.FALSE, TriStateBool.TRUE, TriStateBool.UNKNOWN };
             sorted.Sort(new TriStateTrueUnknownFalseOrder());
-            Assert.Equal("UNKNOWN,TRUE,FALSE", string.Join(",", sorted));
+            Assert.Equal("TRUE,UNKNOWN,FALSE", string.Join(",", sorted));
         }
 
         class Observable : AbstractObservable<string>
@@ -223,7 +239,8 @@ namespace Tests
         class Observer : IObserver<string>
         {
             public List<string> Got = new List<string>();
-            public void OnNext(string v) { Got.Add(v); }
+            public Action Then;
+            public void OnNext(string v) { Got.Add(v); Then?.Invoke(); }
             public void OnError(Exception e) { }
             public void OnCompleted() { }
         }
@@ -239,19 +256,33 @@ namespace Tests
             o.Send("2");
             Assert.Equal(new[] { "1" }, a.Got);
             Assert.Equal(1, o.Subscribes);
+            // observers that leave inside OnNext: every one is still told
+            var b = new Observer();
+            var c = new Observer();
+            b.Then = () => o.Unsubscribe(b);
+            c.Then = () => o.Unsubscribe(c);
+            o.Subscribe(b);
+            o.Subscribe(c);
+            o.Send("3");
+            o.Send("4");
+            Assert.Equal(new[] { "3" }, b.Got);
+            Assert.Equal(new[] { "3" }, c.Got);
         }
 
         [Serializable]
-        public class Stored { public int Number; public string Text { get; set; } }
+        public class StoredBase { public int Kept { get; set; } }
+
+        [Serializable]
+        public class Stored : StoredBase { public int Number; public string Text { get; set; } }
 
         [Fact]
         public void ObfuscationFieldSurrogateSelector_RestoresFieldsByName()
         {
             var ms = new MemoryStream();
-            new BinaryFormatter().Serialize(ms, new Stored { Number = 7, Text = "t" });
+            new BinaryFormatter().Serialize(ms, new Stored { Number = 7, Text = "t", Kept = 5 });
             ms.Position = 0;
             var back = (Stored)new BinaryFormatter { SurrogateSelector = new ObfuscationFieldSurrogateSelector() }.Deserialize(ms);
-            Assert.Equal((7, "t"), (back.Number, back.Text));
+            Assert.Equal((7, "t", 5), (back.Number, back.Text, back.Kept)); // Kept's field is private to the base class
         }
 
         /// <summary>
@@ -274,6 +305,8 @@ namespace Tests
             Assert.Equal(typeof(BindChangerShortNameTarget).FullName, binder.Bind("Gone.Assembly", "BindChangerShortNameTarget"));
             Assert.Equal(typeof(Tests.EnvTypes.ShortNameOnlyTarget).FullName, binder.Bind("Gone.Assembly", "Old.Place.ShortNameOnlyTarget"));
             Assert.Equal(typeof(Tests.EnvTypes.ShortNameOnlyTarget).FullName, binder.Bind("Gone.Assembly", "ShortNameOnlyTarget"));
+            // here, with no entry assembly, the later fallbacks still run
+            Assert.Equal(typeof(Tests.EnvTypes.ShortNameOnlyTarget), new BindChanger(null).BindToType("Gone.Assembly", "Old.Place.ShortNameOnlyTarget"));
         }
     }
 }

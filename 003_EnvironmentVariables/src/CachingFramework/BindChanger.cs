@@ -60,10 +60,10 @@ namespace CachingFramework
                 assName = Assembly.GetExecutingAssembly().FullName;
                 resolved = Type.GetType(String.Format("{0}, {1}", typeName, assName), false);
             }
-            if (resolved == null)
+            // GetEntryAssembly is null when hosted without a managed entry point; this step is
+            // then skipped and the later fallbacks still run.
+            if (resolved == null && Assembly.GetEntryAssembly() != null)
             {
-                // GetEntryAssembly can return null when hosted without a managed entry point, in
-                // which case FullName throws here.
                 assName = Assembly.GetEntryAssembly().FullName;
                 resolved = Type.GetType(String.Format("{0}, {1}", typeName, assName), false);
             }
@@ -230,7 +230,8 @@ namespace CachingFramework
 
         /// <summary>
         /// The first candidate whose namespace prefixes the raw or decoded ID wins, so the list
-        /// order decides ties between nested namespaces.
+        /// order decides ties between nested namespaces. A type in the global namespace has no
+        /// namespace and matches an ID that starts with its own name.
         /// </summary>
         private static bool TryMatchByNameSpace(List<Type> availableTypes, string fullID, string name, out Type bestMatchingType)
         {
@@ -239,7 +240,8 @@ namespace CachingFramework
 
             foreach (Type type in availableTypes)
             {
-                if (fullID.StartsWith(type.Namespace) || deobfuscatedMatch.StartsWith(type.Namespace))
+                string nameSpace = type.Namespace ?? name;
+                if (fullID.StartsWith(nameSpace) || deobfuscatedMatch.StartsWith(nameSpace))
                 {
                     bestMatchingType = type;
                     return true;

@@ -25,7 +25,7 @@ namespace CachingFramework
         public ISerializationSurrogate GetSurrogate(Type type, StreamingContext context, out ISurrogateSelector selector)
         {
             // Types in System namespaces get no surrogate and use default deserialization.
-            if (type.Namespace.StartsWith("System"))
+            if (type.Namespace != null && type.Namespace.StartsWith("System"))
             {
                 selector = null;
                 return null;
@@ -81,9 +81,15 @@ namespace CachingFramework
 
             private bool trySetField(string name, object parent, object value)
             {
-                // GetField with these flags does not return private fields declared on base
-                // classes.
-                var field = this.parentType.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                // A private field declared on a base class is stored as "BaseName+field", and
+                // GetField finds it only on that base class.
+                Type owner = this.parentType;
+                int plus = name.IndexOf('+');
+                while (plus > 0 && owner != null && owner.Name != name.Substring(0, plus))
+                {
+                    owner = owner.BaseType;
+                }
+                var field = owner == null ? null : owner.GetField(name.Substring(plus + 1), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
                 if (field != null)
                 {
                     field.SetValue(parent, value);

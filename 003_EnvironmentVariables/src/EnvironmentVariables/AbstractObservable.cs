@@ -48,11 +48,9 @@ namespace EnvironmentVariables
         /// <param name="observer">the observer that should be unsubscribed</param>
         public void Unsubscribe(IObserver<T> observer)
         {
-            // Contains is read outside the lock. Remove on a HashSet is harmless if the item is
-            // already gone.
-            if (_observers.Contains(observer))
+            lock (OBSERVER_LOCK)
             {
-                lock (OBSERVER_LOCK)
+                if (_observers.Contains(observer))
                 {
                     _observers.Remove(observer);
                 }
@@ -66,11 +64,11 @@ namespace EnvironmentVariables
         protected void NotifyObservers(T message)
         {
             // Observers are called while the lock is held, so an observer that subscribes or
-            // unsubscribes from another thread during OnNext blocks until the loop ends. Doing so
-            // on the same thread changes the set during enumeration and throws.
+            // unsubscribes from another thread during OnNext blocks until the loop ends. The loop
+            // runs over a copy, so doing so on the same thread does not disturb it.
             lock (OBSERVER_LOCK)
             {
-                foreach (IObserver<T> observer in _observers)
+                foreach (IObserver<T> observer in _observers.ToList())
                 {
                     observer.OnNext(message);
                 }
@@ -84,7 +82,7 @@ namespace EnvironmentVariables
         {
             lock (OBSERVER_LOCK)
             {
-                foreach (IObserver<T> observer in _observers)
+                foreach (IObserver<T> observer in _observers.ToList())
                 {
                     observer.OnCompleted();
                 }
@@ -99,7 +97,7 @@ namespace EnvironmentVariables
         {
             lock (OBSERVER_LOCK)
             {
-                foreach (IObserver<T> observer in _observers)
+                foreach (IObserver<T> observer in _observers.ToList())
                 {
                     observer.OnError(ex);
                 }

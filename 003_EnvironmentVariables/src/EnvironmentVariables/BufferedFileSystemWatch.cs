@@ -120,10 +120,12 @@ namespace EnvironmentVariables
                     System.Threading.Thread.Sleep(timeBetweenRetrys);
                 }
             }
-            // Reached after a successful restart as well as after the retries run out, so the
-            // event fires in both cases.
-            Console.WriteLine("Max retry attempts reached.");
-            OnMaxRetryAttemptsReached();
+            // Only when the retries ran out without a restart.
+            if (!Directory.Exists(source.Path) || !source.EnableRaisingEvents)
+            {
+                Console.WriteLine("Max retry attempts reached.");
+                OnMaxRetryAttemptsReached();
+            }
         }
         
         private void OnMaxRetryAttemptsReached()

@@ -54,8 +54,7 @@ namespace EnvironmentVariables
         }
 
         /// <summary>
-        /// The sets passed in may be stored directly, not copied (see addToSet), so the caller
-        /// should not change them afterwards.
+        /// The sets passed in are copied (see addToSet), so the caller's sets stay unchanged.
         /// </summary>
         public void Add(Dictionary<string, HashSet<string>> identified, Dictionary<string, HashSet<string>> all)
         {
@@ -65,8 +64,8 @@ namespace EnvironmentVariables
         }
 
         /// <summary>
-        /// A key missing from set1 takes set2's own HashSet instance, so later unions into set1
-        /// also change the caller's set.
+        /// A key missing from set1 takes a copy of set2's HashSet, so later unions into set1
+        /// leave the caller's set unchanged.
         /// </summary>
         protected static void addToSet(Dictionary<string, HashSet<string>> set1, Dictionary<string, HashSet<string>> set2)
         {
@@ -75,7 +74,7 @@ namespace EnvironmentVariables
                 HashSet<string> hashSet = null;
                 if (!set1.TryGetValue(kvp.Key, out hashSet))
                 {
-                    set1[kvp.Key] = kvp.Value;
+                    set1[kvp.Key] = new HashSet<string>(kvp.Value);
                 }
                 else
                 {
@@ -116,8 +115,7 @@ namespace EnvironmentVariables
                 // otherwise, only those that are not with no precursor found are full profiles.
                 var Q = Copy(allPerRun);
                 // Q keeps, per parent, the precursors seen but not identified in this run. Copy
-                // shares the HashSets, so this ExceptWith also changes allPerRun's sets; this is
-                // harmless only because allPerRun is cleared below.
+                // copies the HashSets, so this ExceptWith leaves allPerRun's sets unchanged.
                 Q = ExceptWidth(Q, identifiedPerRun);
                 // A parent leaves the full set only when its remaining precursors are all removed,
                 // e.g. full {A:{p1,p2}} minus Q {A:{p1}} leaves A:{p2}.
@@ -136,7 +134,7 @@ namespace EnvironmentVariables
             Dictionary<string, HashSet<string>> dic = new Dictionary<string, HashSet<string>>();
             foreach (var kvp in original)
             {
-                dic[kvp.Key] = kvp.Value;
+                dic[kvp.Key] = new HashSet<string>(kvp.Value);
             }
             return dic;
         }

@@ -59,12 +59,14 @@ namespace EnvironmentVariables {
             // Nothing is written, and no file is created, when no stack has been collected.
             if (uniqueStacks.Count > 0) {
                 Console.WriteLine("Exporting Stack-Monitor: " + dest);
-                StreamWriter writer = new StreamWriter(dest);
-                // This loop reads the set without taking the lock used by monitorStack.
-                foreach (var element in uniqueStacks) {
-                    writer.WriteLine(element);
+                using (StreamWriter writer = new StreamWriter(dest)) {
+                    // Holds the lock used by monitorStack, so the set cannot change while it is read.
+                    lock (uniqueStacks) {
+                        foreach (var element in uniqueStacks) {
+                            writer.WriteLine(element);
+                        }
+                    }
                 }
-                writer.Close();
                 Thread.Sleep(3000);
             }
         }

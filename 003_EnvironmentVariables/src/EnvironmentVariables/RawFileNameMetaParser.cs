@@ -37,15 +37,14 @@ namespace EnvironmentVariables
                 if (schemaTokens[i].Contains(SAMPLEKEY))
                 {
                     sampleID = extractValue(tokens[i], schemaTokens[i], SAMPLEKEY);
-                    // The result reflects only the last key checked, so a failed condition can be
-                    // hidden by a later successful replicate.
-                    parsingSuccessful = !String.IsNullOrEmpty(sampleID);
+                    // A failed key stays failed; a later successful key does not hide it.
+                    parsingSuccessful &= !String.IsNullOrEmpty(sampleID);
                 }
 
                 //replicateNr
                 else if (schemaTokens[i].Contains(REPLICATEKEY))
                 {
-                    parsingSuccessful = extractInteger(tokens[i], schemaTokens[i], REPLICATEKEY, out replicateNr);
+                    parsingSuccessful &= extractInteger(tokens[i], schemaTokens[i], REPLICATEKEY, out replicateNr);
                 }
 
                 //fraction
@@ -60,13 +59,13 @@ namespace EnvironmentVariables
 
         private string extractValue(string subString, string schemaSub, string keyword)
         {
-            // The text around the key in the schema token is removed from every place it occurs in
-            // the file token, not only at its ends.
+            // The text around the key in the schema token is removed from the ends of the file
+            // token only, so the same characters inside the value stay.
             string pre = schemaSub.Substring(0, schemaSub.IndexOf(keyword));
             int postIndex = schemaSub.LastIndexOf(keyword) + keyword.Length;
             string post = schemaSub.Substring(postIndex, schemaSub.Length - postIndex);
-            if (!String.IsNullOrEmpty(pre)) subString = subString.Replace(pre, "");
-            if (!String.IsNullOrEmpty(post)) subString = subString.Replace(post, "");
+            if (!String.IsNullOrEmpty(pre) && subString.StartsWith(pre, StringComparison.Ordinal)) subString = subString.Substring(pre.Length);
+            if (!String.IsNullOrEmpty(post) && subString.EndsWith(post, StringComparison.Ordinal)) subString = subString.Substring(0, subString.Length - post.Length);
             return subString;
         }
 

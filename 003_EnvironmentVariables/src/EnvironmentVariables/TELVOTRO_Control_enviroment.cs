@@ -96,23 +96,24 @@ namespace EnvironmentVariables
 
         private void run()
         {
-            StreamWriter file = new StreamWriter(destination);
-            file.WriteLine("TimeStamp\tSeconds\tTotalTempSize (MB)\tNrOfFiles");
-            DateTime start = DateTime.Now;
-            // Stop only takes effect at the next check, so the file closes up to one interval
-            // later.
-            while (running)
+            using (StreamWriter file = new StreamWriter(destination))
             {
-                DateTime now = DateTime.Now;
-                double totalMB = 0;
-                int NrOfFiles = 0;
-                TempStorageProfiler.gatherTempInformation(tmpRootDirectory,out totalMB, out NrOfFiles);
-                file.WriteLine(now.ToString() + "\t" + now.Subtract(start).TotalSeconds + "\t" + totalMB + "\t" + NrOfFiles);
-                // Flushed each sample so the log can be read while profiling runs.
-                file.Flush();
-                Thread.Sleep(interval);
+                file.WriteLine("TimeStamp\tSeconds\tTotalTempSize (MB)\tNrOfFiles");
+                DateTime start = DateTime.Now;
+                // Stop only takes effect at the next check, so the file closes up to one interval
+                // later.
+                while (running)
+                {
+                    DateTime now = DateTime.Now;
+                    double totalMB = 0;
+                    int NrOfFiles = 0;
+                    TempStorageProfiler.gatherTempInformation(tmpRootDirectory,out totalMB, out NrOfFiles);
+                    file.WriteLine(now.ToString() + "\t" + now.Subtract(start).TotalSeconds + "\t" + totalMB + "\t" + NrOfFiles);
+                    // Flushed each sample so the log can be read while profiling runs.
+                    file.Flush();
+                    Thread.Sleep(interval);
+                }
             }
-            file.Close();
         }
 
         /// <summary>

@@ -14,7 +14,7 @@ namespace System
     }
 
     /// <summary>
-    /// Orders UNKNOWN first, then TRUE, then FALSE, by mapping each value to a rank.
+    /// Orders TRUE first, then UNKNOWN, then FALSE, by mapping each value to a rank.
     /// </summary>
     public class TriStateTrueUnknownFalseOrder : IComparer<TriStateBool>
     {
@@ -23,8 +23,8 @@ namespace System
         {
             // The enum values must cast to distinct indices 0 to 2 for this table.
             ORDER = new int[3];
-            ORDER[(int)TriStateBool.UNKNOWN] = 0;
-            ORDER[(int)TriStateBool.TRUE] = 1;
+            ORDER[(int)TriStateBool.UNKNOWN] = 1;
+            ORDER[(int)TriStateBool.TRUE] = 0;
             ORDER[(int)TriStateBool.FALSE] = 2;
         }
         public int Compare(TriStateBool x, TriStateBool y)
