@@ -236,6 +236,10 @@ namespace Tests
             box.addChartData(new SimpleBoxPlotDataEntry(1, new double[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 30 }, "a"));
             box.refreshChart();
             Assert.Contains(box.GraphPane.CurveList, c => c.NPts == 1 && c[0].Y == 7.5);
+            // Without data the chart is drawn empty.
+            box.clear();
+            box.ShowMean = false;
+            Assert.Empty(box.GraphPane.CurveList);
 
             var run = Own(new SimpleRunBasedLineChartPanel());
             run.addData(new SimpleDataSet(X, X, "r"));
@@ -380,12 +384,19 @@ namespace Tests
             master.addData(b);
             master.initialize();
             Assert.Equal(new[] { a.GraphPane, b.GraphPane }, master.getGraphControl().MasterPane.PaneList);
+            Assert.True(b.GraphPane.Rect.Top >= a.GraphPane.Rect.Bottom);
 
             var legend = Own(a.GetCustomZedGraphLegend());
             var item = (RadLabel)legend.Controls[0].Controls[0];
             Assert.Equal("a", item.Text);
-            // The unfilled line's box is empty inside its border.
-            Assert.Equal(0, ((Bitmap)item.Image).GetPixel(15, 4).A);
+            // A line curve gets a line image: its styled line across the middle, the unfilled
+            // line's fill rows empty.
+            var image = (Bitmap)item.Image;
+            Assert.Equal(((LineItem)a.GraphPane.CurveList[0]).Line.Color.ToArgb(), image.GetPixel(15, image.Height / 2).ToArgb());
+            Assert.Equal(0, image.GetPixel(15, 1).A);
+            // A refresh replaces the labels and disposes the old ones.
+            a.refreshCustomLegend();
+            Assert.True(item.IsDisposed);
 
             var gradient = Own(new ColorGradientLegendPanel(new ColorBlender(Color.Blue, Color.Red)) { Size = new Size(120, 40) });
             using (var bmp = new Bitmap(120, 40))

@@ -66,7 +66,7 @@ namespace ChartLib.Coloring
                 {
                     float currentX = horizontalSpace + i;
 
-                    e.Graphics.DrawLine(new Pen(this.colorGenerator.getColor(current), 1), currentX, verticalSpace, currentX, verticalSpace + height);
+                    using (Pen pen = new Pen(this.colorGenerator.getColor(current), 1)) e.Graphics.DrawLine(pen, currentX, verticalSpace, currentX, verticalSpace + height);
 
                     current += stepValue;
                 }
@@ -84,9 +84,9 @@ namespace ChartLib.Coloring
                 // The end label is right-aligned to the bar's right edge by its measured width.
                 float tWidth = e.Graphics.MeasureString(endValue, this.Font).Width;
 
-                e.Graphics.DrawString(startValue, this.Font, new SolidBrush(Color.Black), horizontalSpace - 4, verticalSpace + height + 5);
+                e.Graphics.DrawString(startValue, this.Font, Brushes.Black, horizontalSpace - 4, verticalSpace + height + 5);
                 e.Graphics.DrawString(endValue, this.Font,
-                    new SolidBrush(Color.Black), horizontalSpace + width - tWidth + 4, verticalSpace + height + 5);
+                    Brushes.Black, horizontalSpace + width - tWidth + 4, verticalSpace + height + 5);
             }
         }
     }

@@ -8,7 +8,7 @@ namespace ChartLib.Elements {
 			Bitmap image = new Bitmap(30, 9);
 			Graphics g = Graphics.FromImage(image);
 
-			g.FillRectangle(new SolidBrush(fillColor), 0, 0, image.Width, image.Height);
+			using (SolidBrush fillBrush = new SolidBrush(fillColor)) g.FillRectangle(fillBrush, 0, 0, image.Width, image.Height);
 
 			Pen borderPen = new Pen(lineColor, lineStrength);
 			borderPen.DashStyle = style;
@@ -16,6 +16,8 @@ namespace ChartLib.Elements {
 			// border inside the bitmap. Example: width 2 draws at 1,1 with size 28x7.
 			int offset = lineStrength / 2;
 			g.DrawRectangle(borderPen, offset, offset, image.Width - lineStrength, image.Height - lineStrength);
+			borderPen.Dispose();
+			g.Dispose();
 
 			return image;
 		}

@@ -150,8 +150,8 @@ namespace ChartLib.Elements {
 					legendItems.Add(new BoxLegendItem(barItem.Label.Text, barItem.Bar.Border.Color, barItem.Bar.Fill.Color, barItem.Bar.Border.Style, (int)barItem.Bar.Border.Width));
 				} else if (curveItem is LineItem) {
 					LineItem lineItem = (LineItem)curveItem;
-					// An unfilled line keeps ZedGraph's unused default fill colour, so its box stays empty.
-					legendItems.Add(new BoxLegendItem(lineItem.Label.Text, lineItem.Line.Color, lineItem.Line.Fill.IsVisible ? lineItem.Line.Fill.Color : Color.Transparent, lineItem.Line.Style, (int)lineItem.Line.Width));
+					// An unfilled line gets a transparent fill, so only its styled line shows.
+					legendItems.Add(new LineLegendItem(lineItem.Label.Text, lineItem.Line.Color, lineItem.Line.Fill.IsVisible ? lineItem.Line.Fill.Color : Color.Transparent, lineItem.Line.Style, (int)lineItem.Line.Width));
 				}
 			}
 
@@ -159,7 +159,13 @@ namespace ChartLib.Elements {
 		}
 
 		public void Set(ALegendItem[] items) {
-			// Replaces all existing entries instead of appending to them.
+			// Replaces all existing entries instead of appending to them; the old labels and their
+			// images are disposed.
+			foreach (RadLabel old in flowPanel.Controls.OfType<RadLabel>().ToArray()) {
+				Image image = old.Image;
+				old.Dispose();
+				image?.Dispose();
+			}
 			flowPanel.Controls.Clear();
 			maxX = 0;
 			for (int i = 0; i < items.Length; i++) {

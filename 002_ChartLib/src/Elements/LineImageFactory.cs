@@ -20,6 +20,9 @@ namespace ChartLib.Elements {
 			Pen linePen = new Pen(lineColor, lineStrength);
 			linePen.DashStyle = style;
 			g.DrawLine(linePen, new PointF(0, lineStrength + 1), new PointF(image.Width, lineStrength + 1));
+			fillPen.Dispose();
+			linePen.Dispose();
+			g.Dispose();
 
 			return image;
 		}

@@ -50,8 +50,8 @@ namespace ChartLib.Elements
 
             using (Graphics g = CreateGraphics())
             {
-                // The layout is fixed at numCharts rows in one column here, so panes added later
-                // by initialize fill those rows.
+                // The layout is fixed at numCharts rows in one column here; initialize lays the
+                // panes it adds out into those rows.
                 mp.SetLayout(g, numCharts, 1);
                 mp.Draw(g);
                 mp.AxisChange();
@@ -74,6 +74,10 @@ namespace ChartLib.Elements
 
                 GraphPane curPane = panel.getGraphPane();
                 mp.Add(curPane);
+            }
+            using (Graphics g = CreateGraphics())
+            {
+                mp.DoLayout(g);
             }
             repaintMe();
         }

@@ -139,9 +139,9 @@ namespace ChartLib.Elements.BoxPlot
 
         private void init(double[] values)
         {
-            // At least two values are required; with one or none the entry is invalid and every
-            // statistic stays at its default.
-            this.isValid = values.Length > 1;
+            // At least two values are required; with a null array, one value or none the entry is
+            // invalid and every statistic stays at its default.
+            this.isValid = values != null && values.Length > 1;
             if (this.isValid)
             {
                 double[] sorted = new double[values.Length];

@@ -256,7 +256,9 @@ namespace ChartLib.Elements.BoxPlot
             double[] q3Vals = new double[2 * resultCount];
             medVals = new double[resultCount];
 
-            // Min and Max of an empty sequence throw, so refreshChart needs at least one entry.
+            // Min and Max of an empty sequence throw, so without entries the cleared chart is
+            // redrawn empty here.
+            if (resultCount == 0) { this.Refresh(); return; }
             double min_val = sorted.Min(d => d.Min(this.UseLogScale));
             double max_val = sorted.Max(d => d.Max(this.UseLogScale));
 
@@ -330,8 +332,7 @@ namespace ChartLib.Elements.BoxPlot
         }
 
         /// <summary>
-        /// Enabling adds the log item again on every set to true, so repeated sets give duplicate
-        /// entries.
+        /// Enabling adds the log item once, however often it is set; disabling removes it.
         /// </summary>
         public bool AllowLogToggle
         {
@@ -342,6 +343,7 @@ namespace ChartLib.Elements.BoxPlot
             set
             {
                 this.logToggle = value;
+                customMenuItems.Remove(this.useLogScaleItem);
                 if (this.logToggle)
                 {
                     customMenuItems.Add(this.useLogScaleItem);
