@@ -218,6 +218,9 @@ namespace Tests
             line.renderRegressionLine();
             Assert.Equal(new double[] { 3, 11 }, Ys(line.GraphPane.CurveList.Last()), new DoubleComparer());
             Assert.Contains(line.GraphPane.GraphObjList.OfType<TextObj>(), t => t.Text == "R-squared: 1");
+            // Medians 2 (version 1.2) and 4 (2.0) are scaled to the overall median 2.5.
+            var versioned = new SimpleDataSet(X, new double[] { 1, 3, 2, 6 }, "v") { PipelineVersions = new[] { "1.2", "1.2", "2.0.1", "2.0.5" } };
+            Assert.Equal(new[] { 1.25, 3.75, 1.25, 3.75 }, versioned.VersionNormalizedYDataPoints, new DoubleComparer());
 
             var bar = Own(new SimpleBarChartPanel());
             bar.addData(new SimpleDataSet(X, new double[] { 1, 1, 1, 1, 1 }, "a"));
@@ -231,6 +234,17 @@ namespace Tests
             hist.refreshChart();
             Assert.Equal(new double[] { 3, 2, 2, 2 }, BinHeights(hist.GraphPane.CurveList[0]));
             Assert.Empty(hist.GraphPane.GraphObjList);
+            // A point in the last bin stays there; an empty set takes a color; one value gives bins of width 1.
+            var gapped = Own(new SimpleHistogramPanel(false, false) { BinStrategy = new FixedBinStrategy(4) });
+            gapped.addData(new DataSet1D(new double[] { 1, 9 }, "g", true, true));
+            gapped.addData(new DataSet1D(new double[0], "e", true, true));
+            gapped.refreshChart();
+            Assert.Equal(new double[] { 1, 0, 0, 1 }, BinHeights(gapped.GraphPane.CurveList[1]));
+            Assert.Equal(7, gapped.GraphPane.CurveList[1][12].X);
+            var single = Own(new SimpleHistogramPanel(false, true) { BinStrategy = new FixedBinStrategy(4) });
+            single.addData(new DataSet1D(new double[] { 5, 5, 5 }, "s", true, true));
+            single.refreshChart();
+            Assert.Equal(1, BinHeights(single.GraphPane.CurveList[0])[0]);
 
             var box = Own(new SimpleBoxPlotPanel());
             box.addChartData(new SimpleBoxPlotDataEntry(1, new double[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 30 }, "a"));
@@ -260,6 +274,17 @@ namespace Tests
             hist.Homogenize = true;
             hist.refreshChart();
             Assert.Equal(new[] { 3 / 18.0, 2 / 18.0, 2 / 18.0, 2 / 18.0 }, BinHeights(hist.GraphPane.CurveList[0]), new DoubleComparer());
+            // A point that skips to the last bin is counted there, not in the bin before it.
+            var gapped = Own(new HistogramPanel(false, false) { BinStrategy = new FixedBinStrategy(4) });
+            gapped.addData(new DataSet1D(new double[] { 1, 9 }, "g", true, true));
+            gapped.refreshChart();
+            Assert.Equal(new double[] { 1, 0, 0, 1 }, BinHeights(gapped.GraphPane.CurveList[0]));
+            Assert.Equal(7, gapped.GraphPane.CurveList[0][12].X);
+            // One repeated value: bins of width 1, so a finite frequency.
+            var single = Own(new HistogramPanel(false, true) { BinStrategy = new FixedBinStrategy(4) });
+            single.addData(new DataSet1D(new double[] { 5, 5, 5 }, "s", true, true));
+            single.refreshChart();
+            Assert.Equal(1, BinHeights(single.GraphPane.CurveList[0])[0]);
 
             var density = Own(new DensityHistogram());
             density.addData(new DataSet1D(new double[] { 3, 1, 2 }, "d", true, true));
@@ -295,8 +320,10 @@ namespace Tests
         public void BinStrategies_OnKnownData()
         {
             double[] data = { 1, 2, 3, 4, 5, 6, 7, 8, 9 };
-            Assert.Equal(24, new SturgesBinStrategy().getAppropriateBinNr(new double[100]));
-            Assert.Equal(12, new SturgesBinStrategy().getAppropriateBinNr(data));
+            // ceil(log2 n) + 1; Doane adds log2(1 + |skewness| / sg1), 0 for symmetric data.
+            Assert.Equal(8, new SturgesBinStrategy().getAppropriateBinNr(new double[100]));
+            Assert.Equal(5, new SturgesBinStrategy().getAppropriateBinNr(data));
+            Assert.Equal(4, new DoanesBinStrategy().getAppropriateBinNr(data));
             // IQR 4 (quartiles 3 and 7): width 2*4/9^(1/3) = 3.85 over a range of 8.
             Assert.Equal(3, new FreedmanDiaconisBinStrategy().getAppropriateBinNr(data));
             // Same range, width 4/9^(1/3) = 1.92.
@@ -325,6 +352,11 @@ namespace Tests
             master.save(pdf);
             Assert.Equal(2, PdfSharp.Pdf.IO.PdfReader.Open(pdf, PdfSharp.Pdf.IO.PdfDocumentOpenMode.Import).PageCount);
             File.Delete(pdf);
+
+            // No entries: nothing to chart, and the load still finishes.
+            var empty = Own(new HistogramMasterPanel(new List<object>(), SoftwareVersionType.ECM_Ultimate));
+            empty.loadData();
+            Assert.Contains(empty.Controls.OfType<TableLayoutPanel>(), t => t.Controls.OfType<HistogramPanel>().Count() == 0);
         }
 
         [Fact]

@@ -261,8 +261,9 @@ namespace ChartLib
 
 	    private string getCoreVersionFromFullVersion(string fullVersion)
 	    {
-			//return the truncated version, only the major and minor parts
-			return fullVersion.Substring(0, fullVersion.IndexOf(".", fullVersion.IndexOf(".") + 1)); 
+			//return the truncated version, only the major and minor parts; a version with no more parts stays whole
+			int end = fullVersion.IndexOf(".", fullVersion.IndexOf(".") + 1);
+			return end < 0 ? fullVersion : fullVersion.Substring(0, end);
 	    }
 
         /// <summary>

@@ -14,7 +14,7 @@ namespace ChartLib.Elements {
 		public static String DBPATH {
 			get { return _dbpath; }
 			// Setting the path reloads at once and replaces the in-memory settings with the file
-			// contents. If the file does not exist, the current settings stay.
+			// contents. If the file does not exist or cannot be read, the current settings stay.
 			set {
 				_dbpath = value;
 				ChartSettingsManager.getInstance().load();
@@ -99,7 +99,7 @@ namespace ChartLib.Elements {
 					stream = new FileStream(DBPATH, FileMode.Open, FileAccess.Read, FileShare.Read);
 					byte[] buff = new byte[stream.Length];
 					stream.Read(buff, 0, buff.Length);
-					chartsdb = (Dictionary<String, Dictionary<String, bool>>)readObject(buff, typeof(Dictionary<String, Dictionary<String, bool>>));
+					chartsdb = (Dictionary<String, Dictionary<String, bool>>)readObject(buff, typeof(Dictionary<String, Dictionary<String, bool>>)) ?? chartsdb;
 				} catch {
 				} finally {
 					if (stream != null) {

@@ -422,16 +422,16 @@ namespace ChartLib.Elements
 			}
 				
 			// The bin count is the largest that the strategy suggests for any visible set, and
-			// never below MinimumNrOfBins. With no visible set both values stay 0, giving bins = 0
-			// and a step width of NaN or infinity.
+			// never below MinimumNrOfBins. With no visible set both values stay 0, giving bins = 0.
+			// Data of a single value, or none, has no range, so its bins get a width of 1.
 			int bins = Math.Max (this.minBinNumber, maxBinsPerClass);
 			this.lastBinNumber = bins;
-			double stepWidth = (maxValue - minValue) / bins;
+			double stepWidth = maxValue > minValue ? (maxValue - minValue) / bins : 1;
 		
 			// Integer data never uses a bin narrower than 1, and the bin count is derived again
 			// from that width. For example, a range from 0 to 10 with 40 suggested bins gives a
 			// step of 0.25, which is raised to 1, and that leaves 10 bins.
-			if (integer) {
+			if (integer && allData.Count > 0) {
 				stepWidth = Math.Max (1, stepWidth);
 				bins = (int)Math.Floor ((maxValue - minValue) / stepWidth);
 			}
@@ -494,18 +494,18 @@ namespace ChartLib.Elements
 							// Bins are closed on the right: a point equal to the upper limit
 							// belongs to the lower bin. The loop needs points in ascending order,
 							// because it only ever moves forward through the bins.
-							double stepUpperLimit = minValue + (binNr * stepWidth);
+							double stepUpperLimit = binNr == data.GetLength (1) ? maxValue + 1 : minValue + (binNr * stepWidth);
 							while (d.dataPoints [j] > stepUpperLimit) {
 								data [0, binNr - 1] = width;
 								data [1, binNr - 1] = currentCounter;
 								currentCounter = 0;
 								binNr++;
 								stepUpperLimit = minValue + (binNr * stepWidth);
-								// Once the second-to-last slot is reached, its upper limit is
-								// widened past the maximum, so every remaining point is counted in
-								// that slot. Rounding in the step width therefore cannot push
-								// points beyond the array.
-								if (binNr == data.GetLength (1) - 1) {
+								// Once the last slot is reached, its upper limit is widened past
+								// the maximum, so every remaining point is counted in that slot.
+								// Rounding in the step width therefore cannot push points beyond
+								// the array.
+								if (binNr == data.GetLength (1)) {
 									stepUpperLimit = maxValue + 1;
 								}
 								width += stepWidth;
@@ -555,8 +555,9 @@ namespace ChartLib.Elements
 			}
 
 			this.Cursor = Cursors.Default;
-			// The default zoom leaves one bin of margin on each side of the data.
-			this.DefaultZoomLevel = new ZoomSetting (minValue - stepWidth, maxValue + stepWidth, null, null);
+			// The default zoom leaves one bin of margin on each side of the data; with no visible
+			// data there is none.
+			this.DefaultZoomLevel = allData.Count > 0 ? new ZoomSetting (minValue - stepWidth, maxValue + stepWidth, null, null) : null;
 			this.graphControl.AxisChange ();
 			if (HistogramBuilt != null) {
 				HistogramBuilt (this, new HistogramBuiltEventArgs (this.graphPane, this.chartData, this.homogenize));

@@ -302,7 +302,8 @@ namespace ChartLib.Elements {
 
             // MinimumNrOfBins only raises the bin count given by the strategy; it never lowers it.
             int nrOfBuckets = Math.Max(this.minBinNumber, maxBins);
-            double stepWidth = (max - min) / (nrOfBuckets);
+            // Data of a single value has no range, so its bins get a width of 1.
+            double stepWidth = max > min ? (max - min) / (nrOfBuckets) : 1;
             // In shifted mode each bin is split evenly among all data sets, including empty ones.
             double drawingWidth = shifted ? stepWidth / chartData.Count : stepWidth;
 
@@ -330,7 +331,7 @@ namespace ChartLib.Elements {
                 // an unsorted set puts later small values into the current bin.
                 for (int j = 0; j < dataset.dataPoints.Length; j++) {
                     // the upper border of the bin filling currently
-                    double upperBinBorder = min + binPosition * stepWidth;
+                    double upperBinBorder = binPosition == bins.GetLength(1) ? max + 1 : min + binPosition * stepWidth;
 
                     // Closes every bin whose upper border lies below the point, so empty bins in
                     // between get a zero count. Example: min 0, max 10, 5 buckets, stepWidth 2:
@@ -343,7 +344,7 @@ namespace ChartLib.Elements {
                         binPosition++;
                         upperBinBorder = min + binPosition * stepWidth;
                         //enormously important to make results comparable to OMB results, OMB results tend to favor lower values
-                        if (binPosition == bins.GetLength(1) - 1) {
+                        if (binPosition == bins.GetLength(1)) {
                             upperBinBorder = max + 1;
                         }
                         //move stepCounter to next bin start
@@ -361,7 +362,8 @@ namespace ChartLib.Elements {
                     bins[1, binPosition - 1] = counter;
                 }
 
-                Color binSetLineColor = dataset.userColor.Value;
+                // Empty data sets took no color above, so they take the next unused one here.
+                Color binSetLineColor = dataset.userColor ?? autoColors[autoColorCounter++];
                 // Shifted bars are narrower and side by side, so they get a stronger fill (alpha
                 // 200) than overlapping unshifted bars (160).
                 processDataSet(bins, drawingWidth, stepWidth, dataset.label, binSetLineColor, dataset.dashStyle, shifted ? 200 : 160);
@@ -388,8 +390,9 @@ namespace ChartLib.Elements {
                 graphPane.GraphObjList.Add(line);
             }
 
-            // The default zoom leaves one bin width of margin on each side of the data range.
-            DefaultZoomLevel = new ZoomSetting(min - stepWidth, max + stepWidth);
+            // The default zoom leaves one bin width of margin on each side of the data range; with
+            // no data there is none.
+            DefaultZoomLevel = data.Count > 0 ? new ZoomSetting(min - stepWidth, max + stepWidth) : null;
             if (HistogramBuilt != null)
                 HistogramBuilt.Invoke(this, new HistogramBuiltEventArgs(graphPane, chartData, homogenize));
             renderEventTags();

@@ -37,7 +37,7 @@ namespace ChartLib.Elements.Histograms {
       double skewness = new ExtendedNormalDistribution(allData.ToArray()).getSkewness();
       double n = allData.Length;
       double sg1 = getSG1(n);
-      return (int)Math.Round(3.322 * Math.Log(n, 2) + 1 + (Math.Log(1 + Math.Abs(skewness) / sg1, 2)));
+      return (int)Math.Round(Math.Log(n, 2) + 1 + (Math.Log(1 + Math.Abs(skewness) / sg1, 2)));
     }
 
     private double getSG1(double n) {
@@ -51,12 +51,12 @@ namespace ChartLib.Elements.Histograms {
   public class SturgesBinStrategy : AHistogramBinStrategy {
 
     /// <summary>
-    /// Uses ceil(3.322·log2 n) + 1. For example, n = 100 gives ceil(22.07) + 1 = 24. Empty input
+    /// Uses ceil(log2 n) + 1. For example, n = 100 gives ceil(6.64) + 1 = 8. Empty input
     /// gives log of 0, which is negative infinity.
     /// </summary>
     public override int getAppropriateBinNr(double[] allData) {
       double n = allData.Length;
-      return (int)(Math.Ceiling(3.322 * Math.Log(n, 2)) + 1);
+      return (int)(Math.Ceiling(Math.Log(n, 2)) + 1);
     }
 
     protected override string getName() {

@@ -321,7 +321,7 @@ namespace ChartLib.Elements.Histograms {
             foreach (object obj in dataEntries) {
                 // A new list is started only when the next entry arrives, so no list is ever
                 // empty. The first list stays empty only when there are no entries, and then
-                // First() below throws.
+                // nothing is charted.
                 if (currentBufferList.Count >= limit) {
                     currentBufferList = new List<object>();
                     bufferedEntries.Add(currentBufferList);
@@ -330,7 +330,7 @@ namespace ChartLib.Elements.Histograms {
             }
 
             // for each buffer
-            var type = dataEntries.First().GetType();
+            var type = dataEntries.Any() ? dataEntries.First().GetType() : typeof(object);
             foreach (List<object> buffer in bufferedEntries) {
                 OnBucketProcessing(this, new HistogramEntryProcessedEventArgs(buffer));
                 // for getters or fields that apply to all the objects, add them to the right class bucket
@@ -391,9 +391,9 @@ namespace ChartLib.Elements.Histograms {
         /// <returns>a data set or empty data set that would be the average for a histogram</returns>
 
         private Dictionary<string, HistogramData> loadAssemblyMeta(out FieldInfo[] fields, out MethodInfo[] methods, out MethodInfo singleClassMethod) {
-            // Throws on an empty entry list. Only members declared on this runtime type are
-            // scanned.
-            Type type = dataEntries.First().GetType();
+            // An empty entry list scans object, which has no marked members. Only members declared
+            // on this runtime type are scanned.
+            Type type = dataEntries.Any() ? dataEntries.First().GetType() : typeof(object);
             Dictionary<string, HistogramData> data = new Dictionary<string, HistogramData>();
 
             HashSet<string> methodNames = new HashSet<string>();
