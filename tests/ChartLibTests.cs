@@ -186,6 +186,14 @@ namespace Tests
             Assert.Equal(new[] { "XLabel\t2023\t2024", "alpha\t4\t5", "beta\t7\t3" }, File.ReadAllLines(file));
             File.Delete(file);
 
+            // Grading colours take the given opacity; bar labels are not added again on each refresh.
+            var graded = Own(new BarChartPanel(0.5, BarType.Overlay, new[] { Color.Green, Color.Red }, new double[] { 5 }) { showBarLabels = true });
+            graded.addData(new ChartLib.DataSet(new double[] { 4, 7 }, new[] { "alpha", "beta" }, "g", true, barLabels: new[] { "x", "y" }));
+            graded.refreshMe();
+            Assert.Equal(FillType.GradientByColorValue, ((BarItem)graded.GraphPane.CurveList[0]).Bar.Fill.Type);
+            Assert.Equal(127, ((BarItem)graded.GraphPane.CurveList[0]).Bar.Fill.Color.A);
+            Assert.Equal(new[] { "x", "y" }, graded.GraphPane.GraphObjList.OfType<TextObj>().Select(t => t.Text));
+
             var stacked = Own(new StackedBarChartPanel(0.5));
             stacked.addData(new ChartLib.DataSet(new double[,] { { 1, 2, 3 }, { 3, 2, 1 } }, "st", true, true));
             stacked.refreshMe();
@@ -202,6 +210,10 @@ namespace Tests
             chart.addData(new ChartLib.DataSet(new double[] { 3, 6 }, new[] { "a", "b" }, "two", true));
             Assert.Equal(BarType.PercentStack, chart.BarSettings.Type);
             Assert.Equal(new double[] { 100, 100 }, StackTotals(chart.GraphPane, 2), new DoubleComparer());
+            // Each label sits 5 above its stacked segment's top: 25% for "one", 100% for "two".
+            chart.AnnotateData = true;
+            chart.refreshMe();
+            Assert.Equal(new double[] { 30, 30, 105, 105 }, chart.GraphPane.GraphObjList.OfType<TextObj>().Select(t => t.Location.Y), new DoubleComparer());
             chart.setYLabel("Users");
             chart.setUsePercentage(false);
             Assert.Equal(BarType.Stack, chart.BarSettings.Type);
@@ -219,12 +231,23 @@ namespace Tests
             Assert.Equal(new double[] { 3, 11 }, Ys(line.GraphPane.CurveList.Last()), new DoubleComparer());
             Assert.Contains(line.GraphPane.GraphObjList.OfType<TextObj>(), t => t.Text == "R-squared: 1");
 
-            var bar = Own(new SimpleBarChartPanel());
+            var bar = Own(new SimpleBarChartPanel(0.5, BarType.Stack, new[] { Color.Green, Color.Red }, new double[] { 2 }));
             bar.addData(new SimpleDataSet(X, new double[] { 1, 1, 1, 1, 1 }, "a"));
             bar.addData(new SimpleDataSet(X, new double[] { 3, 1, 4, 9, 0 }, "b"));
             bar.setUsePercentage(true);
+            ((ToolStripMenuItem)typeof(SimpleBarChartPanel).GetField("annotateData", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(bar)).Checked = true;
             bar.refreshChart();
             Assert.Equal(Enumerable.Repeat(100.0, 5), StackTotals(bar.GraphPane, 5), new DoubleComparer());
+            Assert.Equal(FillType.GradientByColorValue, ((BarItem)bar.GraphPane.CurveList[0]).Bar.Fill.Type);
+            // The upper series' labels sit 5 above the 100% stack tops.
+            Assert.All(bar.GraphPane.GraphObjList.OfType<TextObj>().Skip(5), t => Assert.Equal(105, t.Location.Y, 6));
+            bar.clear();
+            bar.refreshChart();
+            Assert.Empty(bar.GraphPane.CurveList);
+            bar.addData(new SimpleDataSet(new double[] { 1, 2 }, new double[] { 1, 2 }, "short"));
+            bar.addData(new SimpleDataSet(X, X, "long"));
+            bar.refreshChart();
+            Assert.Equal(2, bar.GraphPane.CurveList.Count);
 
             var hist = Own(new SimpleHistogramPanel(false, false) { BinStrategy = new FixedBinStrategy(4) });
             hist.addData(new DataSet1D(new double[] { 9, 1, 2, 3, 4, 5, 6, 7, 8 }, "h", true, true));

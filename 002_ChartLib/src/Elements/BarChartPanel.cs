@@ -49,11 +49,12 @@ namespace ChartLib.Elements
             // usePercentage is created in initGraphPane, which must already have run by this point
             // or this line throws. SortedOverlay stands for relative mode.
             usePercentage.Checked = BarSettings.Type == BarType.SortedOverlay || BarSettings.Type == BarType.PercentStack; // using sorted overlay as temp type for relative
+            // The opacity comes first, as the grading colours take their alpha from it.
+            this.opacity = opacity;
             setColorCoding(gradientColors, gradientBoundaries);
 
-            setBarChartSettings();
-            this.opacity = opacity;
             this.AllowRelative = allowRelative;
+            setBarChartSettings();
             AutoTrimXLabel = true;
 
         }
@@ -246,6 +247,7 @@ namespace ChartLib.Elements
             }
          
             graphPane.CurveList.Clear();
+            graphPane.GraphObjList.RemoveAll((GraphObj o) => o is BarPointLabel);
             int i = 0;
             // One palette colour per data set by index; a data set's own colour takes precedence.
             Color[] palette = colorGenerator.getColors(chartData.Count, 255);
@@ -307,7 +309,7 @@ namespace ChartLib.Elements
                     {
                         // Label raised by a third of the minor step so it sits just above the bar.
                         double textBoxOffset = graphPane.YAxis.Scale.MinorStep / 3.0;
-                        TextObj text = new TextObj(point_Labels[i], barItem.Points[i].X, barItem.Points[i].Y + textBoxOffset);
+                        TextObj text = new BarPointLabel(point_Labels[i], barItem.Points[i].X, barItem.Points[i].Y + textBoxOffset);
 
                         text.FontSpec.Border.IsVisible = false;
                         graphPane.GraphObjList.Add(text);
@@ -382,8 +384,9 @@ namespace ChartLib.Elements
                     }
                 }
 
-                // Labels sit 5% of the tallest bar above each bar; all bars zero means no offset.
-                double offset = maxY * 0.05;
+                // Labels sit 5% of the tallest bar above each bar; all bars zero means no offset. A
+                // percent-stacked bar is always 100 high.
+                double offset = (graphPane.BarSettings.Type == BarType.PercentStack ? 100 : maxY) * 0.05;
          
                 double currentGroup = 0;
                 BarSettings.CalcClusterScaleWidth();
@@ -414,8 +417,17 @@ namespace ChartLib.Elements
 
 
                             }
+                            double y = tempP.Y;
+                            double baseVal, lowVal, hiVal;
+                            // A stacked segment sits on the ones below it, so its label goes
+                            // above the segment's top.
+                            if ((graphPane.BarSettings.Type == BarType.Stack || graphPane.BarSettings.Type == BarType.PercentStack)
+                                && valueHandler.GetValues(curve, i, out baseVal, out lowVal, out hiVal))
+                            {
+                                y = hiVal;
+                            }
                             // Values are rounded to one decimal before formatting.
-                            BarAnnotation barLabel = new BarAnnotation(Math.Round(tempP.Y, 1).ToFormattedString(), x, tempP.Y + offset);
+                            BarAnnotation barLabel = new BarAnnotation(Math.Round(tempP.Y, 1).ToFormattedString(), x, y + offset);
                             barLabel.FontSpec.Border.IsVisible = false;
                             graphPane.GraphObjList.Add(barLabel);
 
@@ -496,37 +508,36 @@ namespace ChartLib.Elements
         {
             if (chartData != null)
             {
-                // The writer is closed only when the loop completes; an exception leaves the file
-                // open.
-                StreamWriter writer = new StreamWriter(dest);
-                int maxLength = 0;
-                string header = "XLabel";
-                foreach (var d in chartData)
+                using (StreamWriter writer = new StreamWriter(dest))
                 {
-                    maxLength = Math.Max(d.barPlotXValues.Length, maxLength);
-                    header += "\t" + d.label;
-                }
-                writer.WriteLine(header);
-                for (int i = 0; i < maxLength; i++)
-                {
-
-                    string xValue = null; 
-                    string yValues = "";
+                    int maxLength = 0;
+                    string header = "XLabel";
                     foreach (var d in chartData)
                     {
-                        string y = "";
-                        if (i < d.barPlotXValues.Length)
-                        {
-                            if (xValue == null)
-                                xValue = d.barPlotXValues[i];
-                            y = d.barPlotYValues[i].ToString();
-                        }
-                        yValues += "\t" + y;
+                        maxLength = Math.Max(d.barPlotXValues.Length, maxLength);
+                        header += "\t" + d.label;
                     }
-                    writer.WriteLine(xValue + yValues);
+                    writer.WriteLine(header);
+                    for (int i = 0; i < maxLength; i++)
+                    {
 
+                        string xValue = null; 
+                        string yValues = "";
+                        foreach (var d in chartData)
+                        {
+                            string y = "";
+                            if (i < d.barPlotXValues.Length)
+                            {
+                                if (xValue == null)
+                                    xValue = d.barPlotXValues[i];
+                                y = d.barPlotYValues[i].ToString();
+                            }
+                            yValues += "\t" + y;
+                        }
+                        writer.WriteLine(xValue + yValues);
+
+                    }
                 }
-                writer.Close();
             }
         }
 
@@ -576,6 +587,14 @@ namespace ChartLib.Elements
         private class BarAnnotation : TextObj
         {
             public BarAnnotation(string text, double x, double y) : base(text, x, y, CoordType.AxisXYScale, AlignH.Center, AlignV.Center) { }
+        }
+
+        /// <summary>
+        /// A data set's bar label, so a refresh can remove the old ones before adding them again.
+        /// </summary>
+        private class BarPointLabel : TextObj
+        {
+            public BarPointLabel(string text, double x, double y) : base(text, x, y) { }
         }
 
     }

@@ -44,11 +44,13 @@ namespace ChartLib.Elements
             // usePercentage is created in initGraphPane, which the base constructor is expected to
             // call; it must exist before this line or it throws.
             usePercentage.Checked = BarSettings.Type == BarType.PercentStack;
+            AllowRelative = allowRelative;
             // Runs after the checkbox is synced so a PercentStack type keeps its "Relative" axis
             // title and Stack stays plain; Cluster disables the relative toggle instead.
             setBarChartSettings();
             this.opacity = opacity;
-            AllowRelative = allowRelative;
+            // After the opacity is set, as the grading colours take their alpha from it.
+            setColorCoding(gradientColors, gradientBoundaries);
             AutoTrimXLabel = true;  
         }
 
@@ -166,14 +168,19 @@ namespace ChartLib.Elements
             // Clear the existing data
             graphPane.CurveList.Clear();
             graphPane.GraphObjList.Clear();
+            if (chartData.Count == 0)
+            {
+                // Nothing to plot, e.g. after clear(): the emptied pane is just redrawn.
+                resetAxis(false);
+                return;
+            }
             int dataSetIndex = 0;
             var colors = colorGenerator.getColors(chartData.Count);
             double? overalMinX = double.MaxValue;
             double? overalMaxX = double.MinValue;
             double? overalMaxY = double.MinValue;
-            // Throws if chartData is empty. Totals are sized from the first data set, so a later
-            // set with more points than the first would overrun the array.
-            double[] totals = new double[chartData[0].XDataPoints.Count()]; 
+            // Totals are sized from the longest data set, so no set overruns the array.
+            double[] totals = new double[chartData.Max(d => d.XDataPoints.Count())]; 
             // More than one X point per set means ordinary multi-point bars; a single point per
             // set is drawn as separate one-bar series.
             if (chartData[0].XDataPoints.Count() > 1)
@@ -236,8 +243,8 @@ namespace ChartLib.Elements
                     }
                 }
                 // Labels sit 5% of the tallest bar above each bar. Example: max 200 gives an
-                // offset of 10 axis units.
-                var labelHeight = maxY * 0.05;
+                // offset of 10 axis units. A percent-stacked bar is always 100 high.
+                var labelHeight = (BarSettings.Type == BarType.PercentStack ? 100 : maxY) * 0.05;
                 var labelHeightGap = 0.0;
                 // Cluster widths must be current before BarCenterValue positions labels over
                 // individual bars in a group.
@@ -261,8 +268,15 @@ namespace ChartLib.Elements
                                 // cluster index here.
                                 x = valueHandler.BarCenterValue(bt, bt.GetBarWidth(graphPane), i, x, (int)labelHeightGap);
                             }
+                            var y = p.Y;
+                            double baseVal, lowVal, hiVal;
+                            // A stacked segment sits on the ones below it, so its label goes above
+                            // the segment's top.
+                            if ((BarSettings.Type == BarType.Stack || BarSettings.Type == BarType.PercentStack)
+                                && valueHandler.GetValues(bt, i, out baseVal, out lowVal, out hiVal))
+                                y = hiVal;
                             var valueText = Math.Round(p.Y, 1).ToFormattedString();
-                            var annotation = new BarAnnotation(valueText, x, p.Y + labelHeight);
+                            var annotation = new BarAnnotation(valueText, x, y + labelHeight);
                             annotation.FontSpec.Border.IsVisible = false;
                             graphPane.GraphObjList.Add(annotation);
                         } // for each bar end
@@ -354,44 +368,44 @@ namespace ChartLib.Elements
             {
                 // Writes one header row (X axis label, then each series label) and one row per
                 // index up to the longest series; shorter series leave empty cells.
-                System.IO.StreamWriter sw = new System.IO.StreamWriter(dest);
-                
-                int dataPoints = 0;
-                string output = xAxisLabel;
-                foreach (var d in chartData)
+                using (System.IO.StreamWriter sw = new System.IO.StreamWriter(dest))
                 {
-                    dataPoints = Math.Max(d.XDataPoints.Length, dataPoints);
-                    output += "\t" + d.label;
-                }
-                sw.WriteLine(output);
-                for (int i = 0; i < dataPoints; i++)
-                {
-                    string outputRow = null; 
-                    string yValues = "";
+                    int dataPoints = 0;
+                    string output = xAxisLabel;
                     foreach (var d in chartData)
                     {
-                        string yValue = "";
-                        if (i < d.XDataPoints.Length)
-                        {
-                            // The X column comes from the first series that has a point at this
-                            // index; later series are assumed to share that X.
-                            if (outputRow == null)
-                            {
-                                if (graphPane.XAxis.Type == AxisType.Date)
-                                {
-                                    ZedGraph.XDate xValue = new ZedGraph.XDate(d.XDataPoints[i]);
-                                    outputRow = xValue.ToString();
-                                }
-                                else
-                                    outputRow = d.XDataPoints[i].ToString();
-                            }
-                            yValue = d.YDataPoints[i].ToString();
-                        }
-                        yValues += "\t" + yValue;
+                        dataPoints = Math.Max(d.XDataPoints.Length, dataPoints);
+                        output += "\t" + d.label;
                     }
-                    sw.WriteLine(outputRow + yValues);
+                    sw.WriteLine(output);
+                    for (int i = 0; i < dataPoints; i++)
+                    {
+                        string outputRow = null; 
+                        string yValues = "";
+                        foreach (var d in chartData)
+                        {
+                            string yValue = "";
+                            if (i < d.XDataPoints.Length)
+                            {
+                                // The X column comes from the first series that has a point at
+                                // this index; later series are assumed to share that X.
+                                if (outputRow == null)
+                                {
+                                    if (graphPane.XAxis.Type == AxisType.Date)
+                                    {
+                                        ZedGraph.XDate xValue = new ZedGraph.XDate(d.XDataPoints[i]);
+                                        outputRow = xValue.ToString();
+                                    }
+                                    else
+                                        outputRow = d.XDataPoints[i].ToString();
+                                }
+                                yValue = d.YDataPoints[i].ToString();
+                            }
+                            yValues += "\t" + yValue;
+                        }
+                        sw.WriteLine(outputRow + yValues);
+                    }
                 }
-                sw.Close();
             }
         }
 

@@ -153,6 +153,7 @@ namespace ChartLib.PlottingFramework
             control.Update();
 
             control.DrawToBitmap(ret, new System.Drawing.Rectangle(0, 0, width, height));
+            control.Dispose();
 
             return ret;
         }
