@@ -103,6 +103,21 @@ namespace Tests
 
             var reg = Own(new GenericRegressionLinePlot(new TELVOTROStatistics.Stats.LinearRegression(new double[] { 0, 1, 2 }, new double[] { 1, 3, 5 }), 0, 10, 5));
             Assert.Equal(new double[] { 1, 11, 21 }, Ys(reg.GraphPane.CurveList.Last()), new DoubleComparer());
+            // An empty range gives its one point instead of never advancing.
+            var flat = Own(new GenericRegressionLinePlot(new TELVOTROStatistics.Stats.LinearRegression(new double[] { 0, 1, 2 }, new double[] { 1, 3, 5 }), 2, 2));
+            Assert.Equal(new double[] { 5 }, Ys(flat.GraphPane.CurveList.Last()), new DoubleComparer());
+
+            // After the control is flushed and rebuilt, the menu item and axis changes still work.
+            int axisChanges = 0;
+            bool shown = chart.ShowPointValues;
+            chart.AxisChanged += (s, e) => axisChanges++;
+            chart.FlushForRebuild();
+            Assert.NotNull(chart.GraphControl);
+            chart.ShowPointValuesMenuItem.PerformClick();
+            Assert.NotEqual(shown, chart.ShowPointValues);
+            axisChanges = 0;
+            chart.GraphPane.AxisChange();
+            Assert.Equal(1, axisChanges);
         }
 
         [Fact]
@@ -218,6 +233,23 @@ namespace Tests
             line.renderRegressionLine();
             Assert.Equal(new double[] { 3, 11 }, Ys(line.GraphPane.CurveList.Last()), new DoubleComparer());
             Assert.Contains(line.GraphPane.GraphObjList.OfType<TextObj>(), t => t.Text == "R-squared: 1");
+            // With log scale only y is logged, so the line spans the plotted x range.
+            var logLine = Own(new SimpleLineChartPanel(regressionEnabled: true, useLogScale: true));
+            foreach (var x in X) logLine.addData(new SimpleDataSet(new[] { x }, new[] { Math.Pow(10, x) }, "p" + x));
+            logLine.renderRegressionLine();
+            var logCurve = logLine.GraphPane.CurveList.Last();
+            Assert.Equal(new double[] { 1, 5 }, Enumerable.Range(0, 2).Select(i => logCurve[i].X), new DoubleComparer());
+
+            // The frame follows the normalized values (up to 17.1) that are plotted, and a set of
+            // only NaN values is drawn without error.
+            var norm = Own(new SimpleLineChartPanel { UseVersionNormalization = true });
+            norm.addData(new SimpleDataSet(new double[] { 1, 2, 3, 4 }, new double[] { 1, 9, 10, 10 }, "n") { PipelineVersions = new[] { "1.0.0", "1.0.0", "2.0.0", "2.0.0" } });
+            norm.refreshChart();
+            Assert.True(norm.DefaultZoomLevel.MaxY > 17.1);
+            norm.UseVersionNormalization = false;
+            norm.addData(new SimpleDataSet(new double[] { 1, 2 }, new[] { double.NaN, double.NaN }, "nan"));
+            norm.refreshChart();
+            Assert.Equal(2, norm.GraphPane.CurveList.Count);
 
             var bar = Own(new SimpleBarChartPanel());
             bar.addData(new SimpleDataSet(X, new double[] { 1, 1, 1, 1, 1 }, "a"));
@@ -366,6 +398,21 @@ namespace Tests
             selection.confirm();
             Assert.Equal(1, calls);
             Assert.InRange(chart.FoldChangeFilter, 1.9, 2.1);
+
+            // The overlay shows the chart behind its box from the first setSelection on.
+            selection.setSelection(new Rectangle(chart.getX(-2), 0, chart.getX(2) - chart.getX(-2), 0), true, AdjustmentMode.X_Axis);
+            selection.Visible = true;
+            using (var bmp = new Bitmap(selection.Width, selection.Height))
+            {
+                selection.DrawToBitmap(bmp, new Rectangle(Point.Empty, bmp.Size));
+                Assert.Equal(255, bmp.GetPixel(bmp.Width / 2, bmp.Height / 2).A);
+            }
+
+            // Hovering a point past the end of a short label array shows the point's values.
+            chart.setFilter(0.01, 1);
+            chart.setData(new double[] { -3, 2 }, new double[] { 0.001, 0.0001 }, new[] { "a" });
+            var header = typeof(VolcanoPlotPanel).GetMethod("getDataPointHoverHeader", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            Assert.Equal("Candidates", header.Invoke(chart, new object[] { chart.GraphPane.CurveList["Candidates"], 1 }));
         }
 
         [Fact]

@@ -149,9 +149,7 @@ namespace ChartLib {
                 if (_graphControl != null) {
                     this.Controls.Remove(_graphControl);
                     showPointValuesItem.Click -= new EventHandler(showPointValuesItem_Click);
-                    // The AxisChangeEvent handler is removed here but initializeGraphControl does
-                    // not attach it again. After a flush and rebuild, AxisChanged fires only from
-                    // setZoom.
+                    // RebuildFromCache attaches this and the menu item's handler again.
                     graphPane.AxisChangeEvent -= new GraphPane.AxisChangeEventHandler(graphPane_AxisChangeEvent);
                     flushGraphControl(_graphControl);
                     _graphControl.RecursiveDispose();
@@ -180,6 +178,10 @@ namespace ChartLib {
                         // redraws.
                         graphControl.GetType().GetProperty("DoubleBuffered", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(_graphControl, true);
 						initializeGraphControl(_graphControl);
+                        showPointValuesItem.Click -= new EventHandler(showPointValuesItem_Click);
+                        showPointValuesItem.Click += new EventHandler(showPointValuesItem_Click);
+                        graphPane.AxisChangeEvent -= new GraphPane.AxisChangeEventHandler(graphPane_AxisChangeEvent);
+                        graphPane.AxisChangeEvent += new GraphPane.AxisChangeEventHandler(graphPane_AxisChangeEvent);
                     }
 				}
 				catch (Exception e) {

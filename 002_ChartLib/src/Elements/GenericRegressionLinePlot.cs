@@ -28,11 +28,12 @@ namespace ChartLib.Elements
         {
 
             clear();
+            pointsPlotData = null;
             List<double> xValues = new List<double>();
             List<double> yValues = new List<double>();
 
             // With no step given the range is sampled in 100 intervals, e.g. 0..50 gives step 0.5.
-            // A zero or negative step would never advance x and the loop would not end.
+            // A zero or negative step, e.g. from xStart equal to xEnd, gives only the start point.
             step = step == null ? (xEnd - xStart) / 100 : step;
             // Starts at 0, so the y-axis top is never below 0 even when every prediction is
             // negative.
@@ -45,6 +46,7 @@ namespace ChartLib.Elements
                 double y = reg.predict(x);
                 yValues.Add(y);
                 maxValue = System.Math.Max(y, maxValue);
+                if (step <= 0) break;
             }
 
             // The sample points are added before the regression line so the line is drawn on top
@@ -77,8 +79,8 @@ namespace ChartLib.Elements
             clear();
             addData(new DataSet[] { new DataSet(new double[,] { { x }, { y } }, "", false, false, TemplateColors.TELVOTRO_TURQOISE, DashStyle.Solid, null, 7.2f) });
             addData(new DataSet[] { regressionLinePlotData });
-            // pointsPlotData is null until setRegression has shown the sample data.
-            addData(pointsPlotData);
+            // pointsPlotData is null unless the last setRegression showed the sample data.
+            if (pointsPlotData != null) addData(pointsPlotData);
             repaintMe();
         }
 

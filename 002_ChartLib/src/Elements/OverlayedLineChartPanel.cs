@@ -52,7 +52,7 @@ namespace ChartLib.Elements
                     // A data set that throws here is skipped without adding a curve, and
                     // dataSetIndex is not advanced for it.
                     CurveItem item = processDataSet(ds, curColor, ds.dashStyle, ds.symbolType, alphaChannel);
-                    if (isY2Axis)
+                    if (isY2Axis && item != null)
                         item.IsY2Axis = true;
 
                     if (item != null)

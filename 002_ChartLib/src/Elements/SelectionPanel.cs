@@ -242,8 +242,8 @@ namespace ChartLib.Elements
         }
 
         /// <summary>
-        /// Nothing is redrawn unless the last move changed an edge. The parent is captured only
-        /// once per selection, so the overlay paints over a fixed picture of the chart.
+        /// Nothing is redrawn unless the last move or setSelection changed an edge. The parent is
+        /// captured only once per selection, so the overlay paints over a fixed picture of the chart.
         /// </summary>
         private void repaint()
         {
@@ -293,6 +293,7 @@ namespace ChartLib.Elements
                     g.DrawRectangle(pen, rect);
 
                     pen.Dispose();
+                    brush.Dispose();
                 }
             }
             catch (Exception)
@@ -317,9 +318,11 @@ namespace ChartLib.Elements
             this.symetric = symetric;
             adjustmentMode = adustmentMode;
 
-            // Clearing the cached background makes the next repaint capture the parent again with
+            // Clearing the cached background makes the repaint below capture the parent again with
             // the new selection.
+            if (parentBackgroundImage != null) parentBackgroundImage.Dispose();
             parentBackgroundImage = null;
+            change = true;
             repaint();
         }
 

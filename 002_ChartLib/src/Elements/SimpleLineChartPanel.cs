@@ -181,9 +181,8 @@ namespace ChartLib.Elements
                             : val.ToString();
                     }
                 }
-                // The writer is opened before the try, so an IOException from opening the file
-                // reaches the caller. Write errors inside the try are swallowed, and the file is
-                // closed either way.
+                // An IOException from opening or writing the file reaches the caller, and the file
+                // is closed either way.
                 var sw = new System.IO.StreamWriter(dest);
                 try
                 {
@@ -199,9 +198,6 @@ namespace ChartLib.Elements
                         sw.WriteLine(line);
                         sw.Flush();
                     }
-                }
-                catch (System.IO.IOException)
-                {
                 }
                 finally
                 {
@@ -269,8 +265,8 @@ namespace ChartLib.Elements
         #region data
 
         /// <summary>
-        /// With regression on, x and y are logged at add time using the log setting current then;
-        /// toggling the log scale later does not recompute regressedXs and regressedYs. A data set
+        /// With regression on, y is logged at add time using the log setting current then, like the
+        /// plotted points; toggling the log scale later does not recompute regressedYs. A data set
         /// with no points throws here.
         /// </summary>
         public void addData(SimpleDataSet dataSet)
@@ -278,7 +274,7 @@ namespace ChartLib.Elements
             chartData.Add(dataSet);
             if (RegressionEnabled)
             {
-                regressedXs.Add(UseLogScale ? Math.Log10(dataSet.XDataPoints[0]) : dataSet.XDataPoints[0]);
+                regressedXs.Add(dataSet.XDataPoints[0]);
                 regressedYs.Add(UseLogScale ? Math.Log10(dataSet.YDataPoints[0]) : dataSet.YDataPoints[0]);
             }
         }
@@ -314,12 +310,13 @@ namespace ChartLib.Elements
                     int autoGenNum = 0;
                     foreach (var ds in chartData)
                     {
-                        // NaN values are left out of the min and max. A set whose values are all
-                        // NaN leaves an empty array, and Min on it throws.
-                        var yvals = (from y in ds.YDataPoints where !double.IsNaN(y) select y).ToArray();
+                        // NaN values are left out of the min and max, and a set whose values are
+                        // all NaN adds nothing to them. Like the curves, they are normalized when
+                        // version normalization is on.
+                        var yvals = (from y in (UseVersionNormalization ? ds.VersionNormalizedYDataPoints : ds.YDataPoints) where !double.IsNaN(y) select y).ToArray();
                         autoGenNum += ds.userColor == null ? 1 : 0;
-                        minY = Math.Min(minY, yvals.Min());
-                        maxY = Math.Max(maxY, yvals.Max());
+                        minY = Math.Min(minY, yvals.DefaultIfEmpty(double.MaxValue).Min());
+                        maxY = Math.Max(maxY, yvals.DefaultIfEmpty(double.MinValue).Max());
                         if (!singlePointPlot)
                         {
                             var xvals = (from x in ds.XDataPoints where !double.IsNaN(x) select x).ToArray();
@@ -357,12 +354,11 @@ namespace ChartLib.Elements
                     }
                     else
                     {
-                        // The min and max y are raw data values, so they are logged here to match
-                        // the plotted points. They are not normalized, so with version
-                        // normalization on the frame follows the raw range.
+                        // The min and max y are not yet logged, so they are logged here to match
+                        // the plotted points. Without any y value the y range is left out.
                         framePlot(maxX, minX,
-                            UseLogScale ? Math.Log10(maxY) : new Double?(maxY),
-                            UseLogScale ? Math.Log10(minY) : new Double?(minY));
+                            maxY < minY ? null : UseLogScale ? Math.Log10(maxY) : new Double?(maxY),
+                            maxY < minY ? null : UseLogScale ? Math.Log10(minY) : new Double?(minY));
                     }
 
                     Visible = true;

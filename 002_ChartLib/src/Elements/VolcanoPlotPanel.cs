@@ -144,7 +144,7 @@ namespace ChartLib.Elements {
 
       bool annotate = false;
       double maxValue = 0;
-      // A mismatched annotator is still stored and later used for hover text.
+      // A mismatched annotator is still stored, but hover text then leaves it out.
       if (this.dataAnnotator != null && this.dataAnnotator.Length == log2Ratios.Length) {
         annotate = true;
       }
@@ -240,6 +240,9 @@ namespace ChartLib.Elements {
     /// index.
     /// </summary>
     protected override string getDataPointHoverHeader(CurveItem hoveredItem, int hoveredIndex) {
+      if (dataAnnotator == null || dataAnnotator.Length != log2Ratios.Length) {
+        return base.getDataPointHoverHeader(hoveredItem, hoveredIndex);
+      }
       if (hoveredItem == candidates && this.candidateIndices != null && hoveredIndex >= 0 && hoveredIndex < this.candidateIndices.Length) {
         return dataAnnotator.getLabel(candidateIndices[hoveredIndex]);
       }
@@ -250,6 +253,9 @@ namespace ChartLib.Elements {
     }
     protected override string getDataPointHoverText(CurveItem hoveredItem, int hoveredIndex) {
       string text = base.getDataPointHoverText(hoveredItem, hoveredIndex);
+      if (dataAnnotator == null || dataAnnotator.Length != log2Ratios.Length) {
+        return text;
+      }
       if (hoveredItem == candidates && this.candidateIndices != null && hoveredIndex >= 0 && hoveredIndex < this.candidateIndices.Length) {
         text += "\n\n" + dataAnnotator.getToolTip(candidateIndices[hoveredIndex]);
       } else if (hoveredItem == other && this.otherIndices != null && hoveredIndex >= 0 && hoveredIndex < this.otherIndices.Length) {
