@@ -1,6 +1,10 @@
 using System;
 using System.Configuration;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
 using LicenseManager;
 using Mono.Data.Sqlite;
 using RegistrationDataLayer;
@@ -49,6 +53,21 @@ namespace Tests
             Assert.False(info.Activated);
             Assert.Contains(Dao.getAllRegistrations(true), i => i.LicenseKey == key);
             Assert.Null(Dao.addLicenseInfo(key, "SN-STD", "Spectronaut", "ann@lab.example"));
+
+            // Addresses asked for while a load still fills the licence dictionary come once it is full.
+            var any = BindingFlags.Instance | BindingFlags.NonPublic;
+            var dictField = typeof(RegDbDAO_LocalCacheWrapper).GetField("allLicenseInfosByLicenseKey", any);
+            var full = (Dictionary<string, LicenseInfo>)dictField.GetValue(Dao);
+            Task<HashSet<string>> emails;
+            lock (typeof(RegDbDAO_LocalCacheWrapper).GetField("LOAD_LOCK2", any).GetValue(Dao))
+            {
+                var filling = new Dictionary<string, LicenseInfo>();
+                dictField.SetValue(Dao, filling);
+                emails = Task.Run(() => Dao.getAllEmailAdresses());
+                Thread.Sleep(300);
+                foreach (var kv in full) filling[kv.Key] = kv.Value;
+            }
+            Assert.Contains("ann@lab.example", emails.Result);
         }
 
         [Fact]
@@ -112,6 +131,13 @@ namespace Tests
             Assert.Equal("2021-03-04 10:00:00", Dao.getLatestUsage(known).TimeStamp);
             Assert.Equal("PUL-STD", usage[0].ProductID);
             Assert.Empty(Dao.getUsageStatistic(unknown));
+
+            // A key added since the load keeps its pings when the usage cache is reloaded.
+            string added = NewKey();
+            Dao.addLicenseInfo(added, "PUL-STD", "Pulsar", "cy@lab.example");
+            Sql("INSERT INTO usage (LicenseKey, VersionNr, PingTime) VALUES (@p0, '9.6', '2022-01-01 09:00:00')", added);
+            Dao.ClearUsageCache();
+            Assert.Single(Dao.getUsageStatistic(added));
         }
     }
 }

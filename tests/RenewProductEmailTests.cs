@@ -146,6 +146,9 @@ namespace Tests
 
                 TestSetup.Answering(password("wrong"), () => Call(page, "CommitChangesButton_Click"));
                 Assert.Equal("old notes", stored());
+                // A cancelled prompt takes its password field off the shared message box.
+                TestSetup.Answering(f => f.DialogResult = DialogResult.Cancel, () => Call(page, "CommitChangesButton_Click"));
+                Assert.Empty(RadMessageBox.Instance.Controls.OfType<RadTextBox>());
                 TestSetup.Answering(password((string)typeof(ProductManagementPage).GetField("COMMIT_PW", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)),
                     () => Call(page, "CommitChangesButton_Click"));
                 Assert.Equal("new notes", stored());
@@ -231,10 +234,29 @@ namespace Tests
                 Assert.StartsWith("<html>", File.ReadAllText(dir + "/welcome.html"));
                 Assert.Contains("<body text=\"#000000\" bgcolor=\"#FFFFFF\"></body></html>", File.ReadAllText(dir + "/welcome.html"));
                 Assert.True(Get<Control>(panel, "emailInvalidOverlayLabel").Visible);
+                // A new template of a taken name leaves the old one's text; the user is told.
+                File.WriteAllText(dir + "/welcome.html", "<html>kept</html>");
+                string told = null;
+                TestSetup.Answering(f => { if (f is RadMessageBoxForm) { told = f.Text; f.Close(); } else { TestSetup.Find<RadTextBox>(f).Text = "welcome"; ((Button)f.AcceptButton).PerformClick(); } },
+                    () => Call(panel, "newTemplateButton_Click"));
+                Assert.Equal("Create New Template", told);
+                Assert.Equal("<html>kept</html>", File.ReadAllText(dir + "/welcome.html"));
 
                 Call(panel, "openInWordButton_Click");
                 for (int i = 0; i < 50 && !File.ReadAllText(log).Contains("welcome.html"); i++) Thread.Sleep(100);
                 Assert.Contains(dir + "/welcome.html", File.ReadAllText(log));
+
+                // The word processor holds the template open for others to read only: the preview still loads.
+                using (new FileStream(dir + "/welcome.html", FileMode.Open, FileAccess.ReadWrite, FileShare.Read))
+                    panel.GetType().GetMethod("productsTree_SelectedNodeChanged", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(panel, new object[] { null, null });
+                // A product without templates shows nothing of the last one's.
+                var other = All(tree.Nodes).OfType<EmailEditorPanel.ProductNode>().First(n => n.Product.ProductID != "PTP-STD");
+                string otherDir = LicenseManagerProperties.getInstance().getReplayEmailFolder() + "/" + other.Product.ProductName + " " + other.Product.SoftwareVersionType;
+                if (Directory.Exists(otherDir))
+                    foreach (string f in Directory.GetFiles(otherDir, "*.html")) File.Delete(f);
+                Select(tree, other);
+                Assert.False(Get<Control>(panel, "emailInvalidOverlayLabel").Visible);
+                Assert.False(Get<Control>(panel, "responseEmailCombo").Enabled);
             }
         }
     }

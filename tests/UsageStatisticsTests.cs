@@ -72,6 +72,15 @@ namespace Tests
             Assert.NotNull(unique.getPanel(items));
             Assert.Equal(2, ((ChartLib.Elements.BarChartPanel)Get(unique, "chart")).GraphPane.CurveList[0].Points[0].Y);
 
+            // Day grouping from a ping late yesterday: today gets its interval too.
+            foreach (object plot in new object[] { weekly, unique })
+                Call(plot, "item_Click", Get(plot, "dayItem"), EventArgs.Empty);
+            var late = new[] { new UsageStatisticsPanel.UsageDatagridItem(c, Ping("UT-C", "19.1.1", DateTime.Today.AddSeconds(-1))) };
+            weekly.getPanel(late);
+            Assert.Equal(2, ((ChartLib.Elements.LineChartPanel)Get(weekly, "chart")).GraphPane.CurveList["Spectronaut 19"].Points.Count);
+            unique.getPanel(late);
+            Assert.Equal(2, ((ChartLib.Elements.BarChartPanel)Get(unique, "chart")).GraphPane.CurveList[0].Points.Count);
+
             Assert.Null(weekly.getPanel(new UsageStatisticsPanel.UsageDatagridItem[0]));
             Assert.Null(unique.getPanel(new UsageStatisticsPanel.UsageDatagridItem[0]));
         }

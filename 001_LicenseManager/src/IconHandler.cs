@@ -13,9 +13,14 @@ namespace LicenseManager
 
         public static Image getIcon(string path, int? width, int? height)
         {
-            Icon icon = new Icon(path);
-
-            return Resize(icon.ToBitmap(), width, height);
+            using (Icon icon = new Icon(path))
+            {
+                Image bmp = icon.ToBitmap();
+                Image img = Resize(bmp, width, height);
+                if (img != bmp)
+                    bmp.Dispose();
+                return img;
+            }
         }
 
         public static Image getImageFromResource(String name, int? width = null, int? height = null)
@@ -57,7 +62,10 @@ namespace LicenseManager
         {
             Image img = Image.FromFile(path);
 
-            return Resize(img, width, height);
+            Image resized = Resize(img, width, height);
+            if (resized != img)
+                img.Dispose();
+            return resized;
         }
 
         public static Image Resize(Image img, int? width, int? height)

@@ -160,7 +160,8 @@ namespace LicenseManager {
                     }
                 }
             }
-            catch {
+            catch (Exception ex) {
+                RadMessageBox.Show("Products could not be loaded from the database:\n" + ex.Message, "Error", MessageBoxButtons.OK, RadMessageIcon.Error);
             }
 
             softwareCombo.DropDownStyle = RadDropDownStyle.DropDownList;

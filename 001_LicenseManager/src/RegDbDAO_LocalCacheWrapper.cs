@@ -247,6 +247,8 @@ namespace LicenseManager
         public ProductRelease getLatestRelease(string productID, bool onlyOfficial)
         {
             var list = this.getAllReleases(productID);
+            if (list == null)
+                return null;
             if (onlyOfficial)
             {
                 list = list.Where(r => r.IsOfficialRelease).ToList();
@@ -297,17 +299,21 @@ namespace LicenseManager
         /// </summary>
         public HashSet<string> getAllEmailAdresses()
         {
-            if (allLicenseInfosByLicenseKey == null)
+            // The lock waits for a load that is still filling the dictionary.
+            lock (LOAD_LOCK2)
             {
-                pollAllLicenseKeysFromDB(false);
-            }
+                if (allLicenseInfosByLicenseKey == null)
+                {
+                    pollAllLicenseKeysFromDB(false);
+                }
 
-            HashSet<string> emails = new HashSet<string>();
-            foreach (var lic in allLicenseInfosByLicenseKey.Values)
-            {
-                emails.Add(lic.Email);
+                HashSet<string> emails = new HashSet<string>();
+                foreach (var lic in allLicenseInfosByLicenseKey.Values)
+                {
+                    emails.Add(lic.Email);
+                }
+                return emails;
             }
-            return emails;
         }
 
         public LicenseInfo[] getAllRegistrations(bool refresh)
@@ -344,6 +350,7 @@ namespace LicenseManager
                 else
                 {
                     allLicenseInfosByLicenseKey[license] = info;
+                    allProductsByLicenseKey[license] = this.getProduct(info.SoftwareID);
                 }
             }
             return info;

@@ -10,8 +10,8 @@ using Telerik.WinControls.UI;
 namespace LicenseManager
 {
     /// <summary>
-    /// Lists the removable drives present when the dialog opens, as checkable children of one root
-    /// node. The list is not refreshed while it is open.
+    /// Lists the removable drives present and ready (with media) when the dialog opens, as checkable
+    /// children of one root node. The list is not refreshed while it is open.
     /// </summary>
     public class USBKeySelection : Form
     {
@@ -28,7 +28,7 @@ namespace LicenseManager
             this.radTreeView1.AutoCheckChildNodes = true;
             foreach (DriveInfo drive in drives)
             {
-                if (drive.DriveType == DriveType.Removable)
+                if (drive.DriveType == DriveType.Removable && drive.IsReady)
                 {
                     root.Nodes.Add(new DriveListEntry(drive));
                 }

@@ -53,7 +53,7 @@ namespace LicenseManager.Perspectives
                 int preselectItem = 0;
                 // Detached while the items are cleared so that nulling the selection does not
                 // trigger a preview load. It is attached again only when the folder holds at least
-                // one .html file.
+                // one .html file; otherwise the old product's preview is cleared.
                 responseEmailCombo.SelectedIndexChanged -= responseEmailCombo_SelectedIndexChanged;
                 responseEmailCombo.SelectedItem = null;
                 responseEmailCombo.Items.Clear();
@@ -75,12 +75,18 @@ namespace LicenseManager.Perspectives
                     responseEmailCombo.Enabled = true;
                     newTemplateButton.Enabled = true;
                 }
+                else
+                {
+                    responseEmailCombo.Enabled = false;
+                    emailInvalidOverlayLabel.Visible = false;
+                    webBrowser.DocumentStream = new MemoryStream();
+                }
             }
         }
 
         /// <summary>
         /// Creates &lt;input&gt;.html in the selected product's folder with an empty skeleton.
-        /// StreamWriter overwrites an existing file of the same name. The list is rebuilt
+        /// An existing file of the same name is kept and the user is told. The list is rebuilt
         /// afterwards whether or not the dialog was confirmed.
         /// </summary>
         private void newTemplateButton_Click(object sender, EventArgs e)
@@ -92,7 +98,11 @@ namespace LicenseManager.Perspectives
                 SimpleTextInputForm form = new SimpleTextInputForm("Generate new Template", "", new Regex(@"\w+"), true, true);
                 form.Icon = FindForm().Icon;
                 form.NullText = "Template Name";
-                if(form.ShowDialog() == DialogResult.OK)
+                if(form.ShowDialog() == DialogResult.OK && File.Exists(dir + "/" + form.getUserInputText() + ".html"))
+                {
+                    RadMessageBox.Show(this, "A template named \"" + form.getUserInputText() + "\" already exists!", "Create New Template", MessageBoxButtons.OK, RadMessageIcon.Exclamation);
+                }
+                else if(form.DialogResult == DialogResult.OK)
                 {
                     StreamWriter sWriter = new StreamWriter(dir + "/" + form.getUserInputText() + ".html");
                     sWriter.WriteLine("<html>\n<head>\n<meta http-equiv=\"content-type\" content=\"text/html; \"><title></title><style>a, a:hover, a:active, a:visited { color:#2B98D4;Text-decoration:none; }p.normal {font-family:\"Calibri\",Calibri,sans-serif;}p.mono {font-family:\"Courier New\",Calibri,Verdana,monospace;}</style></head><body text=\"#000000\" bgcolor=\"#FFFFFF\"></body></html>");
@@ -125,7 +135,7 @@ namespace LicenseManager.Perspectives
                 LicenseManagerForm.ResponseEmailItem item = (LicenseManagerForm.ResponseEmailItem)responseEmailCombo.SelectedItem;
                 // The file is copied into memory and closed before the browser reads it, so the
                 // preview never holds the file open.
-                FileStream fs = new FileStream(item.FilePath, FileMode.Open);
+                FileStream fs = new FileStream(item.FilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 MemoryStream mem = new MemoryStream();
                 fs.CopyTo(mem);
                 fs.Close();

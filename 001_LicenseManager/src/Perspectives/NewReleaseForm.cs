@@ -77,7 +77,7 @@ namespace LicenseManager.Perspectives
 
 		/// <summary>
 		/// Unlike the editor panel, this includes every product, not only licensed ones, and
-		/// creates each product's email folder as a side effect. Any exception is swallowed,
+		/// creates each product's email folder as a side effect. An exception is shown to the user,
 		/// leaving whatever nodes were already added.
 		/// </summary>
 		private void initializeProductDropDown(Product defaultProduct)
@@ -111,8 +111,9 @@ namespace LicenseManager.Perspectives
                     productNodes[product.ProductName].Nodes.Add(item);
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                RadMessageBox.Show("Products could not be loaded:\n" + ex.Message, "Error", MessageBoxButtons.OK, RadMessageIcon.Error);
             }
             // DropDownList lets the user pick only listed entries, not type free text.
             this.productDropDown.DropDownStyle = RadDropDownStyle.DropDownList;

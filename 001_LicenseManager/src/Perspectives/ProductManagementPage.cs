@@ -164,14 +164,15 @@ namespace LicenseManager.Perspectives {
                 RadMessageBox.Instance.Controls.Add(pwBox);
                 pwBox.BringToFront();
                 if (RadMessageBox.Show("Enter Password!\nPlease be aware that these changes will be made in the database!\n\n\n\n", "Update Product", System.Windows.Forms.MessageBoxButtons.OKCancel, Telerik.WinControls.RadMessageIcon.Question) == DialogResult.OK) {
-                    // ResetMessageBox runs only on the OK path, right after the dialog closes and
-                    // before the text is read.
+                    // ResetMessageBox runs right after the dialog closes and before the text is
+                    // read; after a cancel it runs below, so the text box never stays on the box.
                     TelerikExtensionMethods.ResetMessageBox();
                     if (pwBox.Text.Contains(COMMIT_PW)) {
                         enteredPassword = pwBox.Text;
                         return true;
                     }
                 }
+                TelerikExtensionMethods.ResetMessageBox();
                 return false;
             } else {
                 return true;

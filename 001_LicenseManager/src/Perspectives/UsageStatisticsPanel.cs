@@ -380,7 +380,7 @@ namespace LicenseManager.Perspectives {
         private void changeSelectedPath(object sender, RadTreeViewEventArgs e) {
             // Only selections made by mouse or keyboard update the remembered path, so the
             // reselection in rebuild does not overwrite it.
-            if ((usersTree.SelectedNode != null && e.Action == RadTreeViewAction.ByMouse) || e.Action == RadTreeViewAction.ByKeyboard)
+            if (usersTree.SelectedNode != null && (e.Action == RadTreeViewAction.ByMouse || e.Action == RadTreeViewAction.ByKeyboard))
                 this.selectedPath = ((RadTreeView)sender).SelectedNode.FullPath;
         }
 
@@ -733,7 +733,9 @@ namespace LicenseManager.Perspectives {
                 } //if matchKey2Info > 0
 
                 //When finished:
-                if (!aborted && ProcessFinished != null) ProcessFinished(this, results);
+                // Read once: Abort may null the event from the UI thread at any moment.
+                var finished = ProcessFinished;
+                if (!aborted && finished != null) finished(this, results);
 
                 // The handlers are dropped after the run, so a finished task raises no further
                 // events.

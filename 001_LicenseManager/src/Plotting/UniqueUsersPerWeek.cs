@@ -119,10 +119,10 @@ namespace LicenseManager.Plotting
                 
                 HashSet<string> unique = new HashSet<string>();
                 int count = 0;
-                // Walks day by day from the earliest record up to now so that intervals with no
-                // use still get a zero bar. Several days share a week, month or year key, so the
+                // Walks day by day from the earliest record's day up to now so that intervals with
+                // no use still get a zero bar. Several days share a week, month or year key, so the
                 // unique set adds each key only once, in first-seen order.
-                for (var time = minWeek; time < DateTime.Now; time = time.AddDays(1))
+                for (var time = minWeek.Date; time < DateTime.Now; time = time.AddDays(1))
                 {
 
                     var key = getKey(time);

@@ -234,10 +234,10 @@ namespace LicenseManager.Plotting
 
                     HashSet<string> unique = new HashSet<string>();
 
-                    // Day-by-day walk up to now with one entry per interval key. Every version
+                    // Day-by-day walk from the first record's day up to now, one entry per interval key. Every version
                     // list gets a value at each step, zero if unused, so all series stay the same
                     // length as time1.
-                    for (var time = minWeek; time < DateTime.Now; time = time.AddDays(1))
+                    for (var time = minWeek.Date; time < DateTime.Now; time = time.AddDays(1))
                     {
                         var key = getKey(time);
                         if (!unique.Contains(key))
