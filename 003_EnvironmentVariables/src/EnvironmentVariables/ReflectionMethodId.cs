@@ -32,15 +32,15 @@ namespace EnvironmentVariables
             {
                 MethodInfo[] info = o.GetType().GetMethods();
 
-                foreach (MethodInfo co in info)
+                foreach (MethodInfo method in info)
                 {
                     //find the method with the matching declaration in C# attribute reflection
-                    var attribute = Attribute.GetCustomAttribute(co, typeof(ReflectionMethodId));
+                    var attribute = Attribute.GetCustomAttribute(method, typeof(ReflectionMethodId));
 
                     if (attribute != null && attribute is ReflectionMethodId && ((ReflectionMethodId)attribute).key == key)
                     {
                         // The method is not static-checked; an instance method runs against o.
-                        extension = co.Invoke(o, null);
+                        extension = method.Invoke(o, null);
 
                         return extension;
                     }

@@ -205,10 +205,10 @@ namespace EnvironmentVariables
             rng = rng == null ? new Random(0) : rng;
             for (int i = values.Length; i > 1; i--)
             {
-                int num = rng.Next(i);
-                T num2 = values[num];
-                values[num] = values[i - 1];
-                values[i - 1] = num2;
+                int k = rng.Next(i);
+                T value = values[k];
+                values[k] = values[i - 1];
+                values[i - 1] = value;
             }
             return values;
         }

@@ -43,17 +43,17 @@ namespace System
             }
         }
 
-        public bool this[int index1]
+        public bool this[int index]
         {
             get
             {
-                int arrindex = getRespectiveDataPartIndex(ref index1);
-                return getFlag(data[arrindex], index1);
+                int arrindex = getRespectiveDataPartIndex(ref index);
+                return getFlag(data[arrindex], index);
             }
             set
             {
-                int arrindex = getRespectiveDataPartIndex(ref index1);
-                data[arrindex] = setFlag(data[arrindex], value, index1);
+                int arrindex = getRespectiveDataPartIndex(ref index);
+                data[arrindex] = setFlag(data[arrindex], value, index);
             }
         }
 
