@@ -101,10 +101,10 @@ namespace CachingFramework
 
             private bool trySetProperty(string name, object parent, object value)
             {
-                var field = this.parentType.GetProperty(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                if(field != null)
+                var property = this.parentType.GetProperty(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                if(property != null)
                 {
-                    field.SetValue(parent, value);
+                    property.SetValue(parent, value);
                     return true;
                 }
 

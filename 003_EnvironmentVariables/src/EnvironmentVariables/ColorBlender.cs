@@ -34,8 +34,8 @@ namespace EnvironmentVariables
             {
                 return colorLandmarks[smallerLandmarkIndex];
             }
-            double amountOfSmailer3rDColor = mapPosition - smallerLandmarkIndex;
-            return ImageUtil.colorBlend(colorLandmarks[smallerLandmarkIndex], colorLandmarks[largerLandmarkIndex], amountOfSmailer3rDColor, 255);
+            double amountOfLargerColor = mapPosition - smallerLandmarkIndex;
+            return ImageUtil.colorBlend(colorLandmarks[smallerLandmarkIndex], colorLandmarks[largerLandmarkIndex], amountOfLargerColor, 255);
         }
     }
 }

@@ -113,13 +113,13 @@ namespace EnvironmentVariables
             else
             {
                 // otherwise, only those that are not with no precursor found are full profiles.
-                var Q = Copy(allPerRun);
-                // Q keeps, per parent, the precursors seen but not identified in this run. Copy
+                var notIdentified = Copy(allPerRun);
+                // notIdentified keeps, per parent, the precursors seen but not identified in this run. Copy
                 // copies the HashSets, so this ExceptWith leaves allPerRun's sets unchanged.
-                Q = ExceptWidth(Q, identifiedPerRun);
+                notIdentified = ExceptWidth(notIdentified, identifiedPerRun);
                 // A parent leaves the full set only when its remaining precursors are all removed,
-                // e.g. full {A:{p1,p2}} minus Q {A:{p1}} leaves A:{p2}.
-                fullProfiles = ExceptWidth(fullProfiles, Q);
+                // e.g. full {A:{p1,p2}} minus notIdentified {A:{p1}} leaves A:{p2}.
+                fullProfiles = ExceptWidth(fullProfiles, notIdentified);
             }
 
             //clear for the next run
@@ -248,10 +248,10 @@ namespace EnvironmentVariables
             else
             {
                 // otherwise, only those that are not with no precursor found are full profiles.
-                HashSet<string> A = new HashSet<string>(allPerRun);
-                // A holds the parents seen but not identified in this run.
-                A.ExceptWith(identifiedPerRun);
-                fullProfiles.ExceptWith(A);
+                HashSet<string> notIdentified = new HashSet<string>(allPerRun);
+                // notIdentified holds the parents seen but not identified in this run.
+                notIdentified.ExceptWith(identifiedPerRun);
+                fullProfiles.ExceptWith(notIdentified);
 
             }
 

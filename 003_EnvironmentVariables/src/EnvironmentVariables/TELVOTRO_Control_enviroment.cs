@@ -139,11 +139,11 @@ namespace EnvironmentVariables
             string[] dirs = Directory.GetDirectories(root);
             foreach(string s in dirs)
             {
-                int NrOfFiles = 0;
-                double TotalMB = 0;
-                TempStorageProfiler.gatherTempInformation(s,out TotalMB,out NrOfFiles);
-                totalMB += TotalMB;
-                nrOfFiles += NrOfFiles;
+                int subNrOfFiles = 0;
+                double subTotalMB = 0;
+                TempStorageProfiler.gatherTempInformation(s,out subTotalMB,out subNrOfFiles);
+                totalMB += subTotalMB;
+                nrOfFiles += subNrOfFiles;
             }
         }
 
