@@ -74,8 +74,7 @@ namespace CachingFramework
             }
             if (resolved == null && providedType != null)
             {
-                Assembly assBase = providedType.Assembly;
-                assName = assBase.FullName;
+                assName = providedType.Assembly.FullName;
                 resolved = Type.GetType(String.Format("{0}, {1}", typeName, assName), false);
             }
             

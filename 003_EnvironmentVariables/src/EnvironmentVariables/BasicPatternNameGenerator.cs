@@ -23,9 +23,7 @@ namespace EnvironmentVariables
 
         public static String BuildNameForExperimentOutputFolder(String expName, String softwareVersion, String pattern)
         {
-            // now is unused. Each token reads the clock again, so tokens can straddle a second or
-            // day boundary.
-            DateTime now = DateTime.Now;
+            // Each token reads the clock again, so tokens can straddle a second or day boundary.
             StringBuilder sb = new StringBuilder();
             String[] tokens = pattern.Split('$');
 

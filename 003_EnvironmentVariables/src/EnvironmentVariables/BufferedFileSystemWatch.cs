@@ -42,7 +42,6 @@ namespace EnvironmentVariables
             }
             else if(ex is System.ComponentModel.Win32Exception && ((System.ComponentModel.Win32Exception)ex).NativeErrorCode == ERROR_FILE_NOT_FOUND)
             {
-                System.ComponentModel.Win32Exception w32E = (System.ComponentModel.Win32Exception)ex;
                 Console.WriteLine(ex.Message);
                 return;
             }

@@ -131,7 +131,7 @@ namespace EnvironmentVariables
                 {
                     FileInfo info = new FileInfo(s);
                     nrOfFiles++;
-                    totalMB += (double)info.Length / (double)(1024D * 1024D);
+                    totalMB += (double)info.Length / (1024D * 1024D);
                 }
                 catch { }
             }
