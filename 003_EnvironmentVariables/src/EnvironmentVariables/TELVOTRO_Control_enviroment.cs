@@ -131,7 +131,7 @@ namespace EnvironmentVariables
                 {
                     FileInfo info = new FileInfo(s);
                     nrOfFiles++;
-                    totalMB += (double)info.Length / (double)(1024D * 1024D);
+                    totalMB += (double)info.Length / (1024D * 1024D);
                 }
                 catch { }
             }
@@ -139,11 +139,11 @@ namespace EnvironmentVariables
             string[] dirs = Directory.GetDirectories(root);
             foreach(string s in dirs)
             {
-                int NrOfFiles = 0;
-                double TotalMB = 0;
-                TempStorageProfiler.gatherTempInformation(s,out TotalMB,out NrOfFiles);
-                totalMB += TotalMB;
-                nrOfFiles += NrOfFiles;
+                int subNrOfFiles = 0;
+                double subTotalMB = 0;
+                TempStorageProfiler.gatherTempInformation(s,out subTotalMB,out subNrOfFiles);
+                totalMB += subTotalMB;
+                nrOfFiles += subNrOfFiles;
             }
         }
 
