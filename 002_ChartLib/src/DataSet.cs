@@ -305,15 +305,15 @@ namespace ChartLib
 
 		        }
 
-		        foreach (string var in dataForPipelineVersions.Keys)
+		        foreach (string version in dataForPipelineVersions.Keys)
 		        {
 			        // A version whose values are all NaN gets a NaN median, so all its points
 			        // normalise to NaN.
-			        if (dataForPipelineVersions[var].Count == 0)
+			        if (dataForPipelineVersions[version].Count == 0)
 			        {
-				        medianForPipelineVersion[var] = double.NaN;
+				        medianForPipelineVersion[version] = double.NaN;
 			        }
-			        else medianForPipelineVersion[var] = TELVOTROStatistics.Stats.Stats.median(dataForPipelineVersions[var]);
+			        else medianForPipelineVersion[version] = TELVOTROStatistics.Stats.Stats.median(dataForPipelineVersions[version]);
 
 		        }
 

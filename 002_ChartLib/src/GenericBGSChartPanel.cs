@@ -600,14 +600,14 @@ namespace ChartLib {
                 if (allItems != null && allItems.Count > 0) {
                     // The closing separator is added only if at least one non-null custom item was
                     // added. Null entries are skipped.
-                    bool seperatorWasAdded = false;
+                    bool itemWasAdded = false;
                     foreach(ToolStripItem item in allItems) {
                         if (item != null) {
                             menuStrip.Items.Add(item);
-                            seperatorWasAdded = true;
+                            itemWasAdded = true;
                         }
                     }
-                    if (seperatorWasAdded) {
+                    if (itemWasAdded) {
                         menuStrip.Items.Add(new ToolStripSeparator());
                     }
                 }

@@ -190,15 +190,15 @@ namespace ChartLib.Elements.BoxPlot
         {
             if (logScale && maxValues != null)
             {
-                double lowerBound = (this.Q3(false) + (this.IQR(false) * 1.5));
+                double upperBound = (this.Q3(false) + (this.IQR(false) * 1.5));
                 if (logScale)
-                    lowerBound = Math.Log10(lowerBound);
+                    upperBound = Math.Log10(upperBound);
 
                 List<double> maxVals = new List<double>();
 
                 for (int i = 0; i < maxValues.Length; i++)
                 {
-                    if (Math.Log10(maxValues[i]) > lowerBound)
+                    if (Math.Log10(maxValues[i]) > upperBound)
                     {
                         maxVals.Add(Math.Log10(maxValues[i]));
                     }

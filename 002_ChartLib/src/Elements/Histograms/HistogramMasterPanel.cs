@@ -483,7 +483,7 @@ namespace ChartLib.Elements.Histograms {
                 Array.Sort(classNames);
 
                 var hadValues = classNames.Length > 0;
-                var allHidden = false;
+                var anyVisible = false;
                 for (var i = 0; i < classNames.Length; i++) {
                     // Color? is needed so that a missing user color falls back to the chart
                     // default.
@@ -491,13 +491,13 @@ namespace ChartLib.Elements.Histograms {
                     DataSet1D dataSet = new DataSet1D(histogramData.ClassValues[classNames[i]].ToArray(),
                         classNames[i], true, true, color, DashStyle.Solid);
                     newhisto.addData(dataSet);
-                    // Despite its name, allHidden becomes true once the panel reports Visible
-                    // after any class is added. A histogram is kept only if it has classes and
-                    // this flag turned true.
-                    allHidden = allHidden || newhisto.Visible;
+                    // anyVisible becomes true once the panel reports Visible after any class is
+                    // added. A histogram is kept only if it has classes and this flag turned
+                    // true.
+                    anyVisible = anyVisible || newhisto.Visible;
                 }
                 // ignore historgams without data.
-                if (hadValues && allHidden) {
+                if (hadValues && anyVisible) {
                     OnHistogramChartProcessed(histogramData,newhisto);
                     histograms.Add(newhisto);
                     newhisto.refreshChart();
