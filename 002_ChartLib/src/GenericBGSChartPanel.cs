@@ -50,7 +50,7 @@ namespace ChartLib {
             /// </summary>
             public event RequestImageExportHandler RequestImageExportFileName;
 
-            private static Font ChartDefaultFont = new Font("monospaced", (float)10f);
+            private static Font ChartDefaultFont = new Font("monospaced", 10f);
             /// <summary>
             /// One tooltip shared by every panel instance, so its settings and visible text are the
             /// same for all charts.
@@ -208,7 +208,7 @@ namespace ChartLib {
                 graphControl.MouseLeave += graphControl_MouseLeave;
                 graphControl.IsShowPointValues = false;
                                 
-                ((Control)graphControl).Font = getFont(this.fontSize);
+                graphControl.Font = getFont(this.fontSize);
                 // Mouse-wheel zoom starts turned off. A ZoomStepFraction of 0 means a wheel step
                 // changes nothing.
                 setAllowScrollZooming(false);
@@ -499,7 +499,7 @@ namespace ChartLib {
                 graphPane.XAxis.Title.FontSpec.Size = size;
                 graphPane.YAxis.Title.FontSpec.Size = size;
                 graphPane.Title.FontSpec.Size = size;
-                graphPane.XAxis.Scale.FontSpec.Size = (float)size;
+                graphPane.XAxis.Scale.FontSpec.Size = size;
                 graphPane.YAxis.Scale.FontSpec.Size = size;
                 
             }

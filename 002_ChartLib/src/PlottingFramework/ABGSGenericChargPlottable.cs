@@ -147,7 +147,7 @@ namespace ChartLib.PlottingFramework
             getPanel(selectedObject);
             Bitmap ret = new Bitmap(width, height);
 
-            Control control = (Control)chart.buildNewGraphControl(width, height);
+            Control control = chart.buildNewGraphControl(width, height);
             control.Invalidate();
             control.Refresh();
             control.Update();
@@ -179,7 +179,7 @@ namespace ChartLib.PlottingFramework
             bool resetZoomAxis = SoftwareContext != null && SoftwareContext.requiresAxisRefresh(node, lastSelectedNode);
             chart.DefaultZoomLevel = getDesiredDefaultZoomSetting();
             if (resetZoomAxis || alwaysResetAxis() || needsAxisReset()) chart.setZoom(getDesiredZoomSetting());
-            return (RadPanel)chart;
+            return chart;
         }
 
         protected virtual void customeStuffAfterProcessData(RadTreeNode node){}

@@ -69,7 +69,7 @@ namespace ChartLib.PlottingFramework
         {
             // Resizes the shared container itself, unlike the chart override, which draws a
             // separately built control.
-            Control control = (Control)getPanel(selectedObject);
+            Control control = getPanel(selectedObject);
             control.Width = width;
             control.Height = height;
             control.Invalidate();

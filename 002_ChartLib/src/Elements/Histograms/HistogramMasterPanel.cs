@@ -669,7 +669,7 @@ namespace ChartLib.Elements.Histograms {
                     var hgrm = panel as HistogramPanel;
                     if (hgrm != null) {
                         hgrm.Size = new Size(400, 400);
-                        ((HistogramPanel)panel).resetAxis(false);
+                        hgrm.resetAxis(false);
                     }
                     builder.add(panel.getGraphPane());
                 } catch {
