@@ -416,7 +416,6 @@ namespace ChartLib {
                     try {
                         base.OnResize(e);
                         if (this.graphPane != null) {
-                            var r = this.graphPane.Rect;
                             // AxisChange needs a pane with positive width and height. A collapsed
                             // pane only writes a debug message.
                             if (this.graphPane.Rect.Height > 0) {
@@ -489,8 +488,7 @@ namespace ChartLib {
             }
 
             public Font getFont(int size) {
-                Font f = new Font("monospaced", (float)size);
-                return f;
+                return new Font("monospaced", (float)size);
             }
 
             public void setFontSize(int size) {
@@ -881,8 +879,7 @@ namespace ChartLib {
                     // Date axes store values as XDate doubles, so they are converted back for
                     // display.
                     if(GraphPane.XAxis.Type == AxisType.Date) {
-                        var dattt = new XDate(x);
-                        xValueString = dattt.ToString();
+                        xValueString = new XDate(x).ToString();
                     }
                 }
                 if (customYAxisScale != null) {
