@@ -438,7 +438,6 @@ namespace ChartLib
 			for (int i = 0; i < points.Length; i++)
 			{
 				dataPoints[i] = points[i];
-				dataPoints[i] = points[i];
 			}
 
 			this.dataPoints = dataPoints;

@@ -683,7 +683,7 @@ namespace ChartLib {
             public virtual BoxObj addBoxItem(double x, double y, double width, double height, CoordType coordType,
                 Color lineColor, Color fillColor, System.Drawing.Drawing2D.DashStyle dashStyle) {
                 BoxObj ret;
-                ret = new BoxObj(x, y, width, height, lineColor, fillColor); ;
+                ret = new BoxObj(x, y, width, height, lineColor, fillColor);
                 ret.Border.Style = dashStyle;
                 ret.Location.CoordinateFrame = coordType;
                 ret.IsClippedToChartRect = true;
