@@ -166,7 +166,7 @@ namespace ChartLib.Elements.Histograms {
 
             var linkLabel = new LinkLabel{
                 Text = "Save as PDF...",
-                ActiveLinkColor = Color.FromArgb(194, 41, 42),
+                ActiveLinkColor = GuiTemplates.TemplateColors.TELVOTRO_RED,
                 LinkColor = Color.FromArgb(43, 152, 212),
                 Dock = DockStyle.Fill,
                 AutoSize = false,
