@@ -253,7 +253,7 @@ namespace ChartLib.Elements.BoxPlot
             // The band polygon holds 2n points: the Q3 values left to right, then the Q1 values
             // right to left, so its outline closes around the band.
             xVal = new double[2 * resultCount];
-            double[] q3Vals = new double[2 * resultCount];
+            double[] bandYVals = new double[2 * resultCount];
             medVals = new double[resultCount];
 
             // Min and Max of an empty sequence throw, so without entries the cleared chart is
@@ -269,7 +269,7 @@ namespace ChartLib.Elements.BoxPlot
              
                 this.maxX = Math.Max(xVal[c], this.maxX);
                
-                q3Vals[c] = sorted[c].Q3(this.UseLogScale);
+                bandYVals[c] = sorted[c].Q3(this.UseLogScale);
 
                 this.minY = Math.Min(sorted[c].Q1(this.UseLogScale), minY);
 
@@ -283,10 +283,10 @@ namespace ChartLib.Elements.BoxPlot
             for (int c = resultCount - 1; c >= 0; --c)
             {
                 xVal[resultCount + c] = sorted[resultCount-1-c].x;
-                q3Vals[resultCount+  c] = sorted[resultCount - 1 - c].Q1(this.UseLogScale);
+                bandYVals[resultCount+  c] = sorted[resultCount - 1 - c].Q1(this.UseLogScale);
             }
 
-            var polyObj = addPolynom(xVal, q3Vals, CoordType.AxisXYScale,  TemplateColors.TELVOTRO_GREY, TemplateColors.TELVOTRO_GREY, DashStyle.Solid);
+            var polyObj = addPolynom(xVal, bandYVals, CoordType.AxisXYScale,  TemplateColors.TELVOTRO_GREY, TemplateColors.TELVOTRO_GREY, DashStyle.Solid);
             polyObj.ZOrder = ZOrder.F_BehindGrid;
 
             // Pads the x range by ten percent on each side, e.g. x from 0 to 10 gives -1 to 11.
