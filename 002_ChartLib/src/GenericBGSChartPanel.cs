@@ -50,7 +50,7 @@ namespace ChartLib {
             /// </summary>
             public event RequestImageExportHandler RequestImageExportFileName;
 
-            private static Font ChartDefaultFont = new Font("monospaced", (float)10f);
+            private static Font ChartDefaultFont = new Font("monospaced", 10f);
             /// <summary>
             /// One tooltip shared by every panel instance, so its settings and visible text are the
             /// same for all charts.
@@ -208,7 +208,7 @@ namespace ChartLib {
                 graphControl.MouseLeave += graphControl_MouseLeave;
                 graphControl.IsShowPointValues = false;
                                 
-                ((Control)graphControl).Font = getFont(this.fontSize);
+                graphControl.Font = getFont(this.fontSize);
                 // Mouse-wheel zoom starts turned off. A ZoomStepFraction of 0 means a wheel step
                 // changes nothing.
                 setAllowScrollZooming(false);
@@ -416,7 +416,6 @@ namespace ChartLib {
                     try {
                         base.OnResize(e);
                         if (this.graphPane != null) {
-                            var r = this.graphPane.Rect;
                             // AxisChange needs a pane with positive width and height. A collapsed
                             // pane only writes a debug message.
                             if (this.graphPane.Rect.Height > 0) {
@@ -489,8 +488,7 @@ namespace ChartLib {
             }
 
             public Font getFont(int size) {
-                Font f = new Font("monospaced", (float)size);
-                return f;
+                return new Font("monospaced", (float)size);
             }
 
             public void setFontSize(int size) {
@@ -499,7 +497,7 @@ namespace ChartLib {
                 graphPane.XAxis.Title.FontSpec.Size = size;
                 graphPane.YAxis.Title.FontSpec.Size = size;
                 graphPane.Title.FontSpec.Size = size;
-                graphPane.XAxis.Scale.FontSpec.Size = (float)size;
+                graphPane.XAxis.Scale.FontSpec.Size = size;
                 graphPane.YAxis.Scale.FontSpec.Size = size;
                 
             }
@@ -600,14 +598,14 @@ namespace ChartLib {
                 if (allItems != null && allItems.Count > 0) {
                     // The closing separator is added only if at least one non-null custom item was
                     // added. Null entries are skipped.
-                    bool seperatorWasAdded = false;
+                    bool itemWasAdded = false;
                     foreach(ToolStripItem item in allItems) {
                         if (item != null) {
                             menuStrip.Items.Add(item);
-                            seperatorWasAdded = true;
+                            itemWasAdded = true;
                         }
                     }
-                    if (seperatorWasAdded) {
+                    if (itemWasAdded) {
                         menuStrip.Items.Add(new ToolStripSeparator());
                     }
                 }
@@ -685,7 +683,7 @@ namespace ChartLib {
             public virtual BoxObj addBoxItem(double x, double y, double width, double height, CoordType coordType,
                 Color lineColor, Color fillColor, System.Drawing.Drawing2D.DashStyle dashStyle) {
                 BoxObj ret;
-                ret = new BoxObj(x, y, width, height, lineColor, fillColor); ;
+                ret = new BoxObj(x, y, width, height, lineColor, fillColor);
                 ret.Border.Style = dashStyle;
                 ret.Location.CoordinateFrame = coordType;
                 ret.IsClippedToChartRect = true;
@@ -881,8 +879,7 @@ namespace ChartLib {
                     // Date axes store values as XDate doubles, so they are converted back for
                     // display.
                     if(GraphPane.XAxis.Type == AxisType.Date) {
-                        var dattt = new XDate(x);
-                        xValueString = dattt.ToString();
+                        xValueString = new XDate(x).ToString();
                     }
                 }
                 if (customYAxisScale != null) {
