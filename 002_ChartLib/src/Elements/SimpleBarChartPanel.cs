@@ -300,7 +300,7 @@ namespace ChartLib.Elements
             {
                 for (int i = 0; i < yDataPoints.Length; i++)
                 {
-                    double gap = ((Axis)getGraphPane().YAxis).Scale.MinorStep / 3.0;  
+                    double gap = getGraphPane().YAxis.Scale.MinorStep / 3.0;  
                     TextObj text = new TextObj(pointLabels[i], bar.Points[i].X, bar.Points[i].Y + gap);
                     text.FontSpec.Border.IsVisible = false;
                     getGraphPane().GraphObjList.Add(text);
@@ -485,7 +485,7 @@ namespace ChartLib.Elements
 
             if (showBarLabels && barLabel != null)
             {
-                double gap = ((Axis)getGraphPane().YAxis).Scale.MinorStep / 3.0;
+                double gap = getGraphPane().YAxis.Scale.MinorStep / 3.0;
                 TextObj text = new TextObj(barLabel, curSet.Points[0].X, y + gap);
                 text.FontSpec.Border.IsVisible = false;
                 getGraphPane().GraphObjList.Add(text);

@@ -134,8 +134,8 @@ namespace ChartLib.Elements {
             // Dragging of an edge is only offered while no mouse button is pressed and the
             // selection panel is hidden.
             if (e.Button == MouseButtons.None && allowManualSelection && ShowSelection) {
-                PointF xLeft = graphPane.GeneralTransform((double)selection.dataPoints[0, 0], graphPane.YAxis.Scale.Min, CoordType.AxisXYScale);
-                PointF xRight = graphPane.GeneralTransform((double)selection.dataPoints[0, 2], graphPane.YAxis.Scale.Max, CoordType.AxisXYScale);
+                PointF xLeft = graphPane.GeneralTransform(selection.dataPoints[0, 0], graphPane.YAxis.Scale.Min, CoordType.AxisXYScale);
+                PointF xRight = graphPane.GeneralTransform(selection.dataPoints[0, 2], graphPane.YAxis.Scale.Max, CoordType.AxisXYScale);
                 // The pointer counts as being on an edge when it lies within 7 pixels of the left
                 // or right selection border.
                 if ((e.X >= xLeft.X - 7 && e.X <= xLeft.X + 7) || (e.X >= xRight.X - 7 && e.X <= xRight.X + 7)) {
