@@ -262,10 +262,10 @@ namespace ChartLib.Elements
 
 		private void adjust (double x1, double x2)
 		{
-			int x = this.getX (x1);
-			int x3 = this.getX (x2);
+			int ix1 = this.getX (x1);
+			int ix2 = this.getX (x2);
 			this.LineChartPanel_Resize (this, null);
-			this.selectionPanel.setSelection (new Rectangle (x, 0, x3 - x, 0), false, AdjustmentMode.X_Axis);
+			this.selectionPanel.setSelection (new Rectangle (ix1, 0, ix2 - ix1, 0), false, AdjustmentMode.X_Axis);
 			this.selectionPanel.Visible = true;
 		}
 
@@ -468,8 +468,8 @@ namespace ChartLib.Elements
 						double[] newDataSet = new double[d.dataPoints.Length];
 						Buffer.BlockCopy (d.dataPoints, 0, newDataSet, 0, sizeof(double) * d.dataPoints.Length);
 						Array.Sort (newDataSet);
-						double[] sum = kvpe.getDensity (newDataSet);
-						LineItem curve = new HistogramCurve (d.label, newDataSet, sum, Color.Black, SymbolType.None);
+						double[] density = kvpe.getDensity (newDataSet);
+						LineItem curve = new HistogramCurve (d.label, newDataSet, density, Color.Black, SymbolType.None);
 						this.GraphPane.CurveList.Add (curve);
 						curve.Line.IsAntiAlias = false;
 						curve.Line.Style = d.dashStyle;
@@ -486,9 +486,9 @@ namespace ChartLib.Elements
 						// In shifted mode this is the centre of slot i within the first bin. For
 						// example, with a minimum of 0, a drawing width of 1 and i = 2, the centre
 						// is 1.5.
-						double width = minValue + (drawingWidth * i - drawingWidth / 2);
+						double binX = minValue + (drawingWidth * i - drawingWidth / 2);
 						if (!this.shiftedItem.Checked) {
-							width = minValue;
+							binX = minValue;
 						}
 						for (int j = 0; j < d.dataPoints.Length; j++) {
 							// Bins are closed on the right: a point equal to the upper limit
@@ -496,7 +496,7 @@ namespace ChartLib.Elements
 							// because it only ever moves forward through the bins.
 							double stepUpperLimit = binNr == data.GetLength (1) ? maxValue + 1 : minValue + (binNr * stepWidth);
 							while (d.dataPoints [j] > stepUpperLimit) {
-								data [0, binNr - 1] = width;
+								data [0, binNr - 1] = binX;
 								data [1, binNr - 1] = currentCounter;
 								currentCounter = 0;
 								binNr++;
@@ -508,7 +508,7 @@ namespace ChartLib.Elements
 								if (binNr == data.GetLength (1)) {
 									stepUpperLimit = maxValue + 1;
 								}
-								width += stepWidth;
+								binX += stepWidth;
 							}
 							if (d.dataPoints [j] <= stepUpperLimit) {
 								currentCounter++;
@@ -517,7 +517,7 @@ namespace ChartLib.Elements
 						// This writes out the count of the bin still open. Bins after it keep
 						// their zero entries, with x = 0.
 						if (binNr <= data.GetLength (1)) {
-							data [0, binNr - 1] = width;
+							data [0, binNr - 1] = binX;
 							data [1, binNr - 1] = currentCounter;
 						}
 						Color lineColor = d.userColor.Value;

@@ -58,12 +58,12 @@ namespace ChartLib.Elements
 
                     // Only sets without a user color take generated colors. For example, 5 sets
                     // with 2 user colors need 3 generated colors.
-                    int i2 = 0;
+                    int autoColorCount = 0;
                     foreach (DataSet data in this.chartData)
                         if (!data.userColor.HasValue)
-                            i2++;
+                            autoColorCount++;
 
-                    Color[] colorArray = this.colorGenerator.getColors(i2, 255);
+                    Color[] colorArray = this.colorGenerator.getColors(autoColorCount, 255);
                     int totalCurveIndex = 0;
 
                     this.graphPane.YAxis.Scale.MaxGrace = 0.1;

@@ -189,9 +189,9 @@ namespace ChartLib.Elements
                 {
                     // NaN X values are excluded from the range; if every X is NaN, Min/Max throw
                     // on the empty array.
-                    var hardY = d.XDataPoints.Where(x => !double.IsNaN(x)).ToArray();
-                    overalMinX = Math.Min(overalMinX.Value, hardY.Min()); 
-                    overalMaxX = Math.Max(overalMaxX.Value, hardY.Max());
+                    var validX = d.XDataPoints.Where(x => !double.IsNaN(x)).ToArray();
+                    overalMinX = Math.Min(overalMinX.Value, validX.Min()); 
+                    overalMaxX = Math.Max(overalMaxX.Value, validX.Max());
                     for (int i = 0; i < d.XDataPoints.Length; i++)
                     {
                         // Totals are per X index, the stacked height; NaN counts as 0 so one gap
@@ -245,7 +245,7 @@ namespace ChartLib.Elements
                 // Labels sit 5% of the tallest bar above each bar. Example: max 200 gives an
                 // offset of 10 axis units. A percent-stacked bar is always 100 high.
                 var labelHeight = (BarSettings.Type == BarType.PercentStack ? 100 : maxY) * 0.05;
-                var labelHeightGap = 0.0;
+                var currentGroup = 0.0;
                 // Cluster widths must be current before BarCenterValue positions labels over
                 // individual bars in a group.
                 BarSettings.CalcClusterScaleWidth();
@@ -264,9 +264,9 @@ namespace ChartLib.Elements
                             if (BarSettings.Type == BarType.Cluster)
                             {
                                 // In clustered mode each series is offset within its group;
-                                // labelHeightGap counts finished BarItems and serves as the
+                                // currentGroup counts finished BarItems and serves as the
                                 // cluster index here.
-                                x = valueHandler.BarCenterValue(bt, bt.GetBarWidth(graphPane), i, x, (int)labelHeightGap);
+                                x = valueHandler.BarCenterValue(bt, bt.GetBarWidth(graphPane), i, x, (int)currentGroup);
                             }
                             var y = p.Y;
                             double baseVal, lowVal, hiVal;
@@ -280,7 +280,7 @@ namespace ChartLib.Elements
                             annotation.FontSpec.Border.IsVisible = false;
                             graphPane.GraphObjList.Add(annotation);
                         } // for each bar end
-                        labelHeightGap++;
+                        currentGroup++;
                     }
                 }
             }

@@ -382,12 +382,12 @@ namespace ChartLib.Elements {
                 graphPane.YAxis.Scale.MinAuto = false;
                 // The box spans the full plot height because its Y-coordinates are chart fractions
                 // from 0 to 1, independent of the Y scale.
-                BoxObj line = new BoxObj(selection.dataPoints[0, 0], 0, selection.dataPoints[0, 2] - selection.dataPoints[0, 0], 1, TemplateColors.TELVOTRO_GREEN, Color.FromArgb(13, TemplateColors.TELVOTRO_GREEN));
-                line.Border.Style = DashStyle.Dash;
-                line.Location.CoordinateFrame = CoordType.XScaleYChartFraction;
-                line.IsClippedToChartRect = true;
-                line.ZOrder = ZOrder.E_BehindCurves;
-                graphPane.GraphObjList.Add(line);
+                BoxObj selectionBox = new BoxObj(selection.dataPoints[0, 0], 0, selection.dataPoints[0, 2] - selection.dataPoints[0, 0], 1, TemplateColors.TELVOTRO_GREEN, Color.FromArgb(13, TemplateColors.TELVOTRO_GREEN));
+                selectionBox.Border.Style = DashStyle.Dash;
+                selectionBox.Location.CoordinateFrame = CoordType.XScaleYChartFraction;
+                selectionBox.IsClippedToChartRect = true;
+                selectionBox.ZOrder = ZOrder.E_BehindCurves;
+                graphPane.GraphObjList.Add(selectionBox);
             }
 
             // The default zoom leaves one bin width of margin on each side of the data range; with

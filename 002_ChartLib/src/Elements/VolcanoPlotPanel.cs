@@ -48,7 +48,7 @@ namespace ChartLib.Elements {
       selectionPanel.Visible = false;
       selectionPanel.Dock = DockStyle.Fill;
 
-      graphControl.MouseMove += new MouseEventHandler(LineChartPanel_MouseMove);
+      graphControl.MouseMove += new MouseEventHandler(VolcanoPlotPanel_MouseMove);
       this.annotateCandidates.Click += new EventHandler(AnnotateCandidates_Click);
       this.Controls.Add(selectionPanel);
       selectionPanel.BringToFront();
@@ -79,7 +79,7 @@ namespace ChartLib.Elements {
     /// once it is discarded.
     /// </summary>
     public void clear() {
-      graphControl.MouseMove -= new MouseEventHandler(LineChartPanel_MouseMove);
+      graphControl.MouseMove -= new MouseEventHandler(VolcanoPlotPanel_MouseMove);
       selectionPanel.SelectionChanged -= new SelectionChangedEventHandler(selectionPanel_SelectionChanged);
       Resize -= new EventHandler(VolcanoPlotPanel_Resize);
       FilterChanged.Clear();
@@ -267,7 +267,7 @@ namespace ChartLib.Elements {
     /// Only while no button is held, a cursor within 7 px of a threshold line opens the overlay for
     /// dragging that threshold. Vertical lines are tested first.
     /// </summary>
-    private void LineChartPanel_MouseMove(object sender, MouseEventArgs e) {
+    private void VolcanoPlotPanel_MouseMove(object sender, MouseEventArgs e) {
       if (e.Button != MouseButtons.None || !AllowSelectionChange) {
         return;
       }
@@ -338,9 +338,9 @@ namespace ChartLib.Elements {
     List<ToolStripItem> customToolStripItems = new List<ToolStripItem>();
 
     protected override List<ToolStripItem> getDerivedPlotSpecificMenuItems() {
-      var everest = new List<ToolStripItem>() { annotateCandidates };
-      everest.AddRange(customToolStripItems);
-      return everest;
+      var menuItems = new List<ToolStripItem>() { annotateCandidates };
+      menuItems.AddRange(customToolStripItems);
+      return menuItems;
     }
 
     public void AddCustomMenuItem(ToolStripItem item) {
