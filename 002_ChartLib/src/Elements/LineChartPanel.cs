@@ -620,9 +620,7 @@ namespace ChartLib.Elements {
                                                 // An exception while building one set is swallowed,
                                                 // so the other sets are still drawn.
                                                 try {
-                                                        DashStyle ds2 = ds.dashStyle;
-                                                        SymbolType st = ds.symbolType;
-                                                        CurveItem curveItem = this.processDataSet(ds, c, ds2, st, this.alphaChannel);
+                                                        CurveItem curveItem = this.processDataSet(ds, c, ds.dashStyle, ds.symbolType, this.alphaChannel);
                                                         if (curveItem != null) {
                                                                 // ZedGraph clips every curve to the chart rectangle itself.
                                                                 curves.Add(curveItem);
@@ -652,7 +650,7 @@ namespace ChartLib.Elements {
 
                                                 var box = new BoxObj(selection.dataPoints[0, 0], 0,
                                                    selection.dataPoints[0, 2] - selection.dataPoints[0, 0], 1,
-                                                  GuiTemplates.TemplateColors.TELVOTRO_GREEN, Color.FromArgb(13, GuiTemplates.TemplateColors.TELVOTRO_GREEN)); ;
+                                                  GuiTemplates.TemplateColors.TELVOTRO_GREEN, Color.FromArgb(13, GuiTemplates.TemplateColors.TELVOTRO_GREEN));
 
                                                 box.Border.Style = DashStyle.Dash;
                                                 box.Location.CoordinateFrame = CoordType.XScaleYChartFraction;
@@ -795,7 +793,7 @@ namespace ChartLib.Elements {
                 private CurveItem getOneDataPoinCurve(double[] xValues, double[] yValues, string label, Color lineColor) {
                         CurveItem retItem = null;
                         if (this.oneDataPointBehavior == OneDataPointBehavior.ShowBar) {
-                                lineColor = Color.FromArgb(Math.Max(Math.Min(204, 255), 0), lineColor);
+                                lineColor = Color.FromArgb(204, lineColor);
                                 retItem = new BarItem(label, xValues, yValues, lineColor);
                                 Fill fill = new Fill(lineColor);
                                 fill.SecondaryValueGradientColor = Color.Empty;
