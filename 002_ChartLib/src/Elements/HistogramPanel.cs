@@ -364,7 +364,7 @@ namespace ChartLib.Elements
 		{
 			foreach (DataSet1D d in data) {
 				// Null or empty sets are dropped here, because refreshChart reads the first and
-				// last point of each set. The single-set overload below adds without checking.
+				// last point of each set. The single-set overload above adds without checking.
 				if (d != null && d.dataPoints.Length > 0) {
 					this.chartData.Add (d);
 				}
