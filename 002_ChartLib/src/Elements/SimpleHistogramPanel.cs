@@ -134,8 +134,8 @@ namespace ChartLib.Elements {
             // Dragging of an edge is only offered while no mouse button is pressed and the
             // selection panel is hidden.
             if (e.Button == MouseButtons.None && allowManualSelection && ShowSelection) {
-                PointF xLeft = graphPane.GeneralTransform((double)selection.dataPoints[0, 0], graphPane.YAxis.Scale.Min, CoordType.AxisXYScale);
-                PointF xRight = graphPane.GeneralTransform((double)selection.dataPoints[0, 2], graphPane.YAxis.Scale.Max, CoordType.AxisXYScale);
+                PointF xLeft = graphPane.GeneralTransform(selection.dataPoints[0, 0], graphPane.YAxis.Scale.Min, CoordType.AxisXYScale);
+                PointF xRight = graphPane.GeneralTransform(selection.dataPoints[0, 2], graphPane.YAxis.Scale.Max, CoordType.AxisXYScale);
                 // The pointer counts as being on an edge when it lies within 7 pixels of the left
                 // or right selection border.
                 if ((e.X >= xLeft.X - 7 && e.X <= xLeft.X + 7) || (e.X >= xRight.X - 7 && e.X <= xRight.X + 7)) {
@@ -382,12 +382,12 @@ namespace ChartLib.Elements {
                 graphPane.YAxis.Scale.MinAuto = false;
                 // The box spans the full plot height because its Y-coordinates are chart fractions
                 // from 0 to 1, independent of the Y scale.
-                BoxObj line = new BoxObj(selection.dataPoints[0, 0], 0, selection.dataPoints[0, 2] - selection.dataPoints[0, 0], 1, TemplateColors.TELVOTRO_GREEN, Color.FromArgb(13, TemplateColors.TELVOTRO_GREEN));
-                line.Border.Style = DashStyle.Dash;
-                line.Location.CoordinateFrame = CoordType.XScaleYChartFraction;
-                line.IsClippedToChartRect = true;
-                line.ZOrder = ZOrder.E_BehindCurves;
-                graphPane.GraphObjList.Add(line);
+                BoxObj selectionBox = new BoxObj(selection.dataPoints[0, 0], 0, selection.dataPoints[0, 2] - selection.dataPoints[0, 0], 1, TemplateColors.TELVOTRO_GREEN, Color.FromArgb(13, TemplateColors.TELVOTRO_GREEN));
+                selectionBox.Border.Style = DashStyle.Dash;
+                selectionBox.Location.CoordinateFrame = CoordType.XScaleYChartFraction;
+                selectionBox.IsClippedToChartRect = true;
+                selectionBox.ZOrder = ZOrder.E_BehindCurves;
+                graphPane.GraphObjList.Add(selectionBox);
             }
 
             // The default zoom leaves one bin width of margin on each side of the data range; with
