@@ -59,7 +59,7 @@ namespace Tests
             var dictField = typeof(RegDbDAO_LocalCacheWrapper).GetField("allLicenseInfosByLicenseKey", any);
             var full = (Dictionary<string, LicenseInfo>)dictField.GetValue(Dao);
             Task<HashSet<string>> emails;
-            lock (typeof(RegDbDAO_LocalCacheWrapper).GetField("LOAD_LOCK2", any).GetValue(Dao))
+            lock (typeof(RegDbDAO_LocalCacheWrapper).GetField("LICENSES_LOAD_LOCK", any).GetValue(Dao))
             {
                 var filling = new Dictionary<string, LicenseInfo>();
                 dictField.SetValue(Dao, filling);

@@ -28,7 +28,7 @@ namespace LicenseManager
         {
             editable.set(true);
             emailFolder.set(TELVOTRORegistrationUtil.Util.getEmailsPath());
-            emailFolder.ValueChanging += tmpDir_ValueChanging;
+            emailFolder.ValueChanging += emailFolder_ValueChanging;
         }
 
         public static LicenseManagerProperties getInstance()
@@ -53,7 +53,7 @@ namespace LicenseManager
         /// Rejects the new value when FileUtil.checkDestination fails, which keeps the previous
         /// value.
         /// </summary>
-        private void tmpDir_ValueChanging(object sender, ValueChangingEventArgs e)
+        private void emailFolder_ValueChanging(object sender, ValueChangingEventArgs e)
         {
             string s = e.newValue.ToString();
             e.Cancel = !FileUtil.checkDestination(s, true);

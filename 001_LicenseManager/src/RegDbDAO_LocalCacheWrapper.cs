@@ -67,34 +67,34 @@ namespace LicenseManager
         /// </summary>
         public void ClearUsageCache()
         {
-            lock (LOAD_LOCK3)
+            lock (USAGE_LOAD_LOCK)
             {
                 allUsageInfoByLicenseKey = null;
             }
         }
 
         /// <summary>
-        /// Uses LOAD_LOCK1, which is shared with the product poll.
+        /// Uses PRODUCTS_LOAD_LOCK, which is shared with the product poll.
         /// </summary>
         public void ClearReleasesCache()
         {
-            lock (LOAD_LOCK1)
+            lock (PRODUCTS_LOAD_LOCK)
             {
                 allReleasesByProductID = null;
             }
         }
 
         /// <summary>
-        /// LOAD_LOCK1 guards both products and releases, so those loads never overlap. LOAD_LOCK2
-        /// guards licence keys and LOAD_LOCK3 guards usage.
+        /// PRODUCTS_LOAD_LOCK guards both products and releases, so those loads never overlap. LICENSES_LOAD_LOCK
+        /// guards licence keys and USAGE_LOAD_LOCK guards usage.
         /// </summary>
-        private object LOAD_LOCK1 = new object();
-        private object LOAD_LOCK2 = new object();
-        private object LOAD_LOCK3 = new object();
+        private object PRODUCTS_LOAD_LOCK = new object();
+        private object LICENSES_LOAD_LOCK = new object();
+        private object USAGE_LOAD_LOCK = new object();
 
         private void pollAllProductsFromDB( bool refresh)
         {
-            lock (LOAD_LOCK1)
+            lock (PRODUCTS_LOAD_LOCK)
             {
                 // If refresh is false, a loaded dictionary is kept. For duplicate product IDs the
                 // later entry wins.
@@ -112,7 +112,7 @@ namespace LicenseManager
 
         private void pollAllLicenseKeysFromDB( bool refresh )
         {
-            lock (LOAD_LOCK2)
+            lock (LICENSES_LOAD_LOCK)
             {
                 // Both key dictionaries are rebuilt together, so a null in either one forces a
                 // full reload.
@@ -157,7 +157,7 @@ namespace LicenseManager
 
         private void pollAllReleasesFromDB( bool refresh)
         {
-            lock (LOAD_LOCK1)
+            lock (PRODUCTS_LOAD_LOCK)
             {
                 if (allReleasesByProductID == null || refresh)
                 {
@@ -180,7 +180,7 @@ namespace LicenseManager
 
         private void pollAllUsageInfoFromDB( bool refresh )
         {
-            lock (LOAD_LOCK3)
+            lock (USAGE_LOAD_LOCK)
             {
                 if (allUsageInfoByLicenseKey == null || refresh)
                 {
@@ -300,7 +300,7 @@ namespace LicenseManager
         public HashSet<string> getAllEmailAdresses()
         {
             // The lock waits for a load that is still filling the dictionary.
-            lock (LOAD_LOCK2)
+            lock (LICENSES_LOAD_LOCK)
             {
                 if (allLicenseInfosByLicenseKey == null)
                 {

@@ -246,11 +246,10 @@ namespace LicenseManager.Perspectives
             DateTime? licenseEnd = TELVOTRORegistrationUtil.Util.parseLicenseEndDateFromKey(info.LicenseKey, activationDate);
 
             int maxDaysOut = 0;
-            // Despite the name, this holds the day cap, not a type.
-            int licenseType = info.IsPerpetual ? 365 : 9999;
+            int dayCap = info.IsPerpetual ? 365 : 9999;
             if (licenseEnd.HasValue)
             {
-                maxDaysOut = Math.Min(licenseType, Math.Max(0, (int)licenseEnd.Value.Subtract(DateTime.Now).TotalDays));
+                maxDaysOut = Math.Min(dayCap, Math.Max(0, (int)licenseEnd.Value.Subtract(DateTime.Now).TotalDays));
             }
             return DateTime.Now.AddDays(maxDaysOut);
         }

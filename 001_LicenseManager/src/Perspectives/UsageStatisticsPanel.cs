@@ -353,18 +353,18 @@ namespace LicenseManager.Perspectives {
 
         //Drop down lists for the upper and lower panels.
         private void initPlottingPanel() {
-            var lowerList = this.plottingPanel.addNewContextDropDownMenu<UsageDatagridItem[]>("Upper Panel");
-            var upperList = this.plottingPanel.addNewContextDropDownMenu<UsageDatagridItem[]>("Lower Panel");
-
-            lowerList.AddItem(usageGrid);
-            lowerList.AddItem(usageChart);
-            lowerList.AddItem(uniqueUsageChart);
-            lowerList.AddItem(groupPieChart);
+            var upperList = this.plottingPanel.addNewContextDropDownMenu<UsageDatagridItem[]>("Upper Panel");
+            var lowerList = this.plottingPanel.addNewContextDropDownMenu<UsageDatagridItem[]>("Lower Panel");
 
             upperList.AddItem(usageGrid);
             upperList.AddItem(usageChart);
             upperList.AddItem(uniqueUsageChart);
             upperList.AddItem(groupPieChart);
+
+            lowerList.AddItem(usageGrid);
+            lowerList.AddItem(usageChart);
+            lowerList.AddItem(uniqueUsageChart);
+            lowerList.AddItem(groupPieChart);
         }
 
         private void refreshPlots() {

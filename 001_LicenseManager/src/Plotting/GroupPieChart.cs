@@ -27,12 +27,12 @@ namespace LicenseManager.Plotting
             this.parentPanel = parentPanel;
 
             chart.AreaType = ChartAreaType.Pie;
-            SmartLabelsController sController = new SmartLabelsController();
-            chart.Controllers.Add(sController);
+            SmartLabelsController smartLabelsController = new SmartLabelsController();
+            chart.Controllers.Add(smartLabelsController);
             chart.LabelFormatting += new ChartViewLabelFormattingEventHandler(chart_LabelFormatting);
-            ChartSelectionController sController2 = new ChartSelectionController();
-            sController2.SelectionMode = ChartSelectionMode.SingleDataPoint;
-            chart.Controllers.Add(sController2);
+            ChartSelectionController selectionController = new ChartSelectionController();
+            selectionController.SelectionMode = ChartSelectionMode.SingleDataPoint;
+            chart.Controllers.Add(selectionController);
             ChartTooltipController toolTipController = new ChartTooltipController();
             toolTipController.DataPointTooltipTextNeeded += new DataPointTooltipTextNeededEventHandler(toolTipController_DataPointTooltipTextNeeded);
             chart.Controllers.Add(toolTipController);
@@ -40,7 +40,7 @@ namespace LicenseManager.Plotting
 
             chart.ShowToolTip = true;
             chart.ShowItemToolTips = true;
-            sController.Strategy.DistanceToLabel = 1;
+            smartLabelsController.Strategy.DistanceToLabel = 1;
 
             panel.Controls.Add(chart);
             chart.SizeChanged += new EventHandler(chart_SizeChanged);
