@@ -90,7 +90,7 @@ namespace LicenseManager
                     gr.InterpolationMode = InterpolationMode.HighQualityBicubic;
                     gr.DrawImage(img, 0, 0, w, h);
                     gr.Dispose();
-                    img = (Image)newImg;
+                    img = newImg;
                 }
 
             }

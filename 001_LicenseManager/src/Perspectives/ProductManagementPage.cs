@@ -108,7 +108,7 @@ namespace LicenseManager.Perspectives {
             if (currentTN != null) {
                 f = new NewReleaseForm(currentTN.Product, currentTN.Release);
             } else {
-                f = new NewReleaseForm((Product)null, (ProductRelease)null);
+                f = new NewReleaseForm(null, null);
             }
             f.StartPosition = FormStartPosition.CenterParent;
             f.Icon = this.FindForm().Icon;
