@@ -21,8 +21,7 @@ namespace LicenseManager
             {
                 // On a cache miss this falls back to the database, so a key issued moments ago is
                 // still found.
-                LicenseInfo licInfo = RegDbDAO_LocalCacheWrapper.Instance.getLicenseInfo(licStr, softwareID);
-                return licInfo;
+                return RegDbDAO_LocalCacheWrapper.Instance.getLicenseInfo(licStr, softwareID);
             }
             return null;
         }

@@ -799,8 +799,7 @@ namespace LicenseManager {
             Form zohoForm = new ZohoConnectionForm();
             zohoForm.Icon = this.Icon;
 
-            DialogResult result = zohoForm.ShowDialog(this);
-            return result;
+            return zohoForm.ShowDialog(this);
         }
 
         private void GenerateUSBKey_Click(object sender, EventArgs e) {

@@ -176,8 +176,7 @@ namespace LicenseManager.Perspectives
                 RadTreeNode main = new RadTreeNode(producrGroup.Key);
                 foreach (RegistrationDataLayer.Product producr in producrGroup.Value)
                 {
-                    ProductNode product = new ProductNode(producr);
-                    main.Nodes.Add(product);
+                    main.Nodes.Add(new ProductNode(producr));
                 }
                 // The icon is looked up by group name at 20 pixels.
                 main.Image = IconHandler.getIconFromResourceAsImage(producrGroup.Key, 20);

@@ -117,8 +117,7 @@ namespace LicenseManager.Perspectives {
             // The password is asked only after the dialog returns OK, so cancelling the dialog
             // never prompts.
             if (dialogResult == DialogResult.OK && passwordConfirm()) {
-                var rel = f.getRelease();
-                dao.AddRelease(rel);
+                dao.AddRelease(f.getRelease());
                 buildProductTree();
             }
         }

@@ -427,8 +427,7 @@ namespace LicenseManager.Perspectives {
         /// yet collected yield no rows.
         /// </summary>
         public UsageDatagridItem[] GatherUsageInfo(LicenseInfo[] licenses) {
-            ConcurrentDictionary<LicenseInfo, List<UsageInfo>> data = this.gatherAllSelectedUsageFromCache(licenses);
-            return buildGridItems(data);
+            return buildGridItems(this.gatherAllSelectedUsageFromCache(licenses));
         }
 
         /// <summary>

@@ -35,8 +35,7 @@ namespace LicenseManager.Plotting
             // and leaves the grid unchanged.
             if (selectedObject is LicenseManager.Perspectives.UsageStatisticsPanel.UsageDatagridItem[])
             {
-                var selected = selectedObject as LicenseManager.Perspectives.UsageStatisticsPanel.UsageDatagridItem[];
-                grid.DataSource = selected;
+                grid.DataSource = selectedObject as LicenseManager.Perspectives.UsageStatisticsPanel.UsageDatagridItem[];
                 return panel;
             }
             return null;
