@@ -66,7 +66,7 @@ namespace LicenseManager.Plotting
                 PieDataPoint selectedPoint = (PieDataPoint)e.NewSelectedPoint;
 
                 // The "Other" slice maps to null and selects nothing.
-                if (pointNodeRelation.ContainsKey(selectedPoint) && pointNodeRelation.ContainsKey(selectedPoint) && pointNodeRelation[selectedPoint] != null)
+                if (pointNodeRelation.ContainsKey(selectedPoint) && pointNodeRelation[selectedPoint] != null)
                 {
                     // Expands and scrolls to the node before selecting it, so the tree selection
                     // can be seen.
