@@ -267,22 +267,22 @@ namespace LicenseManager.Perspectives {
             this.productsTree.Nodes.Clear();
 
 
-            Product[] item = dao.getAllProducts();
+            Product[] products = dao.getAllProducts();
 
             Dictionary<string, List<Product>> nestedProducts = new Dictionary<string, List<Product>>();
-            for (int i = 0; i < item.Length; i++) {
-                if (!nestedProducts.ContainsKey(item[i].ProductName)) {
-                    nestedProducts[item[i].ProductName] = new List<Product>();
+            for (int i = 0; i < products.Length; i++) {
+                if (!nestedProducts.ContainsKey(products[i].ProductName)) {
+                    nestedProducts[products[i].ProductName] = new List<Product>();
                 }
-                nestedProducts[item[i].ProductName].Add(item[i]);
+                nestedProducts[products[i].ProductName].Add(products[i]);
             }
             // Products are grouped by ProductName, so several product IDs can share one top-level
             // node. A name node is added only if at least one of its products is not deprecated,
             // even when that product has no releases and so adds no children.
-            foreach (var p2 in nestedProducts) {
-                RadTreeNode treeNode = new RadTreeNode(p2.Key);
+            foreach (var productGroup in nestedProducts) {
+                RadTreeNode treeNode = new RadTreeNode(productGroup.Key);
                 bool foundOnce = false;
-                foreach (var p in p2.Value) {
+                foreach (var p in productGroup.Value) {
                     if (!p.IsDeprecated) {
                         foundOnce = true;
                         List<ProductRelease> releases = dao.getAllReleases(p.ProductID);
@@ -317,7 +317,7 @@ namespace LicenseManager.Perspectives {
                     }
                 }
                 if (foundOnce) {
-                    treeNode.Image = IconHandler.getIconFromResourceAsImage(p2.Key, 20);                                    
+                    treeNode.Image = IconHandler.getIconFromResourceAsImage(productGroup.Key, 20);                                    
                     this.productsTree.Nodes.Add(treeNode);
                 }
             }            

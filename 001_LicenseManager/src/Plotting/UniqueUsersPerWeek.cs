@@ -114,7 +114,7 @@ namespace LicenseManager.Plotting
 
                 List<string> dates = new List<string>();
                 List<double> values = new List<double>();
-                List<double> time1 = new List<double>();
+                List<double> positions = new List<double>();
                 double sum = 0;
                 
                 HashSet<string> unique = new HashSet<string>();
@@ -139,19 +139,19 @@ namespace LicenseManager.Plotting
                         values.Add(cnt);
                         sum += cnt;
                         // Positions start at 1 here, unlike WeeklyUsagePlot, which starts at 0.
-                        time1.Add(++count);
+                        positions.Add(++count);
 
                         unique.Add(key);
                     }
 
                 }
 
-                LinearRegression lineReg = new LinearRegression(time1.ToArray(), values.ToArray());
-                double[] trend = new double[time1.Count];
+                LinearRegression lineReg = new LinearRegression(positions.ToArray(), values.ToArray());
+                double[] trend = new double[positions.Count];
 
-                for (int i = 0; i < time1.Count; i++)
+                for (int i = 0; i < positions.Count; i++)
                 {
-                    trend[i] = lineReg.predict(time1[i]);
+                    trend[i] = lineReg.predict(positions[i]);
                 }
 
                 // Mean unique users per interval, including the empty intervals added above.
@@ -167,7 +167,7 @@ namespace LicenseManager.Plotting
                 growth = Math.Round(growth,2);
 
                 chart.addData(new ChartLib.DataSet(values.ToArray(), dates.ToArray(), "Unique Users", true, TemplateColors.TELVOTRO_LIGHT_GREEN));
-                chart.addLineItem(time1[0], trend[0], time1[time1.Count - 1], trend[trend.Length - 1], CoordType.AxisXYScale, TemplateColors.TELVOTRO_RED, System.Drawing.Drawing2D.DashStyle.DashDot, 2);
+                chart.addLineItem(positions[0], trend[0], positions[positions.Count - 1], trend[trend.Length - 1], CoordType.AxisXYScale, TemplateColors.TELVOTRO_RED, System.Drawing.Drawing2D.DashStyle.DashDot, 2);
                 chart.addTextItem("Growth: " + growth + "%", 0.01, 0.05, CoordType.ChartFraction, System.Drawing.Color.Black);
                 string strSum = Math.Round(sum, 2).ToString();
                 chart.addLineItem(0, sum, 1, sum, CoordType.XChartFractionYScale, Color.Green, System.Drawing.Drawing2D.DashStyle.Dot, 2);

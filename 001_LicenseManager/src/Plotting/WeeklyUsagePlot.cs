@@ -228,7 +228,7 @@ namespace LicenseManager.Plotting
                     List<double> sum = new List<double>();
 
                     Dictionary<int, List<double>> plottingStuff = new Dictionary<int, List<double>>();
-                    List<double> time1 = new List<double>();
+                    List<double> positions = new List<double>();
                     List<string> centerLabels = new List<string>();
 
 
@@ -236,7 +236,7 @@ namespace LicenseManager.Plotting
 
                     // Day-by-day walk from the first record's day up to now, one entry per interval key. Every version
                     // list gets a value at each step, zero if unused, so all series stay the same
-                    // length as time1.
+                    // length as positions.
                     for (var time = minWeek.Date; time < DateTime.Now; time = time.AddDays(1))
                     {
                         var key = getKey(time);
@@ -262,7 +262,7 @@ namespace LicenseManager.Plotting
 
                             centerLabels.Add(key);
 
-                            time1.Add((double)count++);
+                            positions.Add((double)count++);
                             // Total across versions for the interval; the trend and average use
                             // these totals.
                             sum.Add((double)localSum);
@@ -271,12 +271,12 @@ namespace LicenseManager.Plotting
                         }
                     }
 
-                    LinearRegression lineReg = new LinearRegression(time1.ToArray(), sum.ToArray());
-                    double[] trend = new double[time1.Count];
+                    LinearRegression lineReg = new LinearRegression(positions.ToArray(), sum.ToArray());
+                    double[] trend = new double[positions.Count];
 
-                    for (int j = 0; j < time1.Count; j++)
+                    for (int j = 0; j < positions.Count; j++)
                     {
-                        trend[j] = lineReg.predict(time1[j]);
+                        trend[j] = lineReg.predict(positions[j]);
                     }
 
                     chart.CustomXAxisScale = new DateTimeXLabel(centerLabels.ToArray());
@@ -311,14 +311,14 @@ namespace LicenseManager.Plotting
                     foreach (var version in rawList)
                     {
                         string label = softwareName == null ? version.Item1.ToString() : softwareName + " " + version.Item1;
-                        chart.addData(new ChartLib.DataSet(time1.ToArray(), version.Item2.ToArray(), label, true, true, null, System.Drawing.Drawing2D.DashStyle.Solid, 2f, 7.2f, SymbolType.None));
+                        chart.addData(new ChartLib.DataSet(positions.ToArray(), version.Item2.ToArray(), label, true, true, null, System.Drawing.Drawing2D.DashStyle.Solid, 2f, 7.2f, SymbolType.None));
                     }
 
-                    chart.addLineItem(time1[0], trend[0], time1[time1.Count - 1], trend[trend.Length - 1], CoordType.AxisXYScale, TemplateColors.TELVOTRO_RED, System.Drawing.Drawing2D.DashStyle.DashDot, 2);
+                    chart.addLineItem(positions[0], trend[0], positions[positions.Count - 1], trend[trend.Length - 1], CoordType.AxisXYScale, TemplateColors.TELVOTRO_RED, System.Drawing.Drawing2D.DashStyle.DashDot, 2);
                     chart.addLineItem(0, avgSum, 1, avgSum, CoordType.XChartFractionYScale, Color.Green, System.Drawing.Drawing2D.DashStyle.Dot, 2);
                     chart.addTextItem("AVG Usage: " + avgSum, 0.01, avgSum, CoordType.XChartFractionYScale, Color.DarkGreen, 12, false, AlignH.Left, AlignV.Bottom);
-                    chart.setZoom(0, time1.Count - 1, 0, null);
-                    chart.DefaultZoomLevel = new GenericBGSChartPanel.ZoomSetting(0, time1.Count, 0, null);
+                    chart.setZoom(0, positions.Count - 1, 0, null);
+                    chart.DefaultZoomLevel = new GenericBGSChartPanel.ZoomSetting(0, positions.Count, 0, null);
                     // Stack mode draws each version on top of the previous ones, so the top line
                     // matches the totals the trend and average use.
                     chart.GraphPane.LineType = LineType.Stack;
