@@ -44,28 +44,26 @@ namespace License
 		/// </summary>
 		private void deactivateLink_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
 		{
-            var ownerControl = this;
-
             // Open message box asking to deactivate the license key on this computer
-            if (RadMessageBox.Show(ownerControl, "You are about to deactive this product license from your machine.\nThis can not be reverted, are you sure you want to continue?", 
+            if (RadMessageBox.Show(this, "You are about to deactive this product license from your machine.\nThis can not be reverted, are you sure you want to continue?", 
 				"License Deactivation", MessageBoxButtons.YesNo, RadMessageIcon.Question) == DialogResult.Yes)
             {
                 var saveDialog = System.Windows.Forms.SmartFileDialog.getSaveFileDialog("LicenseDeactivation");
                 saveDialog.FileName = "deactivation.info";
-                if (saveDialog.ShowDialog(ownerControl) == DialogResult.OK)
+                if (saveDialog.ShowDialog(this) == DialogResult.OK)
                 {
                     // The receipt is written to the chosen path as part of deactivation. On a
                     // false result the form stays open, so the user can try again.
                     if (LicenseNS.License.Instance.DeactivateLicenseAndSafeReceipt(saveDialog.FileName))
                     {
                         var file = new FileInfo(saveDialog.FileName);
-                        RadMessageBox.Show(ownerControl, "Deactivation successful.\nPlease send the file '" + file.Name + "' to support@licensing.example for confirmation.", 
+                        RadMessageBox.Show(this, "Deactivation successful.\nPlease send the file '" + file.Name + "' to support@licensing.example for confirmation.", 
                             "License Deactivation", MessageBoxButtons.OK, RadMessageIcon.Info);
                         // The form closes only after a successful deactivation.
                         Close();
                     }
                     else
-                        RadMessageBox.Show(ownerControl, "Something went wrong.\nLicense key could not be deactivated.", "License Deactivation", MessageBoxButtons.OK, RadMessageIcon.Error);
+                        RadMessageBox.Show(this, "Something went wrong.\nLicense key could not be deactivated.", "License Deactivation", MessageBoxButtons.OK, RadMessageIcon.Error);
                 }
             }
 		}
