@@ -129,8 +129,7 @@ namespace License
             try
             {
                 var licenseHandler = new LicenseNS.License(softwareID, licensePath, productVersionNr);
-                RegistrationResult rr = (licenseHandler.register(licenseTextBox.Text, softwareID, out licenseFile, createLicenseFile) ? RegistrationResult.SUCCESSFUL : RegistrationResult.FAILED);
-                showRegResult(rr);
+                showRegResult(licenseHandler.register(licenseTextBox.Text, softwareID, out licenseFile, createLicenseFile) ? RegistrationResult.SUCCESSFUL : RegistrationResult.FAILED);
             }
             catch (Exception ex)
             {
@@ -209,13 +208,12 @@ namespace License
 				{
 					if (createLicenseFile)
 					{
-						string dest = licensePath;
 						// File.Move throws if the destination exists, so an existing license file
 						// is deleted first. The move also removes the file from where the user
 						// picked it.
-						if (File.Exists(dest))
+						if (File.Exists(licensePath))
 						{
-							File.Delete(dest);
+							File.Delete(licensePath);
 						}
 						File.Move(openDialog.FileName, licensePath);
 					}
